@@ -1,0 +1,496 @@
+namespace Main.Game00 {
+	public class Map {
+		public const int FloorCapacityMin = 100;
+		public const int FloorEndSepalate = 30;
+		public const float FloorSapalateSize = 20;
+		public static int[] FloorSize;
+		static Map.MapModel floorMaterial;
+		public static Map.MapModel[] floorTypeList;
+		public static Map.FloorCollisionList[] floorCollision;
+		private GameMain screen;
+		public global::System.Collections.Generic.List<Map.Floor> floorList;
+		public int floorListBegin;
+		public int floorListEnd;
+		public Map.DrawFloorArea drawFrontArea;
+		public Map.DrawFloorArea drawBackArea;
+		public Map.CheckPointState[] checkPointState;
+		public Map.CheckPointState goalPointState;
+		private global::AsLib.AsPointLight pointLightShader;
+		private global::Microsoft.Xna.Framework.Vector2 MaterialTypeMat_50_Scrool_UVOffset;
+		private global::Microsoft.Xna.Framework.Vector2 MaterialTypeMat_51_Scrool_UVOffset;
+		public Map.FloorType[] Random_TrapezoidNormal = new global::Main.Game00.Map.FloorType[] {Map.FloorType.Floor01_00, Map.FloorType.Floor01_10, Map.FloorType.Floor01_20, Map.FloorType.Floor01_30, Map.FloorType.Floor01_40, Map.FloorType.Floor01_50, Map.FloorType.Floor01_60};
+		public Map.FloorType[] Random_TrapezoidInclined = new global::Main.Game00.Map.FloorType[] {Map.FloorType.Floor01_01, Map.FloorType.Floor01_02, Map.FloorType.Floor01_03, Map.FloorType.Floor01_04, Map.FloorType.Floor01_11, Map.FloorType.Floor01_12, Map.FloorType.Floor01_13, Map.FloorType.Floor01_14, Map.FloorType.Floor01_21, Map.FloorType.Floor01_22, Map.FloorType.Floor01_23, Map.FloorType.Floor01_24, Map.FloorType.Floor01_31, Map.FloorType.Floor01_32, Map.FloorType.Floor01_33, Map.FloorType.Floor01_34, Map.FloorType.Floor01_41, Map.FloorType.Floor01_42, Map.FloorType.Floor01_43, Map.FloorType.Floor01_44, Map.FloorType.Floor01_51, Map.FloorType.Floor01_52, Map.FloorType.Floor01_53, Map.FloorType.Floor01_54, Map.FloorType.Floor01_61, Map.FloorType.Floor01_62, Map.FloorType.Floor01_63, Map.FloorType.Floor01_64};
+		public Map.FloorType[] Random_SpeedDown = new global::Main.Game00.Map.FloorType[] {Map.FloorType.Floor02_00, Map.FloorType.Floor02_01, Map.FloorType.Floor02_02, Map.FloorType.Floor02_03, Map.FloorType.Floor02_04, Map.FloorType.Floor02_05};
+		public Map.FloorType[] Random_DownFloor = new global::Main.Game00.Map.FloorType[] {Map.FloorType.Floor03_00, Map.FloorType.Floor03_01, Map.FloorType.Floor03_02, Map.FloorType.Floor03_03, Map.FloorType.Floor03_04, Map.FloorType.Floor03_05, Map.FloorType.Floor03_06, Map.FloorType.Floor03_07};
+		public Map.FloorType[] Random_Boost = new global::Main.Game00.Map.FloorType[] {Map.FloorType.Floor04_00, Map.FloorType.Floor04_01, Map.FloorType.Floor04_02, Map.FloorType.Floor04_03, Map.FloorType.Floor04_10, Map.FloorType.Floor04_11, Map.FloorType.Floor04_12, Map.FloorType.Floor04_13};
+		public Map.FloorType[] Random_Jump = new global::Main.Game00.Map.FloorType[] {Map.FloorType.Floor05_00, Map.FloorType.Floor05_01, Map.FloorType.Floor05_02, Map.FloorType.Floor05_03, Map.FloorType.Floor05_04, Map.FloorType.Floor05_05};
+		public Map.FloorType[] Random_Scroll = new global::Main.Game00.Map.FloorType[] {Map.FloorType.Floor06_00, Map.FloorType.Floor06_01, Map.FloorType.Floor06_02, Map.FloorType.Floor06_03, Map.FloorType.Floor06_04, Map.FloorType.Floor06_05, Map.FloorType.Floor06_06, Map.FloorType.Floor06_07, Map.FloorType.Floor06_08, Map.FloorType.Floor06_09, Map.FloorType.Floor06_10, Map.FloorType.Floor06_11};
+		public Map.FloorType[] Random_Special = new global::Main.Game00.Map.FloorType[] {Map.FloorType.Floor80_00, Map.FloorType.Floor80_10, Map.FloorType.Floor80_20, Map.FloorType.Floor80_30};
+		public Map.FloorType[] ScaleYEnableFloor = new global::Main.Game00.Map.FloorType[] {Map.FloorType.Floor01_00, Map.FloorType.Floor01_01, Map.FloorType.Floor01_02, Map.FloorType.Floor01_03, Map.FloorType.Floor01_04, Map.FloorType.Floor01_10, Map.FloorType.Floor01_11, Map.FloorType.Floor01_12, Map.FloorType.Floor01_13, Map.FloorType.Floor01_14, Map.FloorType.Floor01_20, Map.FloorType.Floor01_21, Map.FloorType.Floor01_22, Map.FloorType.Floor01_23, Map.FloorType.Floor01_24, Map.FloorType.Floor01_30, Map.FloorType.Floor01_31, Map.FloorType.Floor01_32, Map.FloorType.Floor01_33, Map.FloorType.Floor01_34, Map.FloorType.Floor01_40, Map.FloorType.Floor01_41, Map.FloorType.Floor01_42, Map.FloorType.Floor01_43, Map.FloorType.Floor01_44, Map.FloorType.Floor01_50, Map.FloorType.Floor01_51, Map.FloorType.Floor01_52, Map.FloorType.Floor01_53, Map.FloorType.Floor01_54, Map.FloorType.Floor01_60, Map.FloorType.Floor01_61, Map.FloorType.Floor01_62, Map.FloorType.Floor01_63, Map.FloorType.Floor01_64, Map.FloorType.Floor80_00, Map.FloorType.Floor80_10, Map.FloorType.Floor80_20, Map.FloorType.Floor80_30};
+		global::Microsoft.Xna.Framework.Vector3 editModelPos = global::Microsoft.Xna.Framework.Vector3.Zero;
+		global::Microsoft.Xna.Framework.Vector3 editStartModelPos = global::Microsoft.Xna.Framework.Vector3.Zero;
+		global::Microsoft.Xna.Framework.Vector3 editEndModelPos = global::Microsoft.Xna.Framework.Vector3.Zero;
+		public Map (GameMain s) {
+			screen = s;
+			drawFrontArea = new Map.DrawFloorArea();
+			drawBackArea = new Map.DrawFloorArea();
+			pointLightShader = new global::AsLib.AsPointLight();
+			int offsetEndCount = 0;
+			if ((global::System.Object)screen.networkSession == null || screen.networkSession.IsHost) {
+				if (screen.gameDataList.course.type == Map.CourseType.RandomCreate) {
+					floorList = new global::System.Collections.Generic.List<Map.Floor>();
+					for (int i = 0; i < 10; i++) {
+						floorList.Add(new Map.Floor(Map.FloorType.Floor00_00));
+						if (i == 4) {
+							floorListBegin = floorList.Count;
+							floorList.Add(new Map.Floor(Map.FloorType.Floor99_00));
+						}
+					}
+					int length = 0;
+					int begin = floorList.Count;
+					while (true) {
+						Map.FloorType type = Map.FloorType.Floor00_00;
+						while (true) {
+							int n = global::Program.game.random.Next(9);
+							if (n < 8) {
+								if (screen.gameDataList.course.randomParam[n] <= global::Program.game.random.Next(Map.FloorCapacityMin)) {
+									continue;
+								}
+								Map.FloorType[] list = null;
+								switch (((global::Main.Game00.Map.RadomCreateParamType)n)) {
+								case Map.RadomCreateParamType.TrapezoidNormal:
+									list = Random_TrapezoidNormal;
+									break;
+								case Map.RadomCreateParamType.TrapezoidInclined:
+									list = Random_TrapezoidInclined;
+									break;
+								case Map.RadomCreateParamType.SpeedDown:
+									list = Random_SpeedDown;
+									break;
+								case Map.RadomCreateParamType.DownFloor:
+									list = Random_DownFloor;
+									break;
+								case Map.RadomCreateParamType.Boost:
+									list = Random_Boost;
+									break;
+								case Map.RadomCreateParamType.Jump:
+									list = Random_Jump;
+									break;
+								case Map.RadomCreateParamType.Scrool:
+									list = Random_Scroll;
+									break;
+								case Map.RadomCreateParamType.Special:
+									list = Random_Special;
+									break;
+								}
+								type = list[global::Program.game.random.Next(list.Length)];
+							}
+							break;
+						}
+						int capacity = Map.FloorSize[((int)(type))];
+						if (length + capacity > screen.gameDataList.course.floorCapacityLength) {
+							break;
+						}
+						bool editEnableScaleY = screen.gameDataList.course.floorEditBulgePercentage > (global::Program.game.random.NextDouble() * 100);
+						{
+							global::System.Boolean scaleYEnable = false;
+							foreach (global::Main.Game00.Map.FloorType value in ScaleYEnableFloor) if (type == value) {
+									scaleYEnable = true;
+									break;
+								}
+							if (!scaleYEnable) {
+								editEnableScaleY = false;
+							}
+						}
+						global::Main.Game00.Map.Floor floor = new global::Main.Game00.Map.Floor(type, editEnableScaleY == false ? 1f : screen.gameDataList.course.floorEditBaseScaleYMin + (float)((screen.gameDataList.course.floorEditBaseScaleYMax - screen.gameDataList.course.floorEditBaseScaleYMin) * global::Program.game.random.NextDouble()), editEnableScaleY == false ? 0 : screen.gameDataList.course.floorEditBulgeSpeedMin + (float)((screen.gameDataList.course.floorEditBulgeSpeedMax - screen.gameDataList.course.floorEditBulgeSpeedMin) * global::Program.game.random.NextDouble()));
+						floorList.Add(floor);
+						if (screen.gameDataList.course.floorCheckPointLength > 0 && ((int)((float)(length) / screen.gameDataList.course.floorCheckPointLength)) != (((int)((float)(length + capacity) / screen.gameDataList.course.floorCheckPointLength)))) {
+							floorList.Add(new Map.Floor(Map.FloorType.Floor91_00));
+							length += Map.FloorSize[80];
+							offsetEndCount++;
+						}
+						length += capacity;
+						begin++;
+					}
+					floorList.Add(new Map.Floor(Map.FloorType.Floor92_00));
+					floorListEnd = floorList.Count;
+					for (int i = 0; i < Map.FloorEndSepalate; i++) {
+						floorList.Add(new Map.Floor(Map.FloorType.Floor00_00));
+					}
+				}
+				 else if (screen.gameDataList.course.type == Map.CourseType.CourseListCreate || screen.gameDataList.course.type == Map.CourseType.Debug) {
+					floorList = new global::System.Collections.Generic.List<Map.Floor>();
+					for (int i = 0; i < 10; i++) {
+						floorList.Add(new Map.Floor(Map.FloorType.Floor00_00));
+						if (i == 4) {
+							floorListBegin = floorList.Count;
+							floorList.Add(new Map.Floor(Map.FloorType.Floor99_00));
+							break;
+						}
+					}
+					for (int i = 0; i < screen.gameDataList.course.floorList.Length; i++) {
+						Map.FloorType type = (Map.FloorType)screen.gameDataList.course.floorList[i].floorType;
+						floorList.Add(new Map.Floor(type, screen.gameDataList.course.floorList[i].editScaleY, screen.gameDataList.course.floorList[i].editBulgeSpeed));
+						if (type == Map.FloorType.Floor91_00) {
+							offsetEndCount++;
+						}
+					}
+					floorList.Add(new Map.Floor(Map.FloorType.Floor92_00));
+					floorListEnd = floorList.Count;
+					for (int i = 0; i < Map.FloorEndSepalate; i++) {
+						floorList.Add(new Map.Floor(Map.FloorType.Floor00_00));
+					}
+				}
+				 else {
+					throw new global::System.SystemException();
+				}
+				if ((global::System.Object)screen.networkSession != null) {
+					int seed = global::Program.game.random.Next();
+					global::Program.game.random = new global::System.Random(seed);
+					global::AsLib.AsLib.random = global::Program.game.random;
+					foreach (global::Microsoft.Xna.Framework.Net.LocalNetworkGamer local in screen.networkSession.LocalGamers) {
+						foreach (global::Microsoft.Xna.Framework.Net.NetworkGamer remote in screen.networkSession.RemoteGamers) {
+							if (!remote.IsDisposed) {
+								screen.packetWriter.Write((byte)GameMain.PacketType.Map);
+								screen.packetWriter.Write(seed);
+								screen.packetWriter.Write(offsetEndCount);
+								screen.packetWriter.Write(floorList.Count);
+								foreach (global::Main.Game00.Map.Floor floor in floorList) {
+									screen.packetWriter.Write((byte)(floor.type));
+									screen.packetWriter.Write(floor.editScaleY);
+									screen.packetWriter.Write(floor.editBulgeSpeed);
+								}
+								local.SendData(screen.packetWriter, global::Microsoft.Xna.Framework.Net.SendDataOptions.Reliable, remote);
+							}
+						}
+					}
+				}
+			}
+			 else {
+				global::System.Diagnostics.Stopwatch stopWatch = global::System.Diagnostics.Stopwatch.StartNew();
+				bool bComp = false;
+				do {
+					foreach (global::Microsoft.Xna.Framework.Net.LocalNetworkGamer local in screen.networkSession.LocalGamers) {
+						while (local.IsDataAvailable) {
+							global::Microsoft.Xna.Framework.Net.NetworkGamer sender;
+							local.ReceiveData(screen.packetReader, out sender);
+							if (sender.IsHost) {
+								global::Main.Game00.GameMain.PacketType packetType = (global::Main.Game00.GameMain.PacketType)screen.packetReader.ReadByte();
+								switch (packetType) {
+								case GameMain.PacketType.Map:
+									try {
+										int seed = screen.packetReader.ReadInt32();
+										global::Program.game.random = new global::System.Random(seed);
+										global::AsLib.AsLib.random = global::Program.game.random;
+										offsetEndCount = screen.packetReader.ReadInt32();
+										int floorCount = screen.packetReader.ReadInt32();
+										if (floorCount < 0 || floorCount > (screen.packetReader.Length - screen.packetReader.Position) / (sizeof(byte) + sizeof(float) * 2)) {
+											throw new global::System.FormatException();
+										}
+										floorList = new global::System.Collections.Generic.List<Map.Floor>(floorCount);
+										for (int n = 0; n < floorList.Capacity; n++) {
+											byte floorType = screen.packetReader.ReadByte();
+											if (floorType >= Map.FloorSize.Length || floorType >= floorCollision.Length || floorType >= floorTypeList.Length) {
+												throw new global::System.FormatException();
+											}
+											float editScaleY = screen.packetReader.ReadSingle();
+											float editBulgeSpeed = screen.packetReader.ReadSingle();
+											floorList.Add(new Map.Floor((Map.FloorType)(floorType), editScaleY, editBulgeSpeed));
+										}
+										bComp = true;
+									}
+									 catch {
+									}
+									break;
+								}
+							}
+						}
+					}
+					if (screen.networkSession.IsDisposed || stopWatch.Elapsed > global::System.TimeSpan.FromSeconds(30)) {
+						offsetEndCount = 0;
+						floorList = new global::System.Collections.Generic.List<Map.Floor>();
+						bComp = true;
+					}
+					if (!bComp) {
+						global::System.Threading.Thread.Sleep(global::Program.game.TargetElapsedTime.Milliseconds);
+						screen.networkSession.Update();
+					}
+				}
+				while(!bComp);
+			}
+			FloorListDataRefresh();
+			offsetEndCount = global::System.Math.Max(offsetEndCount, 10);
+			checkPointState = new Map.CheckPointState[offsetEndCount];
+			for (int i = 0; i < offsetEndCount; i++) {
+				checkPointState[i] = new Map.CheckPointState(screen.playerNum);
+			}
+			goalPointState = new Map.CheckPointState(screen.playerNum);
+		}
+		public virtual void UnloadContent () {
+			ReleaseCourseEditDate();
+		}
+		public void Update (global::Microsoft.Xna.Framework.GameTime gameTime) {
+			if (screen.IsActiveGame) {
+				if (screen.state <= GameMain.State.RaceDrive) {
+					UpdateFloorModel(gameTime);
+					UpdateFloorOffset(gameTime);
+					UpdateBlockOffset(gameTime);
+				}
+				MaterialTypeMat_50_Scrool_UVOffset.Y += -0.05f;
+				if (MaterialTypeMat_50_Scrool_UVOffset.Y > 1) {
+					MaterialTypeMat_50_Scrool_UVOffset.Y -= 1;
+				}
+				if (MaterialTypeMat_50_Scrool_UVOffset.Y < -1) {
+					MaterialTypeMat_50_Scrool_UVOffset.Y += 1;
+				}
+				MaterialTypeMat_51_Scrool_UVOffset.Y += -0.05f;
+				if (MaterialTypeMat_51_Scrool_UVOffset.Y > 1) {
+					MaterialTypeMat_51_Scrool_UVOffset.Y -= 1;
+				}
+				if (MaterialTypeMat_51_Scrool_UVOffset.Y < -1) {
+					MaterialTypeMat_51_Scrool_UVOffset.Y += 1;
+				}
+			}
+		}
+		void UpdateFloorModel (global::Microsoft.Xna.Framework.GameTime gameTime) {
+		}
+		void UpdateFloorOffset (global::Microsoft.Xna.Framework.GameTime gameTime) {
+			for (int i = drawFrontArea.floorBegin; i <= drawFrontArea.floorEnd; i++) {
+				Map.Floor floor = floorList[i];
+				floor.count++;
+				int type = (int)floor.type;
+				Map.FloorCollisionList floorColl = floorCollision[type];
+				floor.boundingBox = floorColl.boundingBox;
+				float transY0;
+				float transY;
+				if (screen.map.GetFloorUpDownOffsetMatrix(i, out transY0, out transY)) {
+					floor.boundingBox.Min.Y += transY0;
+					floor.boundingBox.Max.Y += transY;
+				}
+			}
+		}
+		void UpdateBlockOffset (global::Microsoft.Xna.Framework.GameTime gameTime) {
+		}
+		public bool GetBlockOffsetMatrix (int floorIndex, int blockIndex, out global::Microsoft.Xna.Framework.Matrix result) {
+			if (floorIndex >= 0 && blockIndex >= 0) {
+				result = global::Microsoft.Xna.Framework.Matrix.Identity;
+				bool offset = false;
+				int type = (int)floorList[floorIndex].type;
+				Map.FloorCollisionList floorColl = floorCollision[type];
+				if (floorList[floorIndex].block[blockIndex].moveEnable) {
+					global::Microsoft.Xna.Framework.Matrix.Multiply(ref result, ref floorList[floorIndex].block[blockIndex].moveOffsetMatrix, out result);
+					offset = true;
+				}
+				Map.ObjectType objectType = floorTypeList[type].mesh[blockIndex].objectType;
+				global::System.Nullable<global::Microsoft.Xna.Framework.Matrix> value = floorList[floorIndex].objectTypeOffsetMatrix == null ? (global::System.Nullable<global::Microsoft.Xna.Framework.Matrix>)null : floorList[floorIndex].objectTypeOffsetMatrix[((int)(objectType))];
+				if (value.HasValue) {
+					result = global::Microsoft.Xna.Framework.Matrix.Multiply(result, value.Value);
+					offset = true;
+				}
+				if (result == global::Microsoft.Xna.Framework.Matrix.Identity) {
+					offset = false;
+				}
+				return offset;
+			}
+			else {
+				result = global::Microsoft.Xna.Framework.Matrix.Identity;
+				return false;
+			}
+		}
+		public bool GetPlaneOffsetMatrix (int floorIndex, Map.FloorCollisionList.Plane plane, out global::Microsoft.Xna.Framework.Matrix result) {
+			if (floorIndex >= 0 && (object)plane != null) {
+				int type = (int)floorList[floorIndex].type;
+				Map.FloorCollisionList floorColl = floorCollision[type];
+				return GetBlockOffsetMatrix(floorIndex, plane.block.index, out result);
+			}
+			else {
+				result = global::Microsoft.Xna.Framework.Matrix.Identity;
+				return false;
+			}
+		}
+		public bool GetBlockOffsetMatrixOne (int floorIndex, int blockIndex, out global::Microsoft.Xna.Framework.Matrix result) {
+			if (floorIndex >= 0 && blockIndex >= 0) {
+				bool offset = false;
+				global::Microsoft.Xna.Framework.Matrix result0 = global::Microsoft.Xna.Framework.Matrix.Identity;
+				global::Microsoft.Xna.Framework.Matrix result1 = global::Microsoft.Xna.Framework.Matrix.Identity;
+				int type = (int)floorList[floorIndex].type;
+				Map.FloorCollisionList floorColl = floorCollision[type];
+				if (floorList[floorIndex].block[blockIndex].moveEnable) {
+					result0 *= floorList[floorIndex].block[blockIndex].moveOffsetMatrix;
+					result1 *= floorList[floorIndex].block[blockIndex].moveOffsetMatrixPrev;
+					offset = true;
+				}
+				Map.ObjectType objectType = floorTypeList[type].mesh[blockIndex].objectType;
+				global::System.Nullable<global::Microsoft.Xna.Framework.Matrix> value = floorList[floorIndex].objectTypeOffsetMatrix == null ? (global::System.Nullable<global::Microsoft.Xna.Framework.Matrix>)null : floorList[floorIndex].objectTypeOffsetMatrix[((int)(objectType))];
+				if (value.HasValue) {
+					result0 *= value.Value;
+					offset = true;
+				}
+				global::System.Nullable<global::Microsoft.Xna.Framework.Matrix> prev = floorList[floorIndex].objectTypeOffsetMatrixPrev == null ? (global::System.Nullable<global::Microsoft.Xna.Framework.Matrix>)null : floorList[floorIndex].objectTypeOffsetMatrixPrev[((int)(objectType))];
+				if (prev.HasValue) {
+					result1 *= prev.Value;
+					offset = true;
+				}
+				result1 = global::Microsoft.Xna.Framework.Matrix.Invert(result1);
+				result = result0 * result1;
+				if (result == global::Microsoft.Xna.Framework.Matrix.Identity) {
+					offset = false;
+				}
+				return offset;
+			}
+			else {
+				result = global::Microsoft.Xna.Framework.Matrix.Identity;
+				return false;
+			}
+		}
+		public bool GetPlaneOffsetMatrixOne (int floorIndex, Map.FloorCollisionList.Plane plane, out global::Microsoft.Xna.Framework.Matrix result) {
+			if (floorIndex >= 0 && (object)plane != null) {
+				int type = (int)floorList[floorIndex].type;
+				Map.FloorCollisionList floorColl = floorCollision[type];
+				bool offset = GetBlockOffsetMatrixOne(floorIndex, plane.block.index, out result);
+				float transY = floorList[floorIndex].ScaleY(screen.screenTimeTotal) - floorList[floorIndex].ScaleY(screen.screenTimeTotalBefore);
+				if (offset) {
+					if (transY != 0) {
+						global::Microsoft.Xna.Framework.Matrix m = global::Microsoft.Xna.Framework.Matrix.CreateTranslation(0, plane.boundingSphere.Center.Y * transY, 0);
+						result = result * m;
+						offset = true;
+					}
+					return offset;
+				}
+				else {
+					if (transY != 0) {
+						result = global::Microsoft.Xna.Framework.Matrix.CreateTranslation(0, plane.boundingSphere.Center.Y * transY, 0);
+						offset = true;
+					}
+					return offset;
+				}
+			}
+			else {
+				result = global::Microsoft.Xna.Framework.Matrix.Identity;
+				return false;
+			}
+		}
+		public bool GetFloorUpDownOffsetMatrix (int floorIndex, out float minY, out float maxY) {
+			minY = maxY = 0;
+			int type = (int)floorList[floorIndex].type;
+			bool offset = false;
+			foreach (Map.Floor.Block block in floorList[floorIndex].block) {
+				if (block.enable) {
+					if (block.moveEnable) {
+						offset = true;
+						maxY = global::System.Math.Max(maxY, block.moveOffsetMatrix.Translation.Y);
+					}
+				}
+			}
+			if (floorList[floorIndex].objectTypeOffsetMatrix != null) {
+				for (Map.ObjectType objcetType = Map.ObjectType.Frame; (int)objcetType < (int)Map.ObjectType.MAX; objcetType++) {
+					switch (objcetType) {
+					case Map.ObjectType.RoundTripUpFloor:
+					case Map.ObjectType.RoundTripDownFloor:
+					case Map.ObjectType.InfinityRightFloor:
+					case Map.ObjectType.InfinityLeftFloor:
+						if (floorList[floorIndex].objectTypeOffsetMatrix[((int)(objcetType))].HasValue) {
+							offset = true;
+							global::Microsoft.Xna.Framework.Vector3 transform;
+							transform = floorList[floorIndex].objectTypeOffsetMatrix[((int)(objcetType))].Value.Translation;
+							minY = global::System.Math.Min(minY, transform.Y);
+							maxY = global::System.Math.Max(maxY, transform.Y);
+						}
+						break;
+					}
+				}
+			}
+			if (offset && minY == 0 && maxY == 0) {
+				offset = false;
+			}
+			return offset;
+		}
+		public bool GetBlockUpDownOffsetMatrix (int floorIndex, int blockIndex, out float transY) {
+			transY = 0;
+			int type = (int)floorList[floorIndex].type;
+			bool res = false;
+			Map.Floor.Block block = floorList[floorIndex].block[blockIndex];
+			if (block.enable) {
+				if (block.moveEnable) {
+					res = true;
+					transY += block.moveOffsetMatrix.Translation.Y;
+				}
+				switch (floorTypeList[type].mesh[blockIndex].objectType) {
+				case Map.ObjectType.RoundTripUpFloor:
+				case Map.ObjectType.RoundTripDownFloor:
+				case Map.ObjectType.InfinityRightFloor:
+				case Map.ObjectType.InfinityLeftFloor:
+					res = true;
+					global::Microsoft.Xna.Framework.Vector3 transform;
+					transform = floorList[floorIndex].objectTypeOffsetMatrix[((int)(floorTypeList[type].mesh[blockIndex].objectType))].Value.Translation;
+					transY += transform.Y;
+					break;
+				}
+			}
+			return res;
+		}
+		public global::Microsoft.Xna.Framework.Vector3 GetBlockWorldPosition (int floorIndex, int blockIndex) {
+			global::Microsoft.Xna.Framework.Vector3 boundingSpherePos = global::Microsoft.Xna.Framework.Vector3.Zero;
+			global::Microsoft.Xna.Framework.Vector3 vec = global::Microsoft.Xna.Framework.Vector3.Zero;
+			global::Microsoft.Xna.Framework.Vector3 offset = screen.map.drawFrontArea.offsetBegin;
+			float sizeOffset = screen.map.drawFrontArea.sizeBegin;
+			for (int i = screen.map.drawFrontArea.floorBegin; i <= screen.map.drawFrontArea.floorEnd; i++) {
+				int type = (int)screen.map.floorList[i].type;
+				Map.FloorCollisionList floorColl = floorCollision[type];
+				vec.X = sizeOffset * Map.FloorSapalateSize;
+				var stage = floorTypeList[type].model;
+				if (i == floorIndex) {
+					global::Microsoft.Xna.Framework.Matrix offsetBlock;
+					bool offsetExists = screen.map.GetBlockOffsetMatrix(floorIndex, blockIndex, out offsetBlock);
+					if (offsetExists) {
+						global::Microsoft.Xna.Framework.BoundingSphere blockBoundingSphere;
+						blockBoundingSphere = floorColl.block[blockIndex].boundingSphere;
+						global::Microsoft.Xna.Framework.Vector3.Transform(ref blockBoundingSphere.Center, ref offsetBlock, out blockBoundingSphere.Center);
+						global::Microsoft.Xna.Framework.Vector3.Add(ref vec, ref blockBoundingSphere.Center, out boundingSpherePos);
+					}
+					else {
+						global::Microsoft.Xna.Framework.BoundingSphere blockBoundingSphere;
+						blockBoundingSphere = floorColl.block[blockIndex].boundingSphere;
+						global::Microsoft.Xna.Framework.Vector3.Add(ref vec, ref blockBoundingSphere.Center, out boundingSpherePos);
+					}
+					break;
+				}
+				offset.X += Map.FloorSapalateSize * Map.FloorSize[type];
+				sizeOffset += Map.FloorSize[type];
+			}
+			return boundingSpherePos;
+		}
+		public void Draw (global::Microsoft.Xna.Framework.GameTime gameTime, int pass) {
+			global::Program.game.graphics.GraphicsDevice.BlendState = global::Microsoft.Xna.Framework.Graphics.BlendState.Opaque;
+			global::Program.game.graphics.GraphicsDevice.DepthStencilState = global::Microsoft.Xna.Framework.Graphics.DepthStencilState.Default;
+			global::Program.game.graphics.GraphicsDevice.RasterizerState = global::Microsoft.Xna.Framework.Graphics.RasterizerState.CullCounterClockwise;
+			for (int i = 0; i < 16; i++) {
+				global::Program.game.GraphicsDevice.SamplerStates[i] = global::Microsoft.Xna.Framework.Graphics.SamplerState.LinearWrap;
+				global::Program.game.GraphicsDevice.Textures[i] = null;
+			}
+			if (screen.state <= GameMain.State.RaceDrive) {
+				if (pass == 0) {
+					global::Microsoft.Xna.Framework.Matrix view = screen.camera.ViewMatrix();
+					global::Microsoft.Xna.Framework.Matrix projection = screen.camera.ProjectionMatrix();
+					for (int i = 0; i < floorMaterial.model.model.Meshes.Count; i++) {
+						for (int n = 0; n < floorMaterial.model.model.Meshes[i].Effects.Count; n++) {
+							floorMaterial.mesh[i].effect[n].View.SetValue(view);
+							floorMaterial.mesh[i].effect[n].Projection.SetValue(projection);
+							floorMaterial.mesh[i].effect[n].FocalPlane.SetValue(screen.bloom.FocalPlane);
+							floorMaterial.mesh[i].effect[n].HyperFocalDistance.SetValue(screen.bloom.HyperFocalDistance);
+						}
+					}
+				}
+				DrawFloorUpdate(gameTime, pass);
+				DrawHomeUpdate(gameTime, pass);
+				DrawEditUpdate(gameTime, pass);
+				DrawFloorDraw(gameTime, pass);
+				DrawHomeDraw(gameTime, pass);
+				DrawEditDraw(gameTime, pass);
+			}
+			else {
+				DrawResult(gameTime, pass);
+			}
+		}
+	}
+}
