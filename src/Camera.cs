@@ -41,7 +41,7 @@ namespace Main
                 target.Y = DefaultTargetY;
                 target.Z = DefaultTargetZ;
                 // Start scroll position per run mode; any other mode keeps scrollPos at zero.
-                if(Program.game.runData.runMode == RunData.RunMode.Normal)
+                if(Program.game.runData.runMode == RunData.RunMode.Game)
                 {
                     scrollPos = new Vector3(428.0f, 0, 0);
                 }
@@ -68,7 +68,7 @@ namespace Main
                     // Taken every active frame so GetMove returns exactly this frame's scroll
                     // step; while the game is inactive, scrollPosPrev is left as it was.
                     scrollPosPrev = scrollPos;
-                    if(Program.game.runData.runMode == RunData.RunMode.Normal || Program.game.runData.runMode == RunData.RunMode.HowToPlay)
+                    if(Program.game.runData.runMode == RunData.RunMode.Game || Program.game.runData.runMode == RunData.RunMode.HowToPlay)
                     {
                         if(screen.state == GameMain.STATE.Run)
                         {

@@ -19,7 +19,7 @@ namespace Main
         {                
             protected Texture2D howToPlayBoostTexture;
 
-            public HowToPlayBoost(string m, EventHandler<PlayerIndexEventArgs> okEvent)
+            public HowToPlayBoost(string m, EventHandler<PlayerIndexEventArgs> okEvent = null)
                 : base( m, okEvent)
             {
             }

@@ -35,7 +35,7 @@ namespace Main
             /// Passes the message and OK handler straight to the base overlay; this class adds only
             /// the input highlights.
             /// </summary>
-            public HowToPlayDefault(string m, EventHandler<PlayerIndexEventArgs> okEvent)
+            public HowToPlayDefault(string m, EventHandler<PlayerIndexEventArgs> okEvent = null)
                 : base( m, okEvent)
             {
             }

@@ -127,7 +127,7 @@ namespace Main.Game00
 		    //--------------
 		    com = s.gameDataList.chara[ix].Com;
             // AI characters take the computer input paths, and players take pad or network input.
-            algoType = com == true ? AlgoType.AI :  AlgoType.Player;
+            algoType = com == true ? AlgoType.Com :  AlgoType.Player;
 
 		    //--------------
 		    //ダッシュ数
@@ -293,7 +293,7 @@ namespace Main.Game00
                         foreach(NetworkGamer g in screen.networkSession.RemoteGamers){
                             if(g.IsDisposed == true){continue;}
                             byte data;
-                            data = (byte)GameMain.PacketType.CourseOut;
+                            data = (byte)GameMain.PacketType.CourseOutData;
                             // Course-out messages carry only the header and are sent reliably to
                             // each live remote gamer.
                             data |= (byte)(index << 4);
@@ -403,7 +403,7 @@ namespace Main.Game00
                                             foreach(NetworkGamer g in screen.networkSession.RemoteGamers){
                                                 if(g.IsDisposed == true){continue;}
                                                 byte data;
-                                                data = (byte)GameMain.PacketType.CheckPoint;
+                                                data = (byte)GameMain.PacketType.CheckPointData;
                                                 data |= (byte)(index << 4);
                                                 screen.packetWriter.Write(data);
                                                 screen.packetWriter.Write((byte)n);
@@ -464,7 +464,7 @@ namespace Main.Game00
                                         foreach(NetworkGamer g in screen.networkSession.RemoteGamers){
                                             if(g.IsDisposed == true){continue;}
 		                                    byte data;
-		                                    data = (byte)GameMain.PacketType.Goal;
+		                                    data = (byte)GameMain.PacketType.GoalData;
 		                                    data |= (byte)(index << 4);
 		                                    screen.packetWriter.Write(data);
 		                                    screen.packetWriter.Write((byte)n);
@@ -830,7 +830,7 @@ namespace Main.Game00
                     }
 				}
 			}
-			else if(state >= STATE.Jump && state <= STATE.Fall){
+			else if(IsStateJump){
 				for(int i = 0;i < screen.character.Length;i++){
 				    if(i != index){
 				        Character enemy = screen.character[i];
@@ -1291,7 +1291,7 @@ namespace Main.Game00
 			    //スウェイ計算
 			    //--------------
 			    float swayXTarget;
-			    if(state >= STATE.Fall && state <= STATE.UngroundWall){
+			    if(false){
 			        swayXTarget = 0;
 				    swayX += (swayXTarget - swayX) * RunAddSpeed;
 		        }
@@ -1402,7 +1402,7 @@ namespace Main.Game00
 			    //--------------
 			    //飛翔中
 			    //--------------
-			    else if(state >= STATE.Jump && state < STATE.Fall){
+			    else if(IsStateJump){
 				    //--------------
 				    //キー入力取得
 				    //--------------
@@ -1464,7 +1464,7 @@ namespace Main.Game00
 			    //スウェイ計算
 			    //--------------
 			    float swayXTarget;
-			    if(state >= STATE.Fall && state <= STATE.UngroundWall){
+			    if(false){
 			        swayXTarget = 0;
 				    swayX += (swayXTarget - swayX) * RunAddSpeed;
 		        }
@@ -1506,7 +1506,7 @@ namespace Main.Game00
 			        //--------------
 			        //飛翔中
 			        //--------------
-			        else if(state >= STATE.Jump && state < STATE.Fall){
+			        else if(IsStateJump){
 					    vec.X += JumpAddSpeed * swayXTarget;
 			        }
 			    }
@@ -1770,9 +1770,9 @@ namespace Main.Game00
 			for(int i = 0;i < screen.character.Length;i++){
 			    if(i != index){
 			        Character enemy = screen.character[i];
-					// Characters already knocked down, or in any state up to Goal, cannot be hit
+					// Characters already knocked down, or past the goal, cannot be hit
 					// again.
-					if(enemy.state >= STATE.DownFront && enemy.state <= STATE.Goal){continue;}
+					if(enemy.IsInvincible){continue;}
 
 			        enemyCollsionCalc.Copy(ref enemy.charCollsion);
 			        enemyCollsionCalc.posA += enemy.pos - screen.camera.scrollPos;
@@ -2008,7 +2008,7 @@ namespace Main.Game00
 		{
 		    // Below Count the race is running, so only the owner changes points and broadcasts
 		    // them. On the results screen the change is applied locally.
-		    if(screen.state < GameMain.STATE.Count){
+		    if(screen.state < GameMain.STATE.Result){
 		        //ゲーム中
                 //--------------
                 //ネットワーク
@@ -2027,7 +2027,7 @@ namespace Main.Game00
                         foreach(NetworkGamer g in screen.networkSession.RemoteGamers){
                             if(g.IsDisposed == true){continue;}
                             byte data;
-                            data = (byte)GameMain.PacketType.Point;
+                            data = (byte)GameMain.PacketType.PointData;
                             data |= (byte)(index << 4);
                             screen.packetWriter.Write(data);
                             // Point changes travel as signed 16-bit values, matching
@@ -2082,7 +2082,7 @@ namespace Main.Game00
             drawPos.Y = 1000;
             pointDrawPos2D = screen.camera.GetScreenPosition( drawPos );
 
-            if(screen.state < GameMain.STATE.Count){return;}
+            if(screen.state < GameMain.STATE.Result){return;}
 
             //--------------
             //得点の表示位置
@@ -2101,7 +2101,7 @@ namespace Main.Game00
 		//===========================================================
 		public void BoostGageAdd( float add )
 		{
-		    if(screen.state < GameMain.STATE.Count){
+		    if(screen.state < GameMain.STATE.Result){
 		        //ゲーム中
                 //--------------
                 //ネットワーク
@@ -2119,7 +2119,7 @@ namespace Main.Game00
                         foreach(NetworkGamer g in screen.networkSession.RemoteGamers){
                             if(g.IsDisposed == true){continue;}
                             byte data;
-                            data = (byte)GameMain.PacketType.BoostPoint;
+                            data = (byte)GameMain.PacketType.BoostPointData;
                             data |= (byte)(index << 4);
                             screen.packetWriter.Write(data);
                             // The full boost state is sent rather than the change, so a receiver
@@ -2147,7 +2147,7 @@ namespace Main.Game00
 		    // screen.state below Count means the race is running, and only the owning machine may
 		    // change boost and broadcast it. From Count upward (results) the change is applied
 		    // locally with no packet.
-		    if(screen.state < GameMain.STATE.Count){
+		    if(screen.state < GameMain.STATE.Result){
 		        //ゲーム中
                 //--------------
                 //ネットワーク
@@ -2168,7 +2168,7 @@ namespace Main.Game00
                         foreach(NetworkGamer g in screen.networkSession.RemoteGamers){
                             if(g.IsDisposed == true){continue;}
                             byte data;
-                            data = (byte)GameMain.PacketType.BoostPoint;
+                            data = (byte)GameMain.PacketType.BoostPointData;
                             data |= (byte)(index << 4);
                             screen.packetWriter.Write(data);
                             screen.packetWriter.Write((short)boostNum);
@@ -2225,7 +2225,7 @@ namespace Main.Game00
 		{
             // The jump speed comes only from the owner, which sends its whole velocity so remote
             // copies match it exactly.
-            if(screen.state < GameMain.STATE.Count){
+            if(screen.state < GameMain.STATE.Result){
                 //ネット
                 if(IsNetSelf == false){return;}
 
@@ -2240,7 +2240,7 @@ namespace Main.Game00
                         foreach(NetworkGamer g in screen.networkSession.RemoteGamers){
                             if(g.IsDisposed == true){continue;}
                             byte data;
-                            data = (byte)GameMain.PacketType.JumpUse;
+                            data = (byte)GameMain.PacketType.JumpUseData;
                             data |= (byte)(index << 4);
                             screen.packetWriter.Write(data);
                             // The full velocity vector is sent, not just the jump, and
@@ -2280,7 +2280,7 @@ namespace Main.Game00
 			//--------------
 			//ネットワーク
 			//--------------
-			if(screen.state < GameMain.STATE.Count){
+			if(screen.state < GameMain.STATE.Result){
                 if(IsNetSelf == false){return;}
 
                 //--------------
@@ -2292,7 +2292,7 @@ namespace Main.Game00
                         foreach(NetworkGamer g in screen.networkSession.RemoteGamers){
                             if(g.IsDisposed == true){continue;}
                             byte data;
-                            data = (byte)GameMain.PacketType.DownUse;
+                            data = (byte)GameMain.PacketType.DownUseData;
                             data |= (byte)(index << 4);
                             screen.packetWriter.Write(data);
 
@@ -2311,7 +2311,7 @@ namespace Main.Game00
 			//--------------
 			//リザルトでは個別表に表示しないので不要
 			//--------------
-            if(Program.game.runData.gameMode != RunData.GameMode.Race){return;}
+            if(Program.game.runData.gameMode != RunData.GameMode.ScoreAttack){return;}
 
 			//--------------
 			//得点のアニメーション
@@ -2325,7 +2325,7 @@ namespace Main.Game00
 			//--------------
 			//得点表示（ゲーム）
 			//--------------
-			if(screen.state < GameMain.STATE.Count){
+			if(screen.state < GameMain.STATE.Result){
 			    //--------------
 			    //２Ｄの描画位置
 			    //--------------
@@ -2396,7 +2396,7 @@ namespace Main.Game00
 		//===========================================================
 		public void DrawOverlay( GameTime gameTime )
 		{
-            if(screen.state < GameMain.STATE.Count){
+            if(screen.state < GameMain.STATE.Result){
                 int drawCount = 4;
 
 			    Rectangle viewport = Program.game.viewport.TitleSafeArea;
@@ -2534,7 +2534,7 @@ namespace Main.Game00
 		public void WriteCharacterPacket( PacketWriter packetWriter, GameTime gameTime )
 		{
 			byte data;
-			data = (byte)GameMain.PacketType.Character;
+			data = (byte)GameMain.PacketType.CharacterData;
 			// Every packet header packs the packet type into the low four bits and this
 			// character's index into the high four bits. Types must stay below 16 and indexes
 			// below 16, or the two fields overlap in the byte. Index 2 with type 5, for example,
@@ -2835,7 +2835,7 @@ namespace Main.Game00
                     foreach(NetworkGamer g in screen.networkSession.RemoteGamers){
                         if(g.IsDisposed == true){continue;}
                         byte data;
-                        data = (byte)GameMain.PacketType.ChangeState;
+                        data = (byte)GameMain.PacketType.ChangeStateData;
                         data |= (byte)(index << 4);
                         screen.packetWriter.Write(data);
                         screen.packetWriter.Write((byte)state);
@@ -2857,7 +2857,7 @@ namespace Main.Game00
                 foreach(NetworkGamer g in screen.networkSession.RemoteGamers){
                     if(g.IsDisposed == true){continue;}
                     byte data;
-                    data = (byte)GameMain.PacketType.BoostUse;
+                    data = (byte)GameMain.PacketType.BoostUseData;
                     data |= (byte)(index << 4);
                     screen.packetWriter.Write(data);
                     screen.packetWriter.Write((short)boostNum);
@@ -2938,7 +2938,7 @@ namespace Main.Game00
 		    //コンピュータープレイ
 		    //--------------
 		    com = true;
-            algoType = com == true ? AlgoType.AI :  AlgoType.Player;
+            algoType = com == true ? AlgoType.Com :  AlgoType.Player;
             // The network smoothing is reset because the character's control has just changed to
             // CPU.
             currentSmoothing = 0;

@@ -7,7 +7,6 @@ using Microsoft.Xna.Framework.Net;
 
 using AsLib;
 
-using GameMain;
 
 using DorvaBex.Main.Localization;
 

@@ -87,7 +87,7 @@ namespace Main.Game00
                     {
                         // Fixed courses key ghost files by course name, and every other course by
                         // its data index as text.
-                        GhostData.Mode mode = dataList.course.type == Map.CourseType.FixedListCreate ? GhostData.Mode.FixedCourse : GhostData.Mode.EditCourse;
+                        GhostData.Mode mode = dataList.course.type == Map.CourseType.FixedListCreate ? GhostData.Mode.System : GhostData.Mode.Edit;
                         string courseName = dataList.course.type == Map.CourseType.FixedListCreate ? dataList.course.name : dataList.course.dataIndex.ToString();
 
                         // Pending edit-course updates or shared ghosts are saved first. The ghost
@@ -116,7 +116,7 @@ namespace Main.Game00
                                                     && Program.game.editCourseDataAll[i].uniqueKey == dataList.course.uniqueKey)
                                                 {
                                                     courseName = dataList.course.type == Map.CourseType.FixedListCreate ? dataList.course.name : Program.game.editCourseDataAll[i].dataIndex.ToString();
-                                                    dataList.course.dataIndex = i;
+                                                    dataList.course.dataIndex = Program.game.editCourseDataAll[i].dataIndex;
 
                                                     break;
                                                 }

@@ -8,7 +8,6 @@ using Main;
 using Main.Game00;
 
 using DorvaBex.Main.Localization;
-using GameMain;
 
 namespace Main.Game00
 {

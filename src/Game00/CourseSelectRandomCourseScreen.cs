@@ -180,13 +180,13 @@ namespace Main.Game00
                 // A fresh array replaces the old one, so every slot is written by the two loops
                 // below. Together these loops must cover Normal through Max-1 with no gap.
                 Program.game.systemData.randomParam = new int[(int)Map.RadomCreateParamType.Max];
-                for (int i = (int)Map.RadomCreateParamType.Normal; i <= (int)Map.RadomCreateParamType.Angle; i++)
+                for (int i = (int)Map.RadomCreateParamType.TrapezoidNormal; i <= (int)Map.RadomCreateParamType.TrapezoidInclined; i++)
                 {
                     // Types from Normal to Angle roll a value from 0 to 49 percent. The cast
                     // truncates, so 50 is never reached.
                     Program.game.systemData.randomParam[i] = (int)(rnd.NextDouble() * 0.5 * 100);
                 }
-                for (int i = (int)Map.RadomCreateParamType.Straight; i < (int)Map.RadomCreateParamType.Max; i++)
+                for (int i = (int)Map.RadomCreateParamType.SpeedDown; i < (int)Map.RadomCreateParamType.Max; i++)
                 {
                     // Types from Straight up to Max roll a smaller share, from 0 to 19 percent.
                     Program.game.systemData.randomParam[i] = (int)(rnd.NextDouble() * 0.2f * 100);
@@ -226,7 +226,7 @@ namespace Main.Game00
                 Program.game.systemData.floorEditBaseScaleYMin = 0.5f + 1.5f * rndValue3;
                 rndValue4 = (float)(1.0f - System.Math.Cos(MathHelper.PiOver2 * rndValue4));
                 Program.game.systemData.floorEditBaseScaleYMax = 0.5f + 1.5f * rndValue4;
-                for (int i = (int)Map.RadomCreateParamType.Straight; i < (int)Map.RadomCreateParamType.Max; i++)
+                for (int i = (int)Map.RadomCreateParamType.SpeedDown; i < (int)Map.RadomCreateParamType.Max; i++)
                 {
                     Program.game.systemData.floorEditBulgePercentage = (int)(rnd.NextDouble() * 0.5 * 100);
                 }

@@ -153,7 +153,7 @@ namespace Main.Game00
 									string path = null;
 
 									//オフィシャルのゴーストデータはそのままファイル名を取得
-									if (ghostData[i].mode == GhostData.Mode.Official)
+									if (ghostData[i].mode == GhostData.Mode.System)
 									{
 										path = GhostData.GetFileName(ghostData[i]);
 									}

@@ -95,8 +95,7 @@ namespace Main.Game00 {
 			// Every mode except TimeAttack has four racers. The player count sizes the character
 			// array, the instance buffers and the collision thread split that follow.
 			switch ( Program.game.runData.gameMode ) {
-				case RunData.GameMode.BattleVersus:
-				case RunData.GameMode.BattleOnline:
+				case RunData.GameMode.ScoreAttack:
 					playerNum = 4;
 					break;
 				case RunData.GameMode.TimeAttack:
@@ -207,7 +206,7 @@ namespace Main.Game00 {
 					// Offline, TimeAttack always uses the current gamer's controller. HowToPlay
 					// and other modes leave the pad null.
 					switch ( Program.game.runData.gameMode ) {
-						case RunData.GameMode.BattleVersus:
+						case RunData.GameMode.ScoreAttack:
 							if ( !gameDataList.chara[ i ].Com ) {
 								pad = Program.game.pad[ i ];
 							}
@@ -232,7 +231,7 @@ namespace Main.Game00 {
 						break;
 					default:
 						switch ( Program.game.runData.gameMode ) {
-							case RunData.GameMode.BattleVersus:
+							case RunData.GameMode.ScoreAttack:
 								// Versus lanes run in reverse index order along z. With four
 								// racers, racer 0 is at 70, then 50, 30 and 10.
 								initPos = new Vector3( 310f, 0f, 20.0f * ( character.Length - 1 - i ) + 10f );

@@ -1,7 +1,6 @@
 #region Using Statements
 using System;
 #if NETFX_CORE
-using Windows.Storage;
 #else
 #endif
 using Microsoft.Xna.Framework;
@@ -70,7 +69,7 @@ namespace Main.Game00
                         default:
                             switch (Program.game.runData.gameMode)
                             {
-                                case GAMEMODE.CompetitionMode:          // 競争モード
+                                case RunData.GameMode.ScoreAttack:          // 競争モード
                                     position = new Vector3(310, 0, 20 * (this.character.Length - 1 - i) + 10);
                                     break;
                                 default:    // 競作モード・摂取モード・箱摂取モード
@@ -122,7 +121,7 @@ namespace Main.Game00
 
                 switch (Program.game.runData.runMode)
                 {
-                    case RunData.RunMode.Play:
+                    case RunData.RunMode.Game:
                         if ((asPad.trig & AsPad.Key.Start) != 0 || asPad.IsDisconnected || Guide.IsVisible)
                         {
                             Program.game.SE_PlayOK();
@@ -785,7 +784,7 @@ namespace Main.Game00
                 {
                     switch (Program.game.runData.gameMode)
                     {
-                        case GAMEMODE.CompetitionMode:  // 競争モード
+                        case RunData.GameMode.ScoreAttack:  // 競争モード
                             LoadingScreen.Load(this.ScreenManager, false, null, null
                                 , new BackgroundScreen()
                                 , new JoinPlayerScreen(this.networkSession)

@@ -432,7 +432,7 @@ namespace Main.Game00
                     {
                         foreach (LocalNetworkGamer gamer in networkSession.LocalGamers)
                         {
-                            packetWriter.Write((byte)Network.MesageType.ResultGamePoint);
+                            packetWriter.Write((byte)PacketType.GameResultData);
                             for (int i = 0; i < character.Length; i++)
                             {
                                 // Each point is written as Int16, so a value above 32767 does not
@@ -466,7 +466,7 @@ namespace Main.Game00
                     stateTime = TimeSpan.FromSeconds(0.0);
 
                     // レース
-                    if (Program.game.runData.gameMode == RunData.GameMode.Race)
+                    if (Program.game.runData.gameMode == RunData.GameMode.ScoreAttack)
                     {
                         FilterScreen filtered2 = new FilterScreen();
                         // Everything in this handler runs once, when the filter exits. This
@@ -538,7 +538,7 @@ namespace Main.Game00
                                         if (!remoteGamer.IsDisposed)
                                         {
                                             byte data;
-                                            data = (byte)Network.MesageType.ResultWin;
+                                            data = (byte)PacketType.ResultWinnerData;
                                             // The packet byte packs the message type into the low
                                             // four bits and the character id into the high four
                                             // bits. For example, id 2 gives 0x20 ORed with the

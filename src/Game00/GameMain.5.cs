@@ -8,9 +8,7 @@ using Microsoft.Xna.Framework.Net;
 using Microsoft.Xna.Framework.Storage;
 
 using AsLib;
-using Enemy;
 using DorvaBex.Main;
-using Fenmerex.Xna.SkinnedModel;
 using DorvaBex.Main.Localization;
 
 
@@ -318,7 +316,7 @@ namespace Main.Game00
 						LoadingScreen.Load(ScreenManager, true, Strings.Common_Saving, null, new GameScreen[] {
 							new SystemDataAutoSaveScreen(Program.game.currentGamer.PlayerIndex, (a,b) =>
 							{
-								if (Program.game.runData.runMode == RunData.RunMode.Network)
+								if (networkSession != null)
 								{	// インターネット
 									// Network play returns to the lobby with the same session,
 									// offline play to the main menu.
@@ -332,7 +330,7 @@ namespace Main.Game00
 					}
 					else
 					{
-						if (Program.game.runData.runMode == RunData.RunMode.Network)
+						if (networkSession != null)
 						{	// インターネット
 							LoadingScreen.Load(ScreenManager, false, null, null, new GameScreen[] { new BackgroundScreen(), new JoinPlayerScreen(networkSession) });
 						}
@@ -447,7 +445,7 @@ namespace Main.Game00
 				LoadingScreen.Load(ScreenManager, true, Strings.Common_Saving, null, new GameScreen[] {
 					new SystemDataAutoSaveScreen(Program.game.currentGamer.PlayerIndex, (a,b) =>
 					{
-						if (Program.game.runData.runMode == RunData.RunMode.Network)
+						if (networkSession != null)
 						{	// インターネット
 							LoadingScreen.Load(ScreenManager, false, null, null, new GameScreen[] { new BackgroundScreen(), new JoinPlayerScreen(networkSession) });
 						}
@@ -459,7 +457,7 @@ namespace Main.Game00
 			}
 			else
 			{
-				if (Program.game.runData.runMode == RunData.RunMode.Network)
+				if (networkSession != null)
 				{	// インターネット
 					LoadingScreen.Load(ScreenManager, false, null, null, new GameScreen[] { new BackgroundScreen(), new JoinPlayerScreen(networkSession) });
 				}

@@ -34,7 +34,7 @@ namespace Main.Game00
         private void ExitTimeAttackGame()
         {
             // ランキングの更新 //
-            if (gameDataList.course.type == Map.CourseType.Fixed)
+            if (gameDataList.course.type == Map.CourseType.FixedListCreate)
             {
                 // The ranking lists may not exist yet for a new save, so they are created here
                 // sized for every fixed course.
@@ -424,7 +424,7 @@ namespace Main.Game00
 
         private void UpdateGhostReplay(GameTime gameTime)
         {
-            if (Program.game.runData.runMode != RunData.RunMode.Normal) return;
+            if (Program.game.runData.runMode != RunData.RunMode.Game) return;
             if (Program.game.runData.gameMode != RunData.GameMode.TimeAttack) return;
             if (state != STATE.Run && state != STATE.Goal) return;
 

@@ -25,7 +25,7 @@ namespace Main.Game00
 		void UpdateLight(GameTime gameTime)
 		{
 			if (IsActiveGame) {
-				if (state < GameMain.STATE.ResultIntro) {
+				if (state < GameMain.STATE.Result) {
 					directionalLightVector = Vector3.Down;
 					directionalLightVector.Normalize();
 					directionalLightColor = new Color(0.9f, 0.9f, 0.9f, 0.0f);
@@ -152,32 +152,32 @@ namespace Main.Game00
 							// Records that only drive the live race are dropped once the result
 							// phase starts, but their payload is still read by the handler.
 							// Checkpoint, goal and item-use records below are always applied.
-							if (state < GameMain.STATE.ResultIntro) {
+							if (state < GameMain.STATE.Result) {
 								ReadGlobalPacket(packetReader, gameTime, sender);
 							}
 							break;
 						case PacketType.CharacterData:
-							if (state < GameMain.STATE.ResultIntro) {
+							if (state < GameMain.STATE.Result) {
 								character[index].ReadCharacterPacket(packetReader, gameTime, sender);
 							}
 							break;
 						case PacketType.ChangeStateData:
-							if (state < GameMain.STATE.ResultIntro) {
+							if (state < GameMain.STATE.Result) {
 								character[index].ReadChangeStatePacket(type, packetReader, gameTime, sender);
 							}
 							break;
 						case PacketType.CourseOutData:
-							if (state < GameMain.STATE.ResultIntro) {
+							if (state < GameMain.STATE.Result) {
 								character[index].ReadCourseOutPacket(type, packetReader, gameTime, sender);
 							}
 							break;
 						case PacketType.PointData:
-							if (state < GameMain.STATE.ResultIntro) {
+							if (state < GameMain.STATE.Result) {
 								character[index].ReadPointPacket(type, packetReader, gameTime, sender);
 							}
 							break;
 						case PacketType.BoostPointData:
-							if (state < GameMain.STATE.ResultIntro) {
+							if (state < GameMain.STATE.Result) {
 								character[index].ReadBoostPointPacket(type, packetReader, gameTime, sender);
 							}
 							break;
@@ -236,7 +236,7 @@ namespace Main.Game00
 
 		public override void Draw(GameTime gameTime)
 		{
-			if (state < GameMain.STATE.ResultIntro) {
+			if (state < GameMain.STATE.Result) {
 				Program.game.graphics.GraphicsDevice.BlendState = BlendState.Opaque;
 				Program.game.graphics.GraphicsDevice.DepthStencilState = DepthStencilState.Default;
 				// これを入れないとテキストの横に斜線が入る
@@ -292,7 +292,7 @@ namespace Main.Game00
 				Program.game.spriteBatch.End();
 
 				bloom.End();
-			} else if (Program.game.runData.gameMode == RunData.GameMode.Battle) {
+			} else if (Program.game.runData.gameMode == RunData.GameMode.ScoreAttack) {
 				// ブルームします
 				// RenderTargetの整理
 				Program.game.GraphicsDevice.SetRenderTargets(renderGBufferBindings);
@@ -322,7 +322,7 @@ namespace Main.Game00
 			// Goto the back frame buffer for drawing sprites
 			Program.game.graphics.GraphicsDevice.SetRenderTarget(null);
 
-			if (Program.game.runData.runMode == RunData.RunMode.Local) {
+			if (Program.game.runData.runMode == RunData.RunMode.Game) {
 				foreach (Character chara in character) {
 					chara.DrawOverlay(gameTime);
 				}
@@ -530,7 +530,7 @@ namespace Main.Game00
 
 		private void DrawGameOverlay(GameTime gameTime)
 		{
-			if (state < GameMain.STATE.ResultIntro) {
+			if (state < GameMain.STATE.Result) {
 				if (Program.game.runData.gameMode == RunData.GameMode.TimeAttack || (Program.game.runData.runMode == RunData.RunMode.HowToPlay && howToPlayState == GameMain.HowToPlayState.Ghost)) {
 					Program.game.spriteBatch.Begin();
 					int coloum1 = 4;

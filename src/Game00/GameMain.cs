@@ -241,7 +241,7 @@ namespace Main.Game00
         private string timeOnline1st;
 
 
-        public GameMain(NetworkSession network, GameDataList gameDataList, EditCourseData? editCourseData) : base()
+        public GameMain(NetworkSession network, GameDataList gameDataList, EditCourseData? editCourseData = null) : base()
         {
             // The session, the game data and the editor course data are only stored here; render
             // targets, effects and other content are not created in the constructor.

@@ -1,8 +1,4 @@
 using System;
-using Main.Data;
-using Main.Map;
-using Main.Player;
-using Main.UI;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;

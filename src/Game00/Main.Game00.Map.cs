@@ -48,7 +48,7 @@ namespace Main.Game00 {
                     effect.CurrentTechnique = effect.Techniques[ "InstanceQuaternion_ScaleY" ];
                 }
             }
-            Map.floorCogwheelRotY = new float[ FloorCogwheelPosX.Length ];
+            Map.floorCogwheelRotY = new float[ FloorHomePosZ.Length ];
 
             // 地面：キャタピラ床
             Map.floorCaterpillar                         = new MapModel( new AsModel( loadStaticContent.Load<Model>( @"Game00/FloorCaterpillar" ) ) );
@@ -131,7 +131,7 @@ namespace Main.Game00 {
                     // Walks up to the child of "#Root" and matches that bone's name against
                     // ObjectType. A mesh whose top bone matches no value keeps objectType at -1.
                     for ( modelBone = mesh.ParentBone.Parent; modelBone.Name != "#Root"; modelBone = modelBone.Parent ) meshName = modelBone.Name;
-                    for ( int m00_6 = 0; m00_6 < ( int )ObjectType.Max; m00_6++ ) {
+                    for ( int m00_6 = 0; m00_6 < ( int )ObjectType.MAX; m00_6++ ) {
                         if ( meshName == ( ( ObjectType )m00_6 ).ToString() ) {
                             model.mesh[ m00 ].objectType = ( ObjectType )m00_6;
                             break;

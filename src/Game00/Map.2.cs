@@ -1,23 +1,5 @@
 namespace Main.Game00 {
-	public class Map {
-		public const int FloorCapacityMin = 100;
-		public const int FloorEndSepalate = 30;
-		public const float FloorSapalateSize = 20;
-		public static int[] FloorSize;
-		static Map.MapModel floorMaterial;
-		public static Map.MapModel[] floorTypeList;
-		public static Map.FloorCollisionList[] floorCollision;
-		private GameMain screen;
-		public global::System.Collections.Generic.List<Map.Floor> floorList;
-		public int floorListBegin;
-		public int floorListEnd;
-		public Map.DrawFloorArea drawFrontArea;
-		public Map.DrawFloorArea drawBackArea;
-		public Map.CheckPointState[] checkPointState;
-		public Map.CheckPointState goalPointState;
-		private global::AsLib.AsPointLight pointLightShader;
-		private global::Microsoft.Xna.Framework.Vector2 MaterialTypeMat_50_Scrool_UVOffset;
-		private global::Microsoft.Xna.Framework.Vector2 MaterialTypeMat_51_Scrool_UVOffset;
+	public partial class Map {
 		public Map.FloorType[] Random_TrapezoidNormal = new global::Main.Game00.Map.FloorType[] {Map.FloorType.Floor01_00, Map.FloorType.Floor01_10, Map.FloorType.Floor01_20, Map.FloorType.Floor01_30, Map.FloorType.Floor01_40, Map.FloorType.Floor01_50, Map.FloorType.Floor01_60};
 		public Map.FloorType[] Random_TrapezoidInclined = new global::Main.Game00.Map.FloorType[] {Map.FloorType.Floor01_01, Map.FloorType.Floor01_02, Map.FloorType.Floor01_03, Map.FloorType.Floor01_04, Map.FloorType.Floor01_11, Map.FloorType.Floor01_12, Map.FloorType.Floor01_13, Map.FloorType.Floor01_14, Map.FloorType.Floor01_21, Map.FloorType.Floor01_22, Map.FloorType.Floor01_23, Map.FloorType.Floor01_24, Map.FloorType.Floor01_31, Map.FloorType.Floor01_32, Map.FloorType.Floor01_33, Map.FloorType.Floor01_34, Map.FloorType.Floor01_41, Map.FloorType.Floor01_42, Map.FloorType.Floor01_43, Map.FloorType.Floor01_44, Map.FloorType.Floor01_51, Map.FloorType.Floor01_52, Map.FloorType.Floor01_53, Map.FloorType.Floor01_54, Map.FloorType.Floor01_61, Map.FloorType.Floor01_62, Map.FloorType.Floor01_63, Map.FloorType.Floor01_64};
 		public Map.FloorType[] Random_SpeedDown = new global::Main.Game00.Map.FloorType[] {Map.FloorType.Floor02_00, Map.FloorType.Floor02_01, Map.FloorType.Floor02_02, Map.FloorType.Floor02_03, Map.FloorType.Floor02_04, Map.FloorType.Floor02_05};
@@ -118,7 +100,7 @@ namespace Main.Game00 {
 						floorList.Add(new Map.Floor(Map.FloorType.Floor00_00));
 					}
 				}
-				 else if (screen.gameDataList.course.type == Map.CourseType.CourseListCreate || screen.gameDataList.course.type == Map.CourseType.Debug) {
+				 else if (screen.gameDataList.course.type == Map.CourseType.CourseListCreate || screen.gameDataList.course.type == Map.CourseType.FixedListCreate || screen.gameDataList.course.type == Map.CourseType.Debug) {
 					floorList = new global::System.Collections.Generic.List<Map.Floor>();
 					for (int i = 0; i < 10; i++) {
 						floorList.Add(new Map.Floor(Map.FloorType.Floor00_00));
@@ -151,7 +133,7 @@ namespace Main.Game00 {
 					foreach (global::Microsoft.Xna.Framework.Net.LocalNetworkGamer local in screen.networkSession.LocalGamers) {
 						foreach (global::Microsoft.Xna.Framework.Net.NetworkGamer remote in screen.networkSession.RemoteGamers) {
 							if (!remote.IsDisposed) {
-								screen.packetWriter.Write((byte)GameMain.PacketType.Map);
+								screen.packetWriter.Write((byte)GameMain.PacketType.MapData);
 								screen.packetWriter.Write(seed);
 								screen.packetWriter.Write(offsetEndCount);
 								screen.packetWriter.Write(floorList.Count);
@@ -177,7 +159,7 @@ namespace Main.Game00 {
 							if (sender.IsHost) {
 								global::Main.Game00.GameMain.PacketType packetType = (global::Main.Game00.GameMain.PacketType)screen.packetReader.ReadByte();
 								switch (packetType) {
-								case GameMain.PacketType.Map:
+								case GameMain.PacketType.MapData:
 									try {
 										int seed = screen.packetReader.ReadInt32();
 										global::Program.game.random = new global::System.Random(seed);
@@ -231,7 +213,7 @@ namespace Main.Game00 {
 		}
 		public void Update (global::Microsoft.Xna.Framework.GameTime gameTime) {
 			if (screen.IsActiveGame) {
-				if (screen.state <= GameMain.State.RaceDrive) {
+				if (screen.state <= GameMain.STATE.End) {
 					UpdateFloorModel(gameTime);
 					UpdateFloorOffset(gameTime);
 					UpdateBlockOffset(gameTime);
@@ -253,6 +235,51 @@ namespace Main.Game00 {
 			}
 		}
 		void UpdateFloorModel (global::Microsoft.Xna.Framework.GameTime gameTime) {
+			float moveSpeed = global::Microsoft.Xna.Framework.MathHelper.TwoPi / 240;
+			for (int i = drawFrontArea.floorBegin; i <= drawFrontArea.floorEnd; i++) {
+				Map.Floor floor = floorList[i];
+				if (floor.objectTypeOffsetMatrix == null) {
+					continue;
+				}
+				float angle = floor.count * moveSpeed;
+				float width = Map.FloorSapalateSize * (float)global::System.Math.Sin(angle);
+				global::Microsoft.Xna.Framework.BoundingBox box = floorCollision[(int)floor.type].boundingBox;
+				global::Microsoft.Xna.Framework.Vector3 center = (box.Min + box.Max) / 2;
+				for (int n = 0; n < (int)Map.ObjectType.MAX; n++) {
+					if (!floor.objectTypeOffsetMatrix[n].HasValue) {
+						continue;
+					}
+					floor.objectTypeOffsetMatrixPrev[n] = floor.objectTypeOffsetMatrix[n];
+					global::Microsoft.Xna.Framework.Matrix move = global::Microsoft.Xna.Framework.Matrix.Identity;
+					switch ((Map.ObjectType)n) {
+					case Map.ObjectType.RotateRightFloor:
+						move = global::Microsoft.Xna.Framework.Matrix.CreateTranslation(-center) * global::Microsoft.Xna.Framework.Matrix.CreateRotationY(-angle) * global::Microsoft.Xna.Framework.Matrix.CreateTranslation(center);
+						break;
+					case Map.ObjectType.RotateLeftFloor:
+						move = global::Microsoft.Xna.Framework.Matrix.CreateTranslation(-center) * global::Microsoft.Xna.Framework.Matrix.CreateRotationY(angle) * global::Microsoft.Xna.Framework.Matrix.CreateTranslation(center);
+						break;
+					case Map.ObjectType.RoundTripRightFloor:
+						move = global::Microsoft.Xna.Framework.Matrix.CreateTranslation(width, 0, 0);
+						break;
+					case Map.ObjectType.RoundTripLeftFloor:
+						move = global::Microsoft.Xna.Framework.Matrix.CreateTranslation(-width, 0, 0);
+						break;
+					case Map.ObjectType.RoundTripUpFloor:
+						move = global::Microsoft.Xna.Framework.Matrix.CreateTranslation(0, width, 0);
+						break;
+					case Map.ObjectType.RoundTripDownFloor:
+						move = global::Microsoft.Xna.Framework.Matrix.CreateTranslation(0, -width, 0);
+						break;
+					case Map.ObjectType.InfinityRightFloor:
+						move = global::Microsoft.Xna.Framework.Matrix.CreateTranslation(width, Map.FloorSapalateSize / 2 * (float)global::System.Math.Sin(angle * 2), 0);
+						break;
+					case Map.ObjectType.InfinityLeftFloor:
+						move = global::Microsoft.Xna.Framework.Matrix.CreateTranslation(-width, Map.FloorSapalateSize / 2 * (float)global::System.Math.Sin(angle * 2), 0);
+						break;
+					}
+					floor.objectTypeOffsetMatrix[n] = move;
+				}
+			}
 		}
 		void UpdateFloorOffset (global::Microsoft.Xna.Framework.GameTime gameTime) {
 			for (int i = drawFrontArea.floorBegin; i <= drawFrontArea.floorEnd; i++) {
@@ -270,6 +297,11 @@ namespace Main.Game00 {
 			}
 		}
 		void UpdateBlockOffset (global::Microsoft.Xna.Framework.GameTime gameTime) {
+			for (int i = drawFrontArea.floorBegin; i <= drawFrontArea.floorEnd; i++) {
+				foreach (Map.Floor.Block block in floorList[i].block) {
+					block.moveOffsetMatrixPrev = block.moveOffsetMatrix;
+				}
+			}
 		}
 		public bool GetBlockOffsetMatrix (int floorIndex, int blockIndex, out global::Microsoft.Xna.Framework.Matrix result) {
 			if (floorIndex >= 0 && blockIndex >= 0) {
@@ -468,7 +500,7 @@ namespace Main.Game00 {
 				global::Program.game.GraphicsDevice.SamplerStates[i] = global::Microsoft.Xna.Framework.Graphics.SamplerState.LinearWrap;
 				global::Program.game.GraphicsDevice.Textures[i] = null;
 			}
-			if (screen.state <= GameMain.State.RaceDrive) {
+			if (screen.state <= GameMain.STATE.End) {
 				if (pass == 0) {
 					global::Microsoft.Xna.Framework.Matrix view = screen.camera.ViewMatrix();
 					global::Microsoft.Xna.Framework.Matrix projection = screen.camera.ProjectionMatrix();

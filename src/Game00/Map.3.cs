@@ -136,10 +136,10 @@ namespace Main.Game00
                         // mirrored direction of offset_pos_bd. Z is replaced outright, so the back
                         // lane always sits at the fixed depth FloorBackDispZ whatever the tile's
                         // own Z is.
-                        Vector3 v=offset_pos_bd + sc;
-                        v.X = v.X + FloorBackDispFrontX;
-                        v.Z = FloorBackDispZ;
-                        model.instance.objectInstances[model.instance.ObjectCount].Position = v;
+                        Vector3 pos=offset_pos_bd + sc;
+                        pos.X = pos.X + FloorBackDispFrontX;
+                        pos.Z = FloorBackDispZ;
+                        model.instance.objectInstances[model.instance.ObjectCount].Position = pos;
                         model.instance.objectInstances[model.instance.ObjectCount].Rotate = bd_no_2;
                         model.instance.objectInstances[model.instance.ObjectCount].Scale =
                             floorList[i].ScaleY(screen.screenTimeTotal);
@@ -415,7 +415,7 @@ namespace Main.Game00
                 {
                     switch (screen.editMode)
                     {
-                        case GameMain.EditMode.None:
+                        case GameMain.EditMode.Floor:
                             if (pass == 0)
                             {
                                 editFloorCursorModel.instance.ObjectCount = 0;

@@ -95,7 +95,7 @@ namespace Main.Game00
         // 歯車
         private static MapModel floorCogwheel;
         /// <summary>
-        /// One rotation angle per cogwheel, kept in step with FloorCogwheelPosX.
+        /// One rotation angle per home row, kept in step with FloorHomePosZ.
         /// </summary>
         private static float[] floorCogwheelRotY; // 歯車回転角度
         // 流れ物

@@ -202,6 +202,7 @@ namespace Main.Game00 {
             // The options menu is opened for the player who cancelled, so that player takes
             // control of it.
             ScreenManager.AddScreen( new OptionsMenuScreen(), playerIndex); //所有権を持った人に譲る
+            ExitScreen();
         }
 
         #endregion

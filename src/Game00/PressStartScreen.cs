@@ -47,7 +47,7 @@ namespace Main.Game00
             Program.game.spriteBatch.Begin();
             // The logo is centred horizontally and its vertical centre sits at y = 240.
             Program.game.spriteBatch.Draw(logoTexture, new Vector2((Program.game.viewport.Width - logoTexture.Width) / 2, 240f - logoTexture.Height / 2), Color.White * TransitionAlpha);
-            if (state == PressStartState.State.Nop)
+            if (state == STATE.Ready)
             {
                 // The phase moves 0.02 per Draw, so one sin cycle takes about 314 frames, roughly
                 // 5.2 s at 60 fps.
