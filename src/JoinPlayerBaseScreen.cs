@@ -17,9 +17,9 @@ namespace Main
     /// sends the seats and the course to the others.
     /// Keys: A joins (local) or readies; B un-readies, signs out (local) or leaves the lobby;
     /// the owner (local: the controlling pad; session: the host) chooses the course with X and
-    /// starts with Start, asking first when someone is not ready. In a session, LB shows the
-    /// selected gamer's card, Y invites (Xbox LIVE), and the host sends an edit course to the
-    /// others with Back and removes the selected gamer with RB.
+    /// starts with Start, asking first when someone is not ready. In a session, Back sends this
+    /// gamer's own courses to the others, LB shows the selected gamer's card, Y invites (Xbox
+    /// LIVE), and the host removes the selected gamer with RB.
     /// </summary>
     internal class JoinPlayerBaseScreen : MenuScreen
     {
@@ -36,7 +36,6 @@ namespace Main
             State,
             Start,
             Course,
-            CourseReceived,
         }
 
         /// <summary>
@@ -168,12 +167,9 @@ namespace Main
         /// </summary>
         private PlayerIndex GetOwner()
         {
-            if (networkSession != null)
+            if (networkSession != null && networkSession.LocalGamers.Count > 0)
             {
-                foreach (LocalNetworkGamer gamer in networkSession.LocalGamers)
-                {
-                    return gamer.SignedInGamer.PlayerIndex;
-                }
+                return networkSession.LocalGamers[0].SignedInGamer.PlayerIndex;
             }
             if (ControllingPlayer.HasValue)
             {
@@ -297,16 +293,18 @@ namespace Main
             }
         }
 
+        /// <summary>
+        /// Seat names and ready marks, and the key help of each seat. Locally a seat's key help
+        /// is what its own pad can do; in a session it is what this machine's gamer can do.
+        /// </summary>
         private void UpdateEntries()
         {
             PlayerIndex owner = GetOwner();
-            bool ownerReady = false;
+            bool isHost = networkSession == null || networkSession.IsHost;
 
             for (int i = 0; i < SeatMax; i++)
             {
                 Gamer gamer = GetSeatGamer(i);
-                bool seatReady = IsSeatReady(i);
-
                 if (gamer != null)
                 {
                     MenuEntries[i].Text = gamer.Gamertag;
@@ -315,40 +313,33 @@ namespace Main
                 {
                     MenuEntries[i].Text = networkSession == null ? Strings.JoinPlayer_Signin : "";
                 }
+                MenuEntries[i].TextSub = IsSeatReady(i) ? Strings.JoinPlayer_Ready : "";
 
-                if (seatReady)
-                {
-                    MenuEntries[i].TextSub = Strings.JoinPlayer_Ready;
-                }
-                else if (networkSession == null && join[i] && i != (int)owner)
-                {
-                    MenuEntries[i].TextSub = Strings.JoinPlayer_Signout;
-                }
-                else
-                {
-                    MenuEntries[i].TextSub = "";
-                }
+                // The pad the key help is for.
+                int actor = networkSession == null ? i : (int)owner;
+                bool actorSeated = networkSession != null || join[actor];
+                bool actorReady = networkSession == null ? IsSeatReady(actor) : GetLocalGamer(owner) != null && GetLocalGamer(owner).IsReady;
 
-                if (networkSession == null ? i == (int)owner : (gamer != null && gamer is LocalNetworkGamer))
-                {
-                    ownerReady = seatReady;
-                }
-            }
-
-            // The key help shows what the owner can do now.
-            bool isHost = networkSession == null || networkSession.IsHost;
-            for (int i = 0; i < SeatMax; i++)
-            {
                 List<MenuEntry.KeyInfoData> keyInfoData = MenuEntries[i].keyInfoData;
                 keyInfoData.Clear();
-                if (ownerReady)
+                if (actorReady)
                 {
                     keyInfoData.Add(new MenuEntry.KeyInfoData(MenuEntry.KeyInfoData.Buttom.B, Strings.JoinPlayer_KeyStateNotReady));
                 }
                 else
                 {
-                    keyInfoData.Add(new MenuEntry.KeyInfoData(MenuEntry.KeyInfoData.Buttom.A, Strings.JoinPlayer_KeyStateReady));
-                    keyInfoData.Add(new MenuEntry.KeyInfoData(MenuEntry.KeyInfoData.Buttom.B, Strings.JoinPlayer_KeyStateLeaveLobby));
+                    if (actorSeated)
+                    {
+                        keyInfoData.Add(new MenuEntry.KeyInfoData(MenuEntry.KeyInfoData.Buttom.A, Strings.JoinPlayer_KeyStateReady));
+                    }
+                    if (actor == (int)owner)
+                    {
+                        keyInfoData.Add(new MenuEntry.KeyInfoData(MenuEntry.KeyInfoData.Buttom.B, Strings.JoinPlayer_KeyStateLeaveLobby));
+                    }
+                    else if (actorSeated)
+                    {
+                        keyInfoData.Add(new MenuEntry.KeyInfoData(MenuEntry.KeyInfoData.Buttom.B, Strings.JoinPlayer_Signout));
+                    }
                 }
                 if (isHost)
                 {
@@ -356,22 +347,19 @@ namespace Main
                     keyInfoData.Add(new MenuEntry.KeyInfoData(MenuEntry.KeyInfoData.Buttom.Start,
                         IsEveryoneReady() ? Strings.JoinPlayer_KeyStateForceStartGame : Strings.JoinPlayer_KeyStateForceStart));
                 }
-                if (networkSession != null && networkSession.SessionType == NetworkSessionType.PlayerMatch)
+                if (networkSession == null)
+                {
+                    continue;
+                }
+                if (networkSession.SessionType == NetworkSessionType.PlayerMatch)
                 {
                     keyInfoData.Add(new MenuEntry.KeyInfoData(MenuEntry.KeyInfoData.Buttom.Y, Strings.JoinPlayer_KeyStateInvite));
                 }
-                if (networkSession != null && GetSeatGamer(i) != null)
+                keyInfoData.Add(new MenuEntry.KeyInfoData(MenuEntry.KeyInfoData.Buttom.Back, Strings.JoinPlayer_KeyStateCourseSharing));
+                if (gamer != null)
                 {
                     keyInfoData.Add(new MenuEntry.KeyInfoData(MenuEntry.KeyInfoData.Buttom.LB, Strings.Network_GamerCard));
-                }
-                if (networkSession != null && networkSession.IsHost)
-                {
-                    if (course.type == Game00.Map.CourseType.CourseListCreate)
-                    {
-                        keyInfoData.Add(new MenuEntry.KeyInfoData(MenuEntry.KeyInfoData.Buttom.Back, Strings.JoinPlayer_KeyStateCourseSharing));
-                    }
-                    NetworkGamer gamer = GetSeatGamer(i) as NetworkGamer;
-                    if (gamer != null && !gamer.IsLocal)
+                    if (networkSession.IsHost && !((NetworkGamer)gamer).IsLocal)
                     {
                         keyInfoData.Add(new MenuEntry.KeyInfoData(MenuEntry.KeyInfoData.Buttom.RB, Strings.Network_Kick_Player));
                     }
@@ -600,17 +588,17 @@ namespace Main
         }
 
         /// <summary>
-        /// Back (host): offers the chosen edit course to the other gamers.
+        /// Back: sends this gamer's own courses to the other gamers, after asking.
         /// </summary>
         protected override void OnSelectEntrySelect(int entryIndex, PlayerIndex playerIndex)
         {
-            if (starting || networkSession == null || !IsOwner(playerIndex))
+            if (starting || networkSession == null || GetLocalGamer(playerIndex) == null)
             {
                 return;
             }
 
-            int index = FindEditCourse(course.name, course.creatorName, course.uniqueKey);
-            if (course.type != Game00.Map.CourseType.CourseListCreate || index < 0)
+            List<EditCourseData> courses = Program.game.editCourseDataAll.FindAll(c => c.IsMyData());
+            if (courses.Count == 0)
             {
                 Program.game.SE_PlayNG();
                 return;
@@ -623,7 +611,7 @@ namespace Main
                     Program.game.SE_PlayOK();
                     if (!networkSession.IsDisposed)
                     {
-                        SendLobbyPacket(LobbyPacketType.Course, Program.game.editCourseDataAll[index].GetBuffer(false));
+                        SendLobbyPacket(LobbyPacketType.Course, courses);
                     }
                 });
             ScreenManager.AddScreen(confirmMessageBox, playerIndex);
@@ -648,47 +636,41 @@ namespace Main
         #region Network
 
         /// <summary>
-        /// State and Start: course name, course type and n x {gamertag, seat}. Course: the edit
-        /// course in its shared form. CourseReceived: empty.
+        /// State and Start (host): course name, course type and n x {gamertag, seat}. Course:
+        /// n x {length, course in its shared form}. Sent to every other gamer.
         /// </summary>
-        private void SendLobbyPacket(LobbyPacketType type, byte[] courseBuffer)
+        private void SendLobbyPacket(LobbyPacketType type, List<EditCourseData> courses)
         {
             if (networkSession.LocalGamers.Count == 0)
             {
                 return;
             }
-            LocalNetworkGamer local = networkSession.LocalGamers[0];
 
             packetWriter.Write(LobbyPacketHeader);
             packetWriter.Write((byte)type);
-            switch (type)
+            if (type == LobbyPacketType.Course)
             {
-                case LobbyPacketType.State:
-                case LobbyPacketType.Start:
-                    packetWriter.Write(courseName);
-                    packetWriter.Write((int)course.type);
-                    GamerCollection<NetworkGamer> gamers = networkSession.AllGamers;
-                    packetWriter.Write(gamers.Count);
-                    foreach (NetworkGamer gamer in gamers)
-                    {
-                        packetWriter.Write(gamer.Gamertag);
-                        packetWriter.Write(gamer.Tag is int ? (int)gamer.Tag : -1);
-                    }
-                    break;
-                case LobbyPacketType.Course:
-                    packetWriter.Write(courseBuffer.Length);
-                    packetWriter.Write(courseBuffer);
-                    break;
-            }
-
-            if (type == LobbyPacketType.CourseReceived)
-            {
-                local.SendData(packetWriter, SendDataOptions.ReliableInOrder, networkSession.Host);
+                packetWriter.Write(courses.Count);
+                foreach (EditCourseData courseData in courses)
+                {
+                    byte[] buffer = courseData.GetBuffer(false);
+                    packetWriter.Write(buffer.Length);
+                    packetWriter.Write(buffer);
+                }
             }
             else
             {
-                local.SendData(packetWriter, SendDataOptions.ReliableInOrder);
+                packetWriter.Write(courseName);
+                packetWriter.Write((int)course.type);
+                GamerCollection<NetworkGamer> gamers = networkSession.AllGamers;
+                packetWriter.Write(gamers.Count);
+                foreach (NetworkGamer gamer in gamers)
+                {
+                    packetWriter.Write(gamer.Gamertag);
+                    packetWriter.Write(gamer.Tag is int ? (int)gamer.Tag : -1);
+                }
             }
+            networkSession.LocalGamers[0].SendData(packetWriter, SendDataOptions.ReliableInOrder);
         }
 
         private void ReadPackets()
@@ -712,13 +694,9 @@ namespace Main
                         {
                             ReadState(type);
                         }
-                        else if (sender.IsHost && type == LobbyPacketType.Course)
+                        else if (type == LobbyPacketType.Course)
                         {
-                            ReadCourse(sender);
-                        }
-                        else if (type == LobbyPacketType.CourseReceived)
-                        {
-                            Program.game.messageDisplay.ShowMessage(Strings.JoinPlayer_CourseSharingResult, sender.Gamertag);
+                            ReadCourses(sender);
                         }
                     }
                     catch (System.IO.EndOfStreamException)
@@ -759,36 +737,44 @@ namespace Main
         }
 
         /// <summary>
-        /// An edit course from the host is offered to this gamer, unless it already has it.
+        /// Courses from another gamer: the ones this machine does not have yet are offered, and
+        /// kept as received courses (saved at the next save) when accepted.
         /// </summary>
-        private void ReadCourse(NetworkGamer sender)
+        private void ReadCourses(NetworkGamer sender)
         {
-            int length = packetReader.ReadInt32();
-            if (length < 0 || length > packetReader.Length - packetReader.Position)
+            List<EditCourseData> received = new List<EditCourseData>();
+            int count = packetReader.ReadInt32();
+            for (int i = 0; i < count; i++)
             {
-                return;
+                int length = packetReader.ReadInt32();
+                if (length < 0 || length > packetReader.Length - packetReader.Position)
+                {
+                    return;
+                }
+                EditCourseData courseData = new EditCourseData(packetReader.ReadBytes(length), false);
+                if (FindEditCourse(courseData.name, courseData.creatorName, courseData.uniqueKey) < 0)
+                {
+                    courseData.newFlag = true;
+                    courseData.courseSharingName = sender.Gamertag;
+                    received.Add(courseData);
+                }
             }
-            EditCourseData courseData = new EditCourseData(packetReader.ReadBytes(length), false);
-            if (FindEditCourse(courseData.name, courseData.creatorName, courseData.uniqueKey) >= 0)
+            if (received.Count == 0)
             {
                 return;
             }
 
-            string hostGamertag = sender.Gamertag;
             MessageBoxYesNoScreen confirmMessageBox = new MessageBoxYesNoScreen(Strings.JoinPlayer_CourseSharingReceiveQ,
                 delegate(object a, PlayerIndexEventArgs b)
                 {
                     Program.game.SE_PlayOK();
-                    if (FindEditCourse(courseData.name, courseData.creatorName, courseData.uniqueKey) < 0)
+                    foreach (EditCourseData courseData in received)
                     {
-                        courseData.newFlag = true;
-                        courseData.courseSharingName = hostGamertag;
-                        Program.game.editCourseDataAll.Add(courseData);
-                        Program.game.editCourseDataAllUpdateIndex.Add(Program.game.editCourseDataAll.Count - 1);
-                    }
-                    if (!networkSession.IsDisposed)
-                    {
-                        SendLobbyPacket(LobbyPacketType.CourseReceived, null);
+                        if (FindEditCourse(courseData.name, courseData.creatorName, courseData.uniqueKey) < 0)
+                        {
+                            Program.game.editCourseDataAll.Add(courseData);
+                            Program.game.editCourseDataAllUpdateIndex.Add(Program.game.editCourseDataAll.Count - 1);
+                        }
                     }
                     ScreenManager.AddScreen(new MessageBoxOKScreen(Strings.JoinPlayer_CourseSharingDone, null), GetOwner());
                 });

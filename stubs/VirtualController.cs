@@ -47,6 +47,8 @@ public class VirtualController : GameComponent
 
     readonly IntPtr joystick;
     bool waitRelease;
+    // Keys a test holds down in place of the keyboard.
+    internal Keys[] heldKeys;
 
     public VirtualController(Game game)
         : base(game)
@@ -62,7 +64,7 @@ public class VirtualController : GameComponent
     /// </summary>
     public override void Update(GameTime gameTime)
     {
-        KeyboardState keyboard = Keyboard.GetState();
+        KeyboardState keyboard = heldKeys != null ? new KeyboardState(heldKeys) : Keyboard.GetState();
         if (Guide.IsVisible)
         {
             waitRelease = true;

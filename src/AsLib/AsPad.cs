@@ -29,17 +29,13 @@ namespace AsLib
             public const uint R1 = 1024u;
             public const uint R2 = 2048u;
             public const uint Start = 4096u;
-            public const uint LStick = 8192u;
             public const uint Select = 16384u;
-            public const uint RStick = 32768u;
             public const uint LStickUp = 65536u;
             public const uint LStickDown = 131072u;
             public const uint LStickLeft = 262144u;
             public const uint LStickRight = 524288u;
-            public const uint RStickUp = 1048576u;
-            public const uint RStickDown = 2097152u;
-            public const uint RStickLeft = 4194304u;
-            public const uint RStickRight = 8388608u;
+            public const uint RStickLeft = 1048576u;
+            public const uint RStickRight = 2097152u;
         }
 
         public static class KeyBit
@@ -58,27 +54,19 @@ namespace AsLib
         {
             public const uint Up = Key.Up;
             public const uint Down = Key.Down;
-            public const uint Left = Key.Left;
-            public const uint Right = Key.Right;
             public const uint A = Key.A;
             public const uint B = Key.B;
             public const uint X = Key.X;
             public const uint Y = Key.Y;
-            public const uint LB = Key.L1;
-            public const uint LT = Key.L2;
-            public const uint RB = Key.R1;
-            public const uint RT = Key.R2;
             public const uint Start = Key.Start;
             public const uint Select = Key.Select;
-            public const uint CStickUp = Key.RStickUp;
-            public const uint CStickDown = Key.RStickDown;
             public const uint CStickLeft = Key.RStickLeft;
             public const uint CStickRight = Key.RStickRight;
         }
 
         // Frames before auto-repeat starts, and frames between repeats.
-        public const int RepeatDelay = 24;
-        public const int RepeatInterval = 6;
+        internal const int RepeatDelay = 24;
+        internal const int RepeatInterval = 6;
 
         const float StickThreshold = 0.5f;
         const float TriggerThreshold = 0.5f;
@@ -91,8 +79,6 @@ namespace AsLib
 
         public float lsx;
         public float lsy;
-        public float rsx;
-        public float rsy;
         public float lt;
         public float rt;
 
@@ -109,6 +95,7 @@ namespace AsLib
         bool isConnected;
         int repeatCount;
 
+        bool vibrating;
         float vibrationLeft;
         float vibrationLeftAdd;
         float vibrationRight;
@@ -132,7 +119,7 @@ namespace AsLib
         /// </summary>
         public void Update()
         {
-            if ((int)index < 0 || (int)index > 3)
+            if ((int)index < 0)
                 return;
 
             GamePadState state = GamePad.GetState(index);
@@ -142,8 +129,6 @@ namespace AsLib
 
             lsx = state.ThumbSticks.Left.X;
             lsy = state.ThumbSticks.Left.Y;
-            rsx = state.ThumbSticks.Right.X;
-            rsy = state.ThumbSticks.Right.Y;
             lt = state.Triggers.Left;
             rt = state.Triggers.Right;
 
@@ -160,12 +145,8 @@ namespace AsLib
             if (state.Buttons.RightShoulder == ButtonState.Pressed) bits |= Key.R1;
             if (state.Buttons.Start == ButtonState.Pressed) bits |= Key.Start;
             if (state.Buttons.Back == ButtonState.Pressed) bits |= Key.Select;
-            if (state.Buttons.LeftStick == ButtonState.Pressed) bits |= Key.LStick;
-            if (state.Buttons.RightStick == ButtonState.Pressed) bits |= Key.RStick;
-            if (rsy >= StickThreshold) bits |= Key.RStickUp;
-            if (rsy <= -StickThreshold) bits |= Key.RStickDown;
-            if (rsx <= -StickThreshold) bits |= Key.RStickLeft;
-            if (rsx >= StickThreshold) bits |= Key.RStickRight;
+            if (state.ThumbSticks.Right.X <= -StickThreshold) bits |= Key.RStickLeft;
+            if (state.ThumbSticks.Right.X >= StickThreshold) bits |= Key.RStickRight;
 
             if (LStick2TrigButton)
             {
@@ -182,24 +163,21 @@ namespace AsLib
 
             SetBits(bits);
 
-            if (vibrationLeft > 0 || vibrationRight > 0 || vibrationLeftAdd != 0 || vibrationRightAdd != 0)
+            if (vibrating)
             {
                 GamePad.SetVibration(index, vibrationLeft, vibrationRight);
                 vibrationLeft = MathHelper.Clamp(vibrationLeft + vibrationLeftAdd, 0, 1);
                 vibrationRight = MathHelper.Clamp(vibrationRight + vibrationRightAdd, 0, 1);
-                if (vibrationLeft <= 0 && vibrationRight <= 0)
-                {
-                    vibrationLeftAdd = 0;
-                    vibrationRightAdd = 0;
+                vibrating = vibrationLeft > 0 || vibrationRight > 0;
+                if (!vibrating)
                     GamePad.SetVibration(index, 0, 0);
-                }
             }
         }
 
         /// <summary>
         /// Takes this frame's held bits and works out trig and repeat from the previous frame.
         /// </summary>
-        public void SetBits(uint bits)
+        internal void SetBits(uint bits)
         {
             trig = bits & ~press;
             if (bits == 0 || trig != 0)
@@ -235,6 +213,7 @@ namespace AsLib
             vibrationLeftAdd = leftAdd;
             vibrationRight = MathHelper.Clamp(right, 0, 1);
             vibrationRightAdd = rightAdd;
+            vibrating = true;
         }
 
         /// <summary>

@@ -10,11 +10,11 @@ namespace AsLib
     /// </summary>
     public class AsSprite2D
     {
-        public Texture2D texture;
+        Texture2D texture;
+
         public Vector2 pos;
         public Vector2 scale = Vector2.One;
         public float rot;
-        public Color color = Color.White;
         public Rectangle sourceRectangle;
 
         public AsSprite2D(string assetName)
@@ -39,7 +39,7 @@ namespace AsLib
         public void DrawNonBatch()
         {
             Vector2 origin = new Vector2(sourceRectangle.Width / 2f, sourceRectangle.Height / 2f);
-            AsLib.spriteBatch.Draw(texture, pos, sourceRectangle, color, rot, origin, scale, SpriteEffects.None, 0);
+            AsLib.spriteBatch.Draw(texture, pos, sourceRectangle, Color.White, rot, origin, scale, SpriteEffects.None, 0);
         }
     }
 }

@@ -26,8 +26,6 @@ namespace AsLib
                 Y,
                 LB,
                 RB,
-                LT,
-                RT,
                 Start,
                 Back,
             }
@@ -62,14 +60,10 @@ namespace AsLib
         }
 
         /// <summary>
-        /// The same layout modes as ArrangementType. Scroll: label and TextSub left-aligned at
-        /// PositionX and PositionXSub, for long lists.
+        /// Scroll: label and TextSub left-aligned at PositionX and PositionXSub, for long lists.
         /// </summary>
         public enum Arrange
         {
-            Center = ArrangementType.Center,
-            Subtraction = ArrangementType.Subtraction,
-            SUB_ARROW_B = ArrangementType.SUB_ARROW_B,
             Scroll = ArrangementType.Scroll,
         }
 
@@ -136,37 +130,37 @@ namespace AsLib
         public event EventHandler<PlayerIndexEventArgs> SelectedLB;
         public event EventHandler<PlayerIndexEventArgs> SelectedRB;
 
-        protected internal virtual void OnSelectEntry(PlayerIndex playerIndex)
+        internal void OnSelectEntry(PlayerIndex playerIndex)
         {
             if (Selected != null)
                 Selected(this, new PlayerIndexEventArgs(playerIndex));
         }
 
-        protected internal virtual void OnSelectEntryX(PlayerIndex playerIndex)
+        internal void OnSelectEntryX(PlayerIndex playerIndex)
         {
             if (SelectedX != null)
                 SelectedX(this, new PlayerIndexEventArgs(playerIndex));
         }
 
-        protected internal virtual void OnSelectEntryY(PlayerIndex playerIndex)
+        internal void OnSelectEntryY(PlayerIndex playerIndex)
         {
             if (SelectedY != null)
                 SelectedY(this, new PlayerIndexEventArgs(playerIndex));
         }
 
-        protected internal virtual void OnSelectEntryStart(PlayerIndex playerIndex)
+        internal void OnSelectEntryStart(PlayerIndex playerIndex)
         {
             if (SelectedStart != null)
                 SelectedStart(this, new PlayerIndexEventArgs(playerIndex));
         }
 
-        protected internal virtual void OnSelectEntryLB(PlayerIndex playerIndex)
+        internal void OnSelectEntryLB(PlayerIndex playerIndex)
         {
             if (SelectedLB != null)
                 SelectedLB(this, new PlayerIndexEventArgs(playerIndex));
         }
 
-        protected internal virtual void OnSelectEntryRB(PlayerIndex playerIndex)
+        internal void OnSelectEntryRB(PlayerIndex playerIndex)
         {
             if (SelectedRB != null)
                 SelectedRB(this, new PlayerIndexEventArgs(playerIndex));

@@ -339,7 +339,7 @@ namespace AsLib
         /// <summary>
         /// Positions the rows inside the frame. Entries slide in and out during transitions.
         /// </summary>
-        protected virtual void UpdateMenuEntryLocations()
+        void UpdateMenuEntryLocations()
         {
             float transitionOffset = (float)Math.Pow(TransitionPosition, 2);
 

@@ -146,7 +146,7 @@ namespace AsLib
                 indices[i * 6 + 4] = (ushort)(i * 4 + 2);
                 indices[i * 6 + 5] = (ushort)(i * 4 + 3);
             }
-            indexBuffer = new IndexBuffer(device, typeof(ushort), indices.Length, BufferUsage.WriteOnly);
+            indexBuffer = new IndexBuffer(device, IndexElementSize.SixteenBits, indices.Length, BufferUsage.WriteOnly);
             indexBuffer.SetData(indices);
         }
 

@@ -71,8 +71,6 @@ namespace AsLib
             buttonTextures[MenuEntry.KeyInfoData.Buttom.Y] = content.Load<Texture2D>("Common/xboxControllerButtonY");
             buttonTextures[MenuEntry.KeyInfoData.Buttom.LB] = content.Load<Texture2D>("Common/xboxControllerLeftShoulder");
             buttonTextures[MenuEntry.KeyInfoData.Buttom.RB] = content.Load<Texture2D>("Common/xboxControllerRightShoulder");
-            buttonTextures[MenuEntry.KeyInfoData.Buttom.LT] = content.Load<Texture2D>("Common/xboxControllerLeftTrigger");
-            buttonTextures[MenuEntry.KeyInfoData.Buttom.RT] = content.Load<Texture2D>("Common/xboxControllerRightTrigger");
             buttonTextures[MenuEntry.KeyInfoData.Buttom.Start] = content.Load<Texture2D>("Common/xboxControllerStart");
             buttonTextures[MenuEntry.KeyInfoData.Buttom.Back] = content.Load<Texture2D>("Common/xboxControllerBack");
 

@@ -834,7 +834,7 @@ namespace Main.Game00
 				for(int i = 0;i < screen.character.Length;i++){
 				    if(i != index){
 				        Character enemy = screen.character[i];
-				        if(enemy.state >= STATE.DownFront && enemy.state <= STATE.JumpAttack){continue;}
+				        if(enemy.IsInvincible == true){continue;}
 	                    Vector3 camargarPosBefore = 
 		                        posbef - screen.camera.scrollPos;
 

@@ -15,6 +15,7 @@ namespace Main.Game00
             {
                 // 準備完了を待つ.
                 GameMain.collisionMapThreadStart4.WaitOne();
+                if (GameMain.threadCharacter4 == null) return;
 
                 // 全てのキャラクターチェック.
                 foreach (var c in GameMain.threadCharacter4)

@@ -15,6 +15,7 @@ namespace Main.Game00
             {
                 // 準備完了を待つ.
                 GameMain.collisionMapThreadStart5.WaitOne();
+                if (GameMain.threadCharacter5 == null) return;
 
                 // 全てのキャラクターチェック.
                 foreach (var c in GameMain.threadCharacter5)

@@ -561,22 +561,22 @@ namespace Main.Game00 {
 			specularRT.Dispose();
 
 			if ( threadCharacter4 != null ) {
-				// Both events are set before the abort so a worker blocked on either of them is
-				// released.
+				// The list is cleared first and both events are set, so a worker blocked on
+				// either of them wakes, finds no list and ends.
+				threadCharacter4 = null;
 				collisionMapThreadStart4.Set();
 				collisionMapThreadEnd4.Set();
-				collisionMapThread4.Abort();
-				threadCharacter4 = null;
+				collisionMapThread4.Join();
 				collisionMapThread4 = null;
 				collisionMapThreadStart4 = null;
 				collisionMapThreadEnd4 = null;
 			}
 
 			if ( threadCharacter5 != null ) {
+				threadCharacter5 = null;
 				collisionMapThreadStart5.Set();
 				collisionMapThreadEnd5.Set();
-				collisionMapThread5.Abort();
-				threadCharacter5 = null;
+				collisionMapThread5.Join();
 				collisionMapThread5 = null;
 				collisionMapThreadStart5 = null;
 				collisionMapThreadEnd5 = null;

@@ -47,6 +47,10 @@ namespace Main.Game00
                 {
                     this.map.goalPointState.index[i] = null;
                 }
+                for (int i = 0; i < this.map.checkPointState.Length; i++)
+                {
+                    Array.Clear(this.map.checkPointState[i].index, 0, this.map.checkPointState[i].index.Length);
+                }
 
                 // キャラ
                 for (int i = 0; i < this.character.Length; i++)

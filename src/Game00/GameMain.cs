@@ -304,8 +304,13 @@ namespace Main.Game00
             if (loadStaticDataThread != null)
             {
                 // Blocks the caller until loading ends; call it before a race uses CharacterBase
-                // or Map static data.
-                loadStaticDataThread.Join();
+                // or Map static data. DesktopGL makes the loader's GPU resources on this thread,
+                // so its queued work is run while waiting.
+                System.Reflection.MethodInfo runUIThreadWork = typeof(Game).Assembly.GetType("Microsoft.Xna.Framework.Threading").GetMethod("Run", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic);
+                while (!loadStaticDataThread.Join(1))
+                {
+                    runUIThreadWork.Invoke(null, null);
+                }
                 // Clearing the reference lets JoinEndStaticData be called repeatedly, and after a
                 // skipped load it lets LoadStartStaticData start a new thread, since
                 // readyStaticData is still false.

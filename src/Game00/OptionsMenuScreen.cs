@@ -20,6 +20,12 @@ namespace Main.Game00
         private const int EntryDifficulty = 3;
         private const int EntryP2PSharing = 4;
 
+        /// <summary>
+        /// Set while the button config is open, so the options screen it opens again comes back
+        /// on the Button Config entry.
+        /// </summary>
+        private static bool buttonConfigOpened = false;
+
         public OptionsMenuScreen()
             : base(Strings.Option_Title)
         {
@@ -47,12 +53,20 @@ namespace Main.Game00
                 entries[i].Arrangement = MenuEntry.ArrangementType.Subtraction;
                 entries[i].PositionX = -240;
                 entries[i].PositionXSub = 200;
+                entries[i].keyInfoData.Clear();
+                entries[i].keyInfoData.Add(new MenuEntry.KeyInfoData(MenuEntry.KeyInfoData.Buttom.B, Strings.Common_Back));
             }
 
             entries[EntryButtonConfig].Selected += ButtonConfigEntrySelected;
 
             foreach (MenuEntry menuEntry in entries)
                 MenuEntries.Add(menuEntry);
+
+            if (buttonConfigOpened)
+            {
+                selectedEntry = EntryButtonConfig;
+                buttonConfigOpened = false;
+            }
 
             // Left/right (repeated key or left stick) changes the selected value.
             LRepeated += EntryLRepeatedPressed;
@@ -201,6 +215,7 @@ namespace Main.Game00
         private void ButtonConfigEntrySelected(object sender, PlayerIndexEventArgs e)
         {
             Program.game.SE_PlayOK();
+            buttonConfigOpened = true;
             ScreenManager.AddScreen(new OptionsButtonConfigScreen(e.PlayerIndex), e.PlayerIndex);
             ExitScreen();
         }

@@ -1,120 +1,36 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using AsLib;
 using Main.Game00;
 using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.Graphics;
 using Xunit;
 
 namespace Main.Tests
 {
-    // Map needs its static floor models and collision loaded, and those are GPU resources: the
-    // fixture makes the game object with a GraphicsDevice (needs a display: DISPLAY, and
-    // SDL_VIDEO_X11_VISUALID=0x21 on Xvfb) and loads Map through its own LoadStaticDataThread,
-    // with each floor model built here as the box that floorsize.md's rule gives.
-    public class MapFixture
+    // Map's floor models and collision are the game's own static data: the fixture starts the game
+    // (GameHarness: needs a display) and waits for its static load, which builds every floor's
+    // collision from the placeholder models (floorsize.md's rule: a box FloorSize x 20 long, 80
+    // wide, 40 deep, its top at 0).
+    public sealed class MapFixture : IDisposable
     {
-        public const float FloorTop = 40f;
-        public const float CourseWidth = 80f;
+        public const float FloorTop = 0f;
 
-        // Every floor asset is a box FloorSize x 20 long, 80 wide and 40 high; other assets are
-        // empty models.
-        class BoxContent : ContentManager
-        {
-            readonly GraphicsDevice device;
-
-            public BoxContent(IServiceProvider services, GraphicsDevice device)
-                : base(services)
-            {
-                this.device = device;
-            }
-
-            public override T Load<T>(string assetName)
-            {
-                Map.FloorType type;
-                string name = assetName.Substring(assetName.IndexOf('/') + 1);
-                if (name.StartsWith("Floor") && Enum.TryParse(name, out type) && type != Map.FloorType.MAX)
-                {
-                    return (T)(object)Box(Map.FloorSize[(int)type] * Map.FloorSapalateSize, Material(type));
-                }
-                ModelBone root = new ModelBone { Name = "#Root", Index = 0, Transform = Matrix.Identity };
-                Model empty = new Model(device, new List<ModelBone> { root }, new List<ModelMesh>());
-                empty.Root = root;
-                return (T)(object)empty;
-            }
-
-            static string Material(Map.FloorType type)
-            {
-                string name = type.ToString();
-                switch (name.Substring(5, 2))
-                {
-                    case "02": return "Mat_Slow";
-                    case "03": return "Mat_Down";
-                    case "04": return name[8] == '0' ? "Mat_Boost1" : "Mat_Boost3";
-                    case "05": return "Mat_Jump";
-                    case "06": return int.Parse(name.Substring(8)) % 2 == 0 ? "Mat_ScroolUp" : "Mat_ScroolDown";
-                    default: return "Mat_Normal";
-                }
-            }
-
-            Model Box(float length, string material)
-            {
-                Vector3[] corner = new Vector3[8];
-                for (int i = 0; i < 8; i++)
-                {
-                    corner[i] = new Vector3((i & 1) != 0 ? length : 0, (i & 2) != 0 ? FloorTop : 0, (i & 4) != 0 ? CourseWidth : 0);
-                }
-                // Faces wound clockwise seen from outside.
-                short[] index =
-                {
-                    2, 3, 6, 3, 7, 6,   // top
-                    0, 4, 1, 1, 4, 5,   // bottom
-                    0, 2, 4, 2, 6, 4,   // start
-                    1, 5, 3, 3, 5, 7,   // end
-                    0, 1, 2, 1, 3, 2,   // back
-                    4, 6, 5, 5, 6, 7,   // front
-                };
-                VertexPositionNormalTexture[] vertex = new VertexPositionNormalTexture[8];
-                for (int i = 0; i < 8; i++)
-                {
-                    vertex[i] = new VertexPositionNormalTexture(corner[i], Vector3.Up, Vector2.Zero);
-                }
-                VertexBuffer vb = new VertexBuffer(device, VertexPositionNormalTexture.VertexDeclaration, vertex.Length, BufferUsage.None);
-                vb.SetData(vertex);
-                IndexBuffer ib = new IndexBuffer(device, IndexElementSize.SixteenBits, index.Length, BufferUsage.None);
-                ib.SetData(index);
-
-                ModelMeshPart part = new ModelMeshPart
-                {
-                    VertexBuffer = vb,
-                    IndexBuffer = ib,
-                    NumVertices = vertex.Length,
-                    PrimitiveCount = index.Length / 3,
-                    Tag = material,
-                };
-                ModelMesh mesh = new ModelMesh(device, new List<ModelMeshPart> { part }) { Name = "Floor" };
-                ModelBone root = new ModelBone { Name = "#Root", Index = 0, Transform = Matrix.Identity };
-                ModelBone bone = new ModelBone { Name = "Floor", Index = 1, Transform = Matrix.Identity };
-                root.AddChild(bone);
-                bone.Parent = root;
-                bone.AddMesh(mesh);
-                mesh.ParentBone = bone;
-                Model model = new Model(device, new List<ModelBone> { root, bone }, new List<ModelMesh> { mesh });
-                model.Root = root;
-                return model;
-            }
-        }
+        readonly GameHarness harness = new GameHarness();
 
         public MapFixture()
         {
-            Program.game = new GameStateManagementGame();
-            ((IGraphicsDeviceManager)Program.game.graphics).CreateDevice();
-            Program.game.runData = new RunData();
-            Map.LoadStaticDataThread(new BoxContent(Program.game.Services, Program.game.GraphicsDevice));
+            GameMain.LoadStartStaticData();
+            Assert.True(GameMain.JoinEndStaticData());
+        }
+
+        public void Dispose()
+        {
+            harness.Dispose();
         }
     }
 
+    [Collection("Game")]
     public class MapTests : IClassFixture<MapFixture>
     {
         static GameMain Screen(GameMain.GameDataList.CourseData course)
@@ -179,8 +95,11 @@ namespace Main.Tests
             Map again = RandomMap(1234, RandomCourse(param, 600, 100, 0));
 
             AssertFrame(map);
-            List<Map.Floor> course = Course(map);
-            Assert.Equal(course.Select(f => f.type), Course(again).Select(f => f.type));
+            Assert.Equal(Course(map).Select(f => f.type), Course(again).Select(f => f.type));
+
+            // Five filler floors follow the start, then the generated floors.
+            Assert.All(Course(map).Take(5), f => Assert.Equal(Map.FloorType.Floor00_00, f.type));
+            List<Map.Floor> course = Course(map).Skip(5).ToList();
 
             Map.FloorType[] allowed = map.Random_TrapezoidNormal.Concat(map.Random_Boost).Concat(new[] { Map.FloorType.Floor00_00 }).ToArray();
             List<Map.Floor> floors = course.Where(f => f.type != Map.FloorType.Floor91_00).ToList();
@@ -191,7 +110,6 @@ namespace Main.Tests
 
             // It stops at the first floor that would pass the length; a checkpoint follows each
             // floor that crosses a multiple of the checkpoint length.
-            Assert.InRange(map.floorListTotalSize, 600 - Map.FloorSize.Max() + 1, 600 + Map.FloorSize[(int)Map.FloorType.Floor91_00]);
             int length = 0;
             int checkPoints = 0;
             for (int i = 0; i < course.Count; i++)
@@ -207,14 +125,15 @@ namespace Main.Tests
                 }
                 length += size;
             }
-            Assert.Equal(map.floorListTotalSize, length);
+            Assert.InRange(length, 600 - Map.FloorSize.Max() + 1, 600 + Map.FloorSize[(int)Map.FloorType.Floor91_00]);
+            Assert.Equal(map.floorListTotalSize, 5 * Map.FloorSize[(int)Map.FloorType.Floor00_00] + length);
             Assert.Equal(Math.Max(checkPoints, 10), map.checkPointState.Length);
             Assert.Equal(4, map.goalPointState.index.Length);
 
             // Every floor that can scale bulges when the percentage is 100, within the ranges.
             Map bulging = RandomMap(99, RandomCourse(new[] { 0, 100, 0, 0, 0, 100, 0, 0 }, 400, 0, 100));
             Assert.DoesNotContain(Course(bulging), f => f.type == Map.FloorType.Floor91_00);
-            foreach (Map.Floor f in Course(bulging).Where(f => f.type != Map.FloorType.Floor00_00))
+            foreach (Map.Floor f in Course(bulging).Skip(5).Where(f => f.type != Map.FloorType.Floor00_00))
             {
                 if (bulging.ScaleYEnableFloor.Contains(f.type))
                 {

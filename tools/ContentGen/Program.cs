@@ -57,20 +57,21 @@ namespace ContentGen
             Xnb.Texture("Game00/Particle/Texture/Particle", 32, 32, clear);
         }
 
-        static readonly string[] Main_ = { "Main" };
+        // One technique of one pass, for effects whose technique the code does not name.
+        static readonly string[] Plain = { "Main" };
 
         static void Effects()
         {
             const string ds = "Shader/DeferredShading/";
-            Xnb.Effect(ds + "ClearGBuffer", Mgfx.Build(Main_));
-            Xnb.Effect(ds + "DirectionalLight", Mgfx.Build(Main_, ("colorMap", T), ("normalMap", T), ("depthMap", T), ("dofMap", T),
+            Xnb.Effect(ds + "ClearGBuffer", Mgfx.Build(Plain));
+            Xnb.Effect(ds + "DirectionalLight", Mgfx.Build(Plain, ("colorMap", T), ("normalMap", T), ("depthMap", T), ("dofMap", T),
                 ("lightDirection", V3), ("Color", V3), ("cameraPosition", V3), ("InvertViewProjection", M)));
             Xnb.Effect(ds + "PointLight", Mgfx.Build(new[] { "Instance" }, ("colorMap", T), ("normalMap", T), ("depthMap", T), ("dofMap", T),
                 ("halfPixel", V2), ("View", M), ("Projection", M), ("InvertViewProjection", M), ("cameraPosition", V3),
                 ("lightSpecularPower", F)));
-            Xnb.Effect(ds + "CombineFinal", Mgfx.Build(Main_, ("colorMap", T), ("lightMap", T), ("specularMap", T),
+            Xnb.Effect(ds + "CombineFinal", Mgfx.Build(Plain, ("colorMap", T), ("lightMap", T), ("specularMap", T),
                 ("minAmbientColor", V3), ("addAmbientColor", V3)));
-            Xnb.Effect(ds + "Primitive2D", Mgfx.Build(Main_));
+            Xnb.Effect(ds + "Primitive2D", Mgfx.Build(Plain));
             Xnb.Effect(ds + "CharPrimitive", Mgfx.Build(new[] { "CharPrimitive" }, ("Texture1", T), ("BillboardWidth", I),
                 ("BillboardHeight", I), ("World", M), ("View", M), ("ViewInvert", M), ("Projection", M), ("FocalPlane", F),
                 ("HyperFocalDistance", F), ("AlphaTestDirection", F)));
@@ -82,11 +83,11 @@ namespace ContentGen
                 ("ViewProjection", M), ("AmbientColor", V4), ("DiffuseColor", V4), ("LightDirection", V3), ("Texture", T),
                 ("NormalMap", T)));
 
-            Xnb.Effect("Shader/Bloom/BloomExtract", Mgfx.Build(Main_, ("BloomThreshold", F)));
-            Xnb.Effect("Shader/Bloom/GaussianBlur", Mgfx.Build(Main_, ("SampleWeights[15]", F), ("SampleOffsets[15]", V2)));
-            Xnb.Effect("Shader/Bloom/BloomCombine", Mgfx.Build(Main_, ("BloomIntensity", F), ("BaseIntensity", F),
+            Xnb.Effect("Shader/Bloom/BloomExtract", Mgfx.Build(Plain, ("BloomThreshold", F)));
+            Xnb.Effect("Shader/Bloom/GaussianBlur", Mgfx.Build(Plain, ("SampleWeights[15]", F), ("SampleOffsets[15]", V2)));
+            Xnb.Effect("Shader/Bloom/BloomCombine", Mgfx.Build(Plain, ("BloomIntensity", F), ("BaseIntensity", F),
                 ("BloomSaturation", F), ("BaseSaturation", F), ("BaseTexture", T)));
-            Xnb.Effect("Shader/Bloom/DepthOfField", Mgfx.Build(Main_, ("BlurTexture", T), ("DepthOfFieldTexture", T), ("ReduceColor", F)));
+            Xnb.Effect("Shader/Bloom/DepthOfField", Mgfx.Build(Plain, ("BlurTexture", T), ("DepthOfFieldTexture", T), ("ReduceColor", F)));
         }
 
         // Effect of every floor-like model, drawn instanced by Map.
@@ -119,7 +120,7 @@ namespace ContentGen
                 new[] { new Mesh { Name = "PlateShadow", Bone = 0, Parts = new[] { Box("Shadow", -10, 0, -10, 10, 0, 10) } } }, null);
 
             Xnb.Model("Shader/DeferredShading/DeferredLighting_PointLightSphere", new[] { "Sphere" }, new[] { -1 },
-                new[] { new Mesh { Name = "Sphere", Bone = 0, Parts = new[] { Octahedron() } } }, Mgfx.Build(Main_));
+                new[] { new Mesh { Name = "Sphere", Bone = 0, Parts = new[] { Octahedron() } } }, Mgfx.Build(Plain));
 
             AvatarBone();
         }
@@ -142,7 +143,7 @@ namespace ContentGen
         // Bone "#Root" with the mesh's bone below it; the one part's Tag is the material name.
         static void Floor(string asset, float length, string material, byte[] effect)
         {
-            var part = Box(material, 0, 0, 0, length, 40, 80);
+            var part = Box(material, 0, -40, 0, length, 0, 80);
             Xnb.Model(asset, new[] { "#Root", "Floor" }, new[] { -1, 0 },
                 new[] { new Mesh { Name = "Floor", Bone = 1, Parts = new[] { part } } }, effect);
         }
@@ -217,7 +218,7 @@ namespace ContentGen
                 parents[i] = i == 0 ? -1 : 0;
             }
             var mesh = new Mesh { Name = "Avatar", Bone = 0, Parts = new[] { Box("Avatar", -1, 0, -1, 1, 2, 1) } };
-            Xnb.Model("Game00/AvatarBone", names, parents, new[] { mesh }, Mgfx.Build(Main_),
+            Xnb.Model("Game00/AvatarBone", names, parents, new[] { mesh }, Mgfx.Build(Plain),
                 new[] { "SkinnedModel.SkinningDataReader, Main" }, w =>
                 {
                     w.Write7BitEncodedInt(7);
