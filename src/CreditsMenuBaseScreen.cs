@@ -18,7 +18,6 @@ namespace Main
             // The rows are read only: confirming one does nothing, so only the back key is shown.
             string[] credits = new string[] {
                 SystemData.DISPLAY_NAME,
-                "DorvaBex",
             };
             foreach (string text in credits)
             {

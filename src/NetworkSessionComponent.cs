@@ -13,7 +13,7 @@ namespace Main
     /// ネットワークセッションの共通処理
     /// Lives in Game.Components while a game session is open: it tells of gamers joining and
     /// leaving, and goes back to the main menu with a message when the session ends. The screens
-    /// that own the session (the lobby, GameMain) call its Update.
+    /// that use the session (the lobby, GameMain) call the session's Update, which raises them.
     /// </summary>
     public class NetworkSessionComponent : GameComponent
     {
@@ -37,10 +37,15 @@ namespace Main
         }
 
         /// <summary>
-        /// Registers a newly created or joined session.
+        /// Registers a newly created or joined session; a session still registered is left.
         /// </summary>
         public static void Create(ScreenManager screenManager, NetworkSession networkSession)
         {
+            NetworkSessionComponent self = FindSessionComponent(screenManager.Game);
+            if (self != null)
+            {
+                self.Dispose();
+            }
             screenManager.Game.Components.Add(new NetworkSessionComponent(screenManager, networkSession));
         }
 
