@@ -154,6 +154,9 @@ namespace Main.Game00
             }
             writer.Flush();
             writer.Close();
+
+            //コンテナを閉じる
+            storageSaveLoadContainer.Dispose();
         }
         #endregion
     }
