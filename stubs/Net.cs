@@ -614,6 +614,10 @@ namespace Microsoft.Xna.Framework.Net
                 {
                     throw new NetworkSessionJoinException("The session is full.", NetworkSessionJoinError.SessionFull);
                 }
+                if (hub.State == NetworkSessionState.Playing)
+                {
+                    throw new NetworkSessionJoinException("The game has started.", NetworkSessionJoinError.SessionNotJoinable);
+                }
                 NetworkSession session = new NetworkSession(hub, false);
                 session.Enter(availableSession.LocalGamers);
                 return session;
