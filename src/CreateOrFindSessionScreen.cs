@@ -91,31 +91,12 @@ namespace Main
 
         public static void CreateSession(NetworkSessionType sessionType, ScreenManager screenManager, int privateGamerSlots, PlayerIndex playerIndex)
         {
-            try
+            WaitForSession(screenManager, delegate
             {
-                IAsyncResult asyncResult = NetworkSession.BeginCreate(sessionType,
+                return NetworkSession.BeginCreate(sessionType,
                     NetworkSessionComponent.ChooseGamers(sessionType, playerIndex),
                     NetworkSessionComponent.MaxGamers, privateGamerSlots, GetSessionProperties(), null, null);
-
-                NetworkBusyScreen busyScreen = new NetworkBusyScreen(asyncResult);
-                busyScreen.OperationCompleted += delegate(object sender, OperationCompletedEventArgs e)
-                {
-                    try
-                    {
-                        NetworkSession networkSession = NetworkSession.EndCreate(e.AsyncResult);
-                        GoLobby(screenManager, networkSession, playerIndex);
-                    }
-                    catch (Exception exception)
-                    {
-                        screenManager.AddScreen(new NetworkErrorScreen(exception), playerIndex);
-                    }
-                };
-                screenManager.AddScreen(busyScreen, playerIndex);
-            }
-            catch (Exception exception)
-            {
-                screenManager.AddScreen(new NetworkErrorScreen(exception), playerIndex);
-            }
+            }, NetworkSession.EndCreate, playerIndex);
         }
 
         private void FindSessionsMenuEntrySelected(object sender, PlayerIndexEventArgs e)
@@ -178,16 +159,28 @@ namespace Main
 
         public static void JoinSession(ScreenManager screenManager, AvailableNetworkSession availableSession, PlayerIndex playerIndex)
         {
+            WaitForSession(screenManager, delegate
+            {
+                return NetworkSession.BeginJoin(availableSession, null, null);
+            }, NetworkSession.EndJoin, playerIndex);
+        }
+
+        /// <summary>
+        /// Shows the busy screen while a session is created or joined, then opens its lobby;
+        /// any failure shows the network error screen.
+        /// </summary>
+        private static void WaitForSession(ScreenManager screenManager, Func<IAsyncResult> begin, Func<IAsyncResult, NetworkSession> end, PlayerIndex playerIndex)
+        {
             try
             {
-                IAsyncResult asyncResult = NetworkSession.BeginJoin(availableSession, null, null);
+                IAsyncResult asyncResult = begin();
 
                 NetworkBusyScreen busyScreen = new NetworkBusyScreen(asyncResult);
                 busyScreen.OperationCompleted += delegate(object sender, OperationCompletedEventArgs e)
                 {
                     try
                     {
-                        NetworkSession networkSession = NetworkSession.EndJoin(e.AsyncResult);
+                        NetworkSession networkSession = end(e.AsyncResult);
                         GoLobby(screenManager, networkSession, playerIndex);
                     }
                     catch (Exception exception)

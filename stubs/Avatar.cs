@@ -174,8 +174,6 @@ namespace Microsoft.Xna.Framework.GamerServices
 
     public class AvatarRenderer : IDisposable
     {
-        public const int BoneCount = 71;
-
         public AvatarRenderer(AvatarDescription description)
             : this(description, true)
         {
