@@ -147,11 +147,16 @@ namespace Main.Game00
 					if (type != PacketType.GlobalData && type != PacketType.GameResultData && index >= character.Length) {
 						break;
 					}
+					// Records that only drive the live race are not read once the result phase
+					// starts, so the rest of their packet is abandoned the same way.
+					if (state >= GameMain.STATE.Result && type < PacketType.CheckPointData) {
+						break;
+					}
 					switch (type) {
 						case PacketType.GlobalData:
 							// Records that only drive the live race are dropped once the result
-							// phase starts, but their payload is still read by the handler.
-							// Checkpoint, goal and item-use records below are always applied.
+							// phase starts. Checkpoint, goal and item-use records below are always
+							// applied.
 							if (state < GameMain.STATE.Result) {
 								ReadGlobalPacket(packetReader, gameTime, sender);
 							}

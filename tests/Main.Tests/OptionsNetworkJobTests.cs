@@ -157,6 +157,13 @@ namespace Main.Tests
                     }
                     RaceSteps.Hold(h, null);
 
+                    // A runner record that comes after the results begin is dropped with the rest
+                    // of its packet; its bytes are not read as a result record.
+                    writer.Write((byte)((int)GameMain.PacketType.CharacterData | 1 << 4));
+                    writer.Write(Enumerable.Repeat((byte)GameMain.PacketType.GameResultData, 41).ToArray());
+                    otherGamer.SendData(writer, SendDataOptions.InOrder, other.Host);
+                    RaceSteps.Step(h, 2);
+
                     // Both machines have the same floors and the same points; the other
                     // machine's runner ran to the goal with the host's.
                     Assert.Equal(race.map.floorList.Count, floors);
