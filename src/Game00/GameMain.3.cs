@@ -150,7 +150,7 @@ namespace Main.Game00
                                     inputLoopEnd = true;
                                 }
                                 else
-                                if ((asPad.trig & AsPad.Key.L1) != 0) // デバッグ
+                                if ((asPad.trig & AsPad.Key.Select) != 0) // 情報表示
                                 {
                                     Program.game.SE_PlayOK();
                                     this.editEditInfoDisp = !this.editEditInfoDisp;
@@ -228,7 +228,7 @@ namespace Main.Game00
                                     inputLoopEnd = true;
                                 }
                                 else
-                                if ((asPad.trig & AsPad.Key.L2) != 0) // L2カーソル
+                                if ((asPad.trig & AsPad.Key.L1) != 0) // LBカーソル
                                 {
                                     Program.game.SE_PlayCursor();
 
@@ -244,7 +244,7 @@ namespace Main.Game00
                                     }
                                 }
                                 else
-                                if ((asPad.trig & AsPad.Key.R2) != 0) // R2カーソル
+                                if ((asPad.trig & AsPad.Key.R1) != 0) // RBカーソル
                                 {
                                     Program.game.SE_PlayCursor();
 
@@ -351,7 +351,7 @@ namespace Main.Game00
                                     inputLoopEnd = true;
                                 }
                                 else
-                                if ((asPad.trig & AsPad.Key.L1) != 0) // デバッグ
+                                if ((asPad.trig & AsPad.Key.Select) != 0) // 情報表示
                                 {
                                     Program.game.SE_PlayOK();
                                     this.editEditInfoDisp = !this.editEditInfoDisp;

@@ -228,6 +228,20 @@ namespace Main.Tests
         }
 
         /// <summary>
+        /// Holds RT (key 3) or LT (key 1) a frame at a time until the cursor is on the floor. The
+        /// cursor is taken from the floors the last frame drew, so each pull waits for a drawn frame.
+        /// </summary>
+        static void ScrollTo(GameHarness h, GameMain editor, int floor)
+        {
+            for (int i = 0; i < 200 && editor.editFloorInsertCursor != floor; i++)
+            {
+                h.Press(editor.editFloorInsertCursor < floor ? Keys.D3 : Keys.D1, 1);
+                h.Step(2);
+            }
+            Assert.Equal(floor, editor.editFloorInsertCursor);
+        }
+
+        /// <summary>
         /// Start, then one of the edit pause menu's quit entries, answered Yes.
         /// </summary>
         static MainMenuScreen Quit(GameHarness h, string entry)
@@ -361,21 +375,38 @@ namespace Main.Tests
                 Assert.True(editor.gameTimeTotal.TotalSeconds < 0.5);
                 Assert.Equal(new[] { 1, 2, 3 }, Floors(editor));
 
+                // Back hides the info overlay. LB and RB mark floors 1 and 2; B copies them, and
+                // with no range marked B offers Paste alone, which puts them before the goal.
+                h.Press(Keys.Back);
+                Assert.False(editor.editEditInfoDisp);
+                int first = editor.map.floorListBegin + 1;
+                ScrollTo(h, editor, first);
+                h.Press(Keys.Q);
+                ScrollTo(h, editor, first + 2);
+                h.Press(Keys.E);
+                h.Press(Keys.Escape);
+                Choose(h, Strings.CourseEdit_Copy);
+                ScrollTo(h, editor, editor.map.floorListEnd);
+                h.Press(Keys.Escape);
+                Assert.Equal(new[] { Strings.CourseEdit_Paste }, h.WaitFor<MessageBoxSelectScreen>().MenuEntries.Select(e => e.Text));
+                Choose(h, Strings.CourseEdit_Paste);
+                h.WaitFor<GameMain>();
+
                 Quit(h, Strings.PauseMenu_SaveAndQuitEdit);
                 EditCourseData saved = ReadCourse(h, 0);
-                Assert.Equal(new[] { 1, 2, 3 }, saved.floorList.Select(f => f.floorType).ToArray());
-                Assert.Equal(new[] { 1.1f, 1.0f, 1.0f }, saved.floorList.Select(f => f.editScaleY).ToArray());
+                Assert.Equal(new[] { 1, 2, 3, 1, 2 }, saved.floorList.Select(f => f.floorType).ToArray());
+                Assert.Equal(new[] { 1.1f, 1.0f, 1.0f, 1.1f, 1.0f }, saved.floorList.Select(f => f.editScaleY).ToArray());
 
                 // Loaded again from the title, the editor holds the saved floors; a change quit
                 // without saving leaves the file as it was.
                 h.Press(Keys.Escape);
                 menu = Start(h);
                 editor = Edit(h, CourseEdit(h, menu), "Test");
-                Assert.Equal(new[] { 1, 2, 3 }, Floors(editor));
+                Assert.Equal(new[] { 1, 2, 3, 1, 2 }, Floors(editor));
                 Assert.Equal(1.1f, editor.map.floorList[editor.map.floorListBegin + 1].editScaleY);
                 byte[] file = File.ReadAllBytes(CourseFile(h, 0));
                 Insert(h);
-                Assert.Equal(4, Floors(editor).Length);
+                Assert.Equal(6, Floors(editor).Length);
                 Quit(h, Strings.PauseMenu_QuitEditWithoutSaving);
                 Assert.Equal(file, File.ReadAllBytes(CourseFile(h, 0)));
             }
