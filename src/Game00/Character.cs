@@ -468,7 +468,7 @@ namespace Main.Game00
 		                                    data |= (byte)(index << 4);
 		                                    screen.packetWriter.Write(data);
 		                                    screen.packetWriter.Write((byte)n);
-                                            screen.packetWriter.Write(point);
+                                            screen.packetWriter.Write(point - PointGoalRank[n]);
 
 		                                    LocalNetworkGamer lUp = screen.networkSession.LocalGamers[0] as LocalNetworkGamer;
 		                                    lUp.SendData( screen.packetWriter, SendDataOptions.Reliable, g );
@@ -1904,10 +1904,10 @@ namespace Main.Game00
 					    if(e.posAddNext.HasValue == false){
 					        // posAddNext accumulates, so a character pushed by several others in
 					        // the same frame receives the sum of their pushes.
-					        e.posAddNext = dist * ((length / 2) + 0.0001f);
+					        e.posAddNext = dist * ((length - (charCollsion.radius + e.charCollsion.radius)) / 2 + 0.0001f);
 					    }
 					    else{
-					        e.posAddNext += dist * ((length / 2) + 0.0001f);
+					        e.posAddNext += dist * ((length - (charCollsion.radius + e.charCollsion.radius)) / 2 + 0.0001f);
 					    }
 
                         charCollsionCalc.Copy( ref charCollsion );
@@ -2550,7 +2550,7 @@ namespace Main.Game00
 			packetWriter.Write(swayX);
 		    if(com == false){
 		        bool run = (((int)pad.index >= 0) && (pad.press & Program.game.systemData.keyConfig[(int)pad.index].buttomRun) != 0) || 
-		                    (((int)pad.index < 0) && (pad.press & KeyX) != 0);
+		                    (((int)pad.index < 0) && (pad.press & KeyUp) != 0);
 				packetWriter.Write( (byte)(run == true ? 1 : 0) );
 				packetWriter.Write(new Vector2(pad.lsx, pad.lsy));
 			}

@@ -476,8 +476,8 @@ namespace Main.Game00
             }
 
 
-            // The render target is disposed in UnloadContent; the vertex buffer and the cloned
-            // effect are not disposed there.
+            // The render target, the vertex buffer and the cloned effect are disposed in
+            // UnloadContent.
             render1RT = new RenderTarget2D(Program.game.GraphicsDevice, RenderTextureSize, RenderTextureSize,
             false, SurfaceFormat.Color, DepthFormat.Depth24, Program.game.presentationParameters.MultiSampleCount,
             RenderTargetUsage.DiscardContents);
@@ -810,6 +810,8 @@ namespace Main.Game00
         public virtual void UnloadContent()
         {
             render1RT.Dispose();
+            renderVertexBuffer.Dispose();
+            charPrimitiveEffect.Dispose();
         }
 
         #endregion
@@ -1918,7 +1920,7 @@ namespace Main.Game00
                                                             // The nearest hit over all floors wins, because
                                                             // length carries across floors and blocks within
                                                             // this call.
-                                                            if (AsCollision.Line_Triangle(ref spherePolyLocal.Position, ref spherePolyLocal.Direction, ref floorCollision.pos[plane.face[0]], ref floorCollision.pos[plane.face[1]], ref floorCollision.pos[plane.face[2]], ref triT, ref triU, ref triV) && triT < length)
+                                                            if (AsCollision.Line_Triangle(ref spherePolyLocal.Position, ref spherePolyLocal.Direction, ref floorCollision.pos[plane.face[0]], ref floorCollision.pos[plane.face[1]], ref floorCollision.pos[plane.face[2]], ref triT, ref triU, ref triV) && triT * planeScaleY < length)
                                                             {
                                                                 // triT was measured in Y-scaled local space.
                                                                 // Multiplying by the scale converts it back to a

@@ -513,10 +513,12 @@ namespace Main.Game00
                 {
                     Program.game.SE_PlayOK();
                     // Deletion happens only with a connected storage device. Without one,
-                    // confirming does nothing.
+                    // confirming does nothing. Pending changes are saved first, because the
+                    // screen is rebuilt afterwards with an empty pending list.
                     if (Program.game.storageDevice != null && Program.game.storageDevice.IsConnected)
                     {
                         LoadingScreen.Load(ScreenManager, true, Strings.Common_Deleting, null,
+                            new EditCourseDataAndGhostDataAnyAutoSaveScreen(e.PlayerIndex, savedataUpdateIndex, null, null),
                             new EditCourseDataDeleteScreen(e.PlayerIndex, Program.game.editCourseDataAll[editCourseDataAllIndex[selectedEntry - 1]].dataIndex,
                             delegate
                             {

@@ -71,7 +71,10 @@ namespace Main.Game00
 
                     dataList.chara[0].Gamer = Program.game.currentGamer;
                     dataList.chara[0].GamerProfile = Program.game.currentGamer.GetProfile();
-                    dataList.chara[0].GamerIcon = Microsoft.Xna.Framework.Graphics.Texture2D.FromStream(Program.game.GraphicsDevice, dataList.chara[0].GamerProfile.GetGamerPicture());
+                    using (System.IO.Stream gamerPicture = dataList.chara[0].GamerProfile.GetGamerPicture())
+                    {
+                        dataList.chara[0].GamerIcon = Microsoft.Xna.Framework.Graphics.Texture2D.FromStream(Program.game.GraphicsDevice, gamerPicture);
+                    }
                     dataList.chara[0].GamerTag = Program.game.currentGamer.Gamertag;
                     // Com false marks this entry as the real player rather than a
                     // computer-controlled one.

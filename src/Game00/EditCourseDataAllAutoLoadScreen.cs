@@ -92,10 +92,16 @@ namespace Main.Game00
 								{
 									Stream stream = storageSaveLoadContainer.OpenFile(filename, FileMode.Open, FileAccess.Read);
 									BinaryReader reader = new BinaryReader(stream);
-									// Reads from the current position to the end of the stream, so
-									// the whole file goes to the EditCourseData constructor.
-									Program.game.editCourseDataAll.Add(new EditCourseData(reader.ReadBytes((int)(reader.BaseStream.Length - reader.BaseStream.Position)), true));
-									reader.Close();
+									try
+									{
+										// Reads from the current position to the end of the stream, so
+										// the whole file goes to the EditCourseData constructor.
+										Program.game.editCourseDataAll.Add(new EditCourseData(reader.ReadBytes((int)(reader.BaseStream.Length - reader.BaseStream.Position)), true));
+									}
+									finally
+									{
+										reader.Close();
+									}
 								}
 							}
 

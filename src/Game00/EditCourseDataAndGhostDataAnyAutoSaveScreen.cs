@@ -113,6 +113,7 @@ namespace Main.Game00
 									}
 
 									//すでにあったら削除
+									byte[] oldFile = ReadOldFile(string.Format(EditCourseData.FILE_NAME, Program.game.editCourseDataAll[savedataIndex[i]].dataIndex));
 									if (storageSaveLoadContainer.FileExists(string.Format(EditCourseData.FILE_NAME, Program.game.editCourseDataAll[savedataIndex[i]].dataIndex)))
 									{
 										storageSaveLoadContainer.DeleteFile(string.Format(EditCourseData.FILE_NAME, Program.game.editCourseDataAll[savedataIndex[i]].dataIndex));
@@ -130,6 +131,7 @@ namespace Main.Game00
 									{
 										writerEditCourseData.Close();
 										storageSaveLoadContainer.DeleteFile(filenameEditCourseData); //失敗したらファイルを削除
+										RestoreOldFile(filenameEditCourseData, oldFile);
 										throw;
 									}
 									writerEditCourseData.Flush();

@@ -101,8 +101,7 @@ namespace Main.Game00
 				}
 				catch
 				{
-					// On failure the container is not disposed here, unlike the other storage
-					// screens.
+					if (storageSaveLoadContainer != null) storageSaveLoadContainer.Dispose();
 					strageRun = Event.Done;
 				}
 				Thread.Sleep(100);

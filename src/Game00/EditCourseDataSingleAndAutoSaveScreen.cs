@@ -79,6 +79,7 @@ namespace Main.Game00
 								}
 
 								//すでにあったら削除
+								byte[] oldFile = ReadOldFile(string.Format(EditCourseData.FILE_NAME, Program.game.editCourseDataAll[savedataIndex[i]].dataIndex));
 								if (storageSaveLoadContainer.FileExists(string.Format(EditCourseData.FILE_NAME, Program.game.editCourseDataAll[savedataIndex[i]].dataIndex)))
 								{
 									storageSaveLoadContainer.DeleteFile(string.Format(EditCourseData.FILE_NAME, Program.game.editCourseDataAll[savedataIndex[i]].dataIndex));
@@ -96,6 +97,7 @@ namespace Main.Game00
 								{
 									writerEditCourseData.Close();
 									storageSaveLoadContainer.DeleteFile(filenameEditCourseData); //失敗したらファイルを削除
+									RestoreOldFile(filenameEditCourseData, oldFile);
 									throw;
 								}
 								writerEditCourseData.Flush();
@@ -113,6 +115,7 @@ namespace Main.Game00
 							GetNewIndex(ref editCourseData);
 
 							//すでにあったら削除。メモリ上のデータと入れ替え
+							byte[] oldFile2 = ReadOldFile(string.Format(EditCourseData.FILE_NAME, editCourseData.dataIndex));
 							if (storageSaveLoadContainer.FileExists(string.Format(EditCourseData.FILE_NAME, editCourseData.dataIndex)))
 							{
 								storageSaveLoadContainer.DeleteFile(string.Format(EditCourseData.FILE_NAME, editCourseData.dataIndex));
@@ -143,6 +146,7 @@ namespace Main.Game00
 							{
 								writer2.Close();
 								storageSaveLoadContainer.DeleteFile(filename); //失敗したらファイルを削除
+								RestoreOldFile(filename, oldFile2);
 								throw;
 							}
 							writer2.Flush();

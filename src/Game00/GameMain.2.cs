@@ -340,6 +340,7 @@ namespace Main.Game00 {
 					if ( networkSession.RemoteGamers.Count > 0 ) {
 						Stopwatch stopwatch = Stopwatch.StartNew();
 						List<int> list = new List<int>( networkSession.RemoteGamers.Count );
+						bool waiting;
 						do {
 							foreach ( LocalNetworkGamer gamer in networkSession.LocalGamers ) {
 								// Every pending packet is drained on each pass. Only the type byte
@@ -352,10 +353,10 @@ namespace Main.Game00 {
 										case PacketType.GameReadyData:
 											// A tag can be added more than once, through a
 											// repeated ready packet or through a disposed gamer on
-											// a later pass. The loop stops once the list count
-											// reaches the remote count, not when each tag is
-											// unique.
-											list.Add( ( int )sender.Tag );
+											// a later pass. The loop stops only when every live
+											// remote gamer's tag is in the list. A sender that has
+											// left the session since is no longer known.
+											if ( sender != null ) list.Add( ( int )sender.Tag );
 											break;
 									}
 								}
@@ -390,14 +391,19 @@ namespace Main.Game00 {
 								}
 							}
 
+							waiting = false;
+							foreach ( NetworkGamer gamer in networkSession.RemoteGamers ) {
+								if ( !gamer.IsDisposed && !list.Contains( ( int )gamer.Tag ) ) waiting = true;
+							}
+
 							// Between polls the loop sleeps for one frame's worth of milliseconds
 							// and pumps the session so new packets and leave events can arrive.
-							if(list.Count < networkSession.RemoteGamers.Count){
+							if(waiting){
 								TimeSpan time = Program.game.TargetElapsedTime;
 								Thread.Sleep( time.Milliseconds );
 								networkSession.Update();
 							}
-						} while ( list.Count < networkSession.RemoteGamers.Count );
+						} while ( waiting );
 
 						foreach ( LocalNetworkGamer gamer in networkSession.LocalGamers ) {
 							foreach ( NetworkGamer rGamer in networkSession.RemoteGamers ) {
@@ -559,6 +565,12 @@ namespace Main.Game00 {
 			depthRT.Dispose();
 			lightRT.Dispose();
 			specularRT.Dispose();
+
+			clearBufferEffect.Dispose();
+			directionalLightEffect.Dispose();
+			pointLightEffect.Dispose();
+			finalCombineEffect.Dispose();
+			primitive2DEffect.Dispose();
 
 			if ( threadCharacter4 != null ) {
 				// The list is cleared first and both events are set, so a worker blocked on

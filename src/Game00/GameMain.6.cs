@@ -316,8 +316,9 @@ namespace Main.Game00
                     {
                         Program.game.SE_PlayCursor();
                         // Cursors past the inserted floor shift right by one so the marked range
-                        // still covers the same floors.
-                        if (editFloorIndex < editFloorEditStartCursor) editFloorEditStartCursor++;
+                        // still covers the same floors. The start, the first floor of the range,
+                        // also shifts when the floor goes in just before it.
+                        if (editFloorIndex <= editFloorEditStartCursor) editFloorEditStartCursor++;
                         if (editFloorIndex < editFloorEditEndCursor) editFloorEditEndCursor++;
                         editMode = EditMode.AddEdit;
                         editScaleYBackup = map.floorList[editFloorIndex].editScaleY;

@@ -175,7 +175,7 @@ namespace Main.Game00 {
                         if ( array == null || array.Length < part00.IndexBuffer.IndexCount ) {
                             array = new short[ part00.IndexBuffer.IndexCount ];
                         }
-                        part00.IndexBuffer.GetData<short>( array );
+                        part00.IndexBuffer.GetData<short>( array, 0, part00.IndexBuffer.IndexCount );
                         var positionList = model01.GetVertexPositionList( part00 );
                         for ( int m2 = 0; m2 < part00.NumVertices; m2++ ) {
                             collision.pos[ vertex + m2 ] = positionList[ part00.VertexOffset + m2 ];
@@ -357,7 +357,9 @@ namespace Main.Game00 {
                 // コリジョンブロックごとの判定用配列をつくる
                 foreach ( Map.FloorCollisionList.Block block6 in collision.block ) {
                     int num6 = int.MaxValue;
-                    int num7 = int.MinValue;
+                    // At least one column, so a block with no planes gets one column with no
+                    // planes in it.
+                    int num7 = 1;
                     foreach ( Map.FloorCollisionList.Plane plane5 in block6.plane ) {
                         if ( num6 > plane5.collisionArea.Left ) num6 = plane5.collisionArea.Left;
                         if ( num7 < plane5.collisionArea.Right ) num7 = plane5.collisionArea.Right;
@@ -365,8 +367,7 @@ namespace Main.Game00 {
 
                     // The array is sized to the largest Right edge, and the loop below only fills
                     // columns below that value. Rectangle.Right is Left + Width, which is one past
-                    // the last grid column a triangle covers. A block with no planes leaves num7
-                    // at int.MinValue, and a negative array size throws here.
+                    // the last grid column a triangle covers.
                     block6.planeCollisionArea = new Map.FloorCollisionList.Block.PlaneCollisionArea[num7];
                     for ( int num8 = 0; num8 < num7; num8++ ) {
                         int start     = -1;

@@ -489,7 +489,9 @@ namespace Main.Game00
             for (int i = 0; i < 81; i++)
             {
                 courseEditData[i].floorRenderTexture.Dispose();
+                courseEditData[i].normalMapEffect.Dispose();
             }
+            courseEditData = null;
         }
     }
 }

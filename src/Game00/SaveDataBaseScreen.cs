@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections;
+using System.IO;
 using AsLib;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
@@ -103,6 +104,38 @@ namespace Main.Game00
                 }
 
                 editCourseData.dataIndex++;
+            }
+        }
+
+        /// <summary>
+        /// Reads a file that a save is about to delete and write again, so that a failed write can
+        /// put it back. Returns null when there is no such file.
+        /// </summary>
+        protected byte[] ReadOldFile(string fileName)
+        {
+            if (!storageSaveLoadContainer.FileExists(fileName))
+            {
+                return null;
+            }
+            using (Stream stream = storageSaveLoadContainer.OpenFile(fileName, FileMode.Open, FileAccess.Read))
+            {
+                byte[] buffer = new byte[stream.Length];
+                stream.ReadExactly(buffer);
+                return buffer;
+            }
+        }
+
+        /// <summary>
+        /// Writes back a file read by ReadOldFile, after the write that replaced it failed.
+        /// </summary>
+        protected void RestoreOldFile(string fileName, byte[] buffer)
+        {
+            if (buffer != null)
+            {
+                using (Stream stream = storageSaveLoadContainer.CreateFile(fileName))
+                {
+                    stream.Write(buffer, 0, buffer.Length);
+                }
             }
         }
 

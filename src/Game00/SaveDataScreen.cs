@@ -433,7 +433,7 @@ namespace Main.Game00
                     {
                     // OpenContainerを起動
                     case Event.None:
-                        strageResult = Program.game.storageDevice.BeginOpenContainer(EditCourseData.DISPLAY_NAME, null, null);
+                        strageResult = Program.game.storageDevice.BeginOpenContainer(GhostData.DISPLAY_NAME, null, null);
                         strageRun = Event.BeginOpenContainer;
                         break;
                     // 完了を確認
@@ -474,6 +474,10 @@ namespace Main.Game00
                 catch
                 {
                     // エラーが発生したら終了
+                    if (storageSaveLoadContainer != null)
+                    {
+                        storageSaveLoadContainer.Dispose();
+                    }
                     strageRun = Event.Done;
                 }
 
@@ -494,6 +498,11 @@ namespace Main.Game00
         /// コース編集データ
         /// </summary>
         private EditCourseData editCourseData;
+
+        /// <summary>
+        /// 上書き前のファイル
+        /// </summary>
+        private byte[] oldFile;
 
         /// <summary>
         /// コンストラクタ
@@ -548,6 +557,7 @@ namespace Main.Game00
                                 // インデックスを取得
                                 GetNewIndex(ref editCourseData);
 
+                                oldFile = ReadOldFile(string.Format(EditCourseData.FILE_NAME, editCourseData.dataIndex));
                                 if (storageSaveLoadContainer.FileExists(string.Format(EditCourseData.FILE_NAME, editCourseData.dataIndex)))
                                 {
                                     // 既にあるので消去
@@ -589,6 +599,7 @@ namespace Main.Game00
                             {
                                 bw.Close();
                                 storageSaveLoadContainer.DeleteFile(fileName);
+                                RestoreOldFile(fileName, oldFile);
                                 throw;
                             }
                             bw.Flush();

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using AsLib;
 using DorvaBex.Main.Localization;
 using Main.Game00;
@@ -116,6 +117,8 @@ namespace Main.Tests
                     int floors = -1;
                     bool started = false;
                     short[] points = null;
+                    int? goalRecordScore = null;
+                    int goalScore = 0;
                     float remoteRunner = 0;
                     Vector3 hostRunner = Vector3.Zero;
                     RaceSteps.Hold(h, Keys.C);
@@ -140,6 +143,14 @@ namespace Main.Tests
                             {
                                 reader.ReadSingle();
                                 hostRunner = reader.ReadVector3();
+                            }
+                            if (header == (byte)GameMain.PacketType.GoalData)
+                            {
+                                // The goal record read as the other machine reads it, into the
+                                // host's runner: the score it gives is the host's own.
+                                goalScore = race.character[0].point;
+                                race.character[0].ReadGoalPacket(GameMain.PacketType.GoalData, reader, null, sender);
+                                goalRecordScore = race.character[0].point;
                             }
                         }
                         writer.Write((byte)((int)GameMain.PacketType.CharacterData | 1 << 4));
@@ -171,6 +182,7 @@ namespace Main.Tests
                     Assert.Equal(GameMain.STATE.Result, race.state);
                     Assert.True(race.character.All(c => c.goalDone));
                     Assert.Equal(race.character.Select(c => (short)c.point), points);
+                    Assert.Equal(goalScore, goalRecordScore);
                     Assert.True(hostRunner.X > 3000);
                     Assert.True(remoteRunner > 3000);
 
@@ -192,6 +204,132 @@ namespace Main.Tests
                     h.Answer(Strings.ConfirmEndSession, Keys.Enter);
                     h.WaitFor<MainMenuScreen>();
                     Assert.Empty(NetworkSession.Find(NetworkSessionType.SystemLink, new[] { OtherGamer("Other") }, Properties(0)));
+                }
+            }
+        }
+
+        /// <summary>
+        /// Reads what came in to this machine; true if the host's start signal was among it.
+        /// </summary>
+        static bool GameStartReceived(NetworkSession session)
+        {
+            PacketReader reader = new PacketReader();
+            NetworkGamer sender;
+            bool started = false;
+            while (session.LocalGamers[0].IsDataAvailable)
+            {
+                session.LocalGamers[0].ReceiveData(reader, out sender);
+                started |= reader.Length == 1 && reader.ReadByte() == (byte)GameMain.PacketType.GameStartData;
+            }
+            return started;
+        }
+
+        [Fact]
+        public void HostStartsTheRaceOnlyWhenEveryClientStillThereHasLoaded()
+        {
+            using (GameHarness h = new GameHarness())
+            {
+                MainMenuScreen menu = RaceSteps.StartNew(h);
+                RaceSteps.PlayGame(h, menu, Strings.ModeSelect_ScoreAttack);
+                h.Select(h.WaitFor<PlayGameScreen>(), Strings.PlayGame_SystemLink);
+                h.Press(Keys.Enter);
+                h.WaitFor<CreateOrFindSessionScreen>();
+                h.Press(Keys.Enter);
+                JoinPlayerScreen lobby = h.WaitFor<JoinPlayerScreen>();
+                NetworkSession host = (NetworkSession)typeof(JoinPlayerBaseScreen).GetField("networkSession", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(lobby);
+
+                NetworkSession[] others = new[] { "Gone", "Leaving", "Loading" }
+                    .Select(name => NetworkSession.Join(NetworkSession.Find(NetworkSessionType.SystemLink, new[] { OtherGamer(name) }, Properties(0)).Single())).ToArray();
+                NetworkSession gone = others[0], leaving = others[1], loading = others[2];
+                try
+                {
+                    h.StepUntil(() => lobby.MenuEntries[3].Text == "Loading", "the other gamers seated");
+                    h.Press(Keys.C);
+                    RaceSteps.Page<CourseSelectFixedCourseScreen>(h, p => p.MenuEntries[0].TextSub == "Course 01");
+                    h.Press(Keys.Enter);
+                    h.WaitFor<JoinPlayerScreen>();
+                    h.Press(Keys.Enter);
+                    foreach (NetworkSession other in others)
+                    {
+                        other.LocalGamers[0].IsReady = true;
+                    }
+                    h.Press(Keys.Space);
+                    h.StepUntil(() => loading.SessionState == NetworkSessionState.Playing, "session playing");
+
+                    // Two machines report that they have loaded. One leaves before the host reads
+                    // its report, one after; the third is still loading then, and reports a second
+                    // later.
+                    foreach (NetworkSession other in new[] { gone, leaving })
+                    {
+                        PacketWriter writer = new PacketWriter();
+                        writer.Write((byte)GameMain.PacketType.GameReadyData);
+                        other.LocalGamers[0].SendData(writer, SendDataOptions.Reliable, other.Host);
+                    }
+                    gone.Dispose();
+                    bool startedBeforeReady = true;
+                    Thread stillLoading = new Thread(() =>
+                    {
+                        while (host.LocalGamers[0].IsDataAvailable)
+                        {
+                            Thread.Sleep(10);
+                        }
+                        leaving.Dispose();
+                        Thread.Sleep(1000);
+                        startedBeforeReady = GameStartReceived(loading);
+                        PacketWriter ready = new PacketWriter();
+                        ready.Write((byte)GameMain.PacketType.GameReadyData);
+                        loading.LocalGamers[0].SendData(ready, SendDataOptions.Reliable, loading.Host);
+                    });
+                    stillLoading.Start();
+
+                    GameMain race = null;
+                    RaceSteps.StepUntil(h, () => (race = RaceSteps.Race(h)) != null && race.state == GameMain.STATE.Run, "race start", 600);
+                    stillLoading.Join();
+                    Assert.False(startedBeforeReady);
+                    Assert.True(GameStartReceived(loading));
+                }
+                finally
+                {
+                    foreach (NetworkSession other in others)
+                    {
+                        other.Dispose();
+                    }
+                }
+            }
+        }
+
+        [Fact]
+        public void J14_SharingSwitchedOnIsSavedWhenAnotherCourseIsThenDeleted()
+        {
+            using (GameHarness h = new GameHarness())
+            {
+                try
+                {
+                    MainMenuScreen menu = StartWithSharing(h, false, true, SharedData(), Course("Kept", "Sharer", 11), Course("Gone", "Sharer", 12));
+                    h.Select(menu, Strings.MainMenu_CourseEdit);
+                    h.Press(Keys.Enter);
+                    CourseEditScreen screen = h.WaitFor<CourseEditScreen>();
+
+                    // Y shares the first course; the second is then deleted, and the list is
+                    // rebuilt.
+                    h.Select(screen, "Kept");
+                    h.Press(Keys.V);
+                    h.Answer(Strings.CourseEdit_CourseSharingEnableQ, Keys.Enter);
+                    Assert.Equal("[S]", screen.MenuEntries[1].TextSub);
+                    h.Select(screen, "Gone");
+                    h.Press(Keys.C);
+                    h.Select(h.WaitFor<MessageBoxSelectScreen>(), Strings.CourseEdit_Delete);
+                    h.Press(Keys.Enter);
+                    h.Answer(string.Format(Strings.CourseEdit_DeleteCourse, "Gone"), Keys.Enter);
+                    screen = h.WaitFor<CourseEditScreen>(screen);
+
+                    Assert.Equal("[S]", screen.MenuEntries[1].TextSub);
+                    Assert.False(File.Exists(CourseFile(h, 1)));
+                    Assert.True(new EditCourseData(File.ReadAllBytes(CourseFile(h, 0)), true).courseSharingEnable);
+                }
+                finally
+                {
+                    Guide.IsTrialMode = true;
                 }
             }
         }
