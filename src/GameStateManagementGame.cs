@@ -614,7 +614,7 @@ namespace Main
                 return;
             }
 
-            if (p2pSharingThread == null || p2pSharingThreadExit)
+            if (p2pSharingThread == null || p2pSharingThreadExit || !p2pSharingThread.IsAlive)
             {
 
                 if (p2pSharingStartThread == null || !p2pSharingStartThread.IsAlive)
@@ -771,7 +771,7 @@ namespace Main
                     }
                 }
 
-                if (!p2pSharingThreadExit)
+                if (!p2pSharingThreadExit && p2pSharingFindResult != null)
                 {
                     AvailableNetworkSessionCollection availableNetworkSessionCollection;
                     try
@@ -890,7 +890,7 @@ namespace Main
 
                         session.GamerJoined += new EventHandler<GamerJoinedEventArgs>(P2PSharing_GamerJoined);
 
-                        while (!p2pSharingThreadExit)
+                        while (!p2pSharingThreadExit && !session.IsDisposed)
                         {
                             try
                             {
@@ -899,11 +899,11 @@ namespace Main
                                 p2PSharingWaiting = session.AllGamers.Count == 1;
 
                                 PacketGetP2PSharing(session);
-                                Thread.Sleep(TimeSpan.FromMilliseconds(1000 / 60f));
                             }
                             catch
                             {
                             }
+                            Thread.Sleep(TimeSpan.FromMilliseconds(1000 / 60f));
                         }
 
                         session.Dispose();
@@ -1300,6 +1300,11 @@ namespace Main
 
         private void PacketGetP2PSharingCourse(NetworkSession networkSession, NetworkGamer sender, PacketReader packetReader)
         {
+            if (Program.game.editCourseDataAll == null)
+            {
+                return;
+            }
+
             // エディットデータ
             int length = packetReader.ReadInt32();
             if (length < 0 || length > packetReader.Length - packetReader.Position)

@@ -190,6 +190,7 @@ namespace Main
                                 EventHandler<PlayerIndexEventArgs> onAccepted = delegate(Object a, PlayerIndexEventArgs b)
                                 {
                                     Program.game.SE_PlayOK();
+                                    Program.game.storageDevice = null;
                                     Program.game.systemData.SetDefault();
                                     AudioCategory category = Program.game.audioEngine.GetCategory("Music");
                                     // Volumes are stored as 0 to 100; XACT takes a 0 to 1 scale,
@@ -282,6 +283,7 @@ namespace Main
             }
             catch
             {
+                if (storageSaveLoadContainer != null) storageSaveLoadContainer.Dispose();
                 string message = Strings.Common_LoadError;
                 EventHandler<PlayerIndexEventArgs> onOk = delegate(Object a, PlayerIndexEventArgs b)
                 {
@@ -434,6 +436,7 @@ namespace Main
             }
             catch
             {
+                if (storageSaveLoadContainer != null) storageSaveLoadContainer.Dispose();
                 string message =Strings.Common_SaveError;
                 EventHandler<PlayerIndexEventArgs> onOk = delegate(Object a, PlayerIndexEventArgs b)
                 {
@@ -452,8 +455,14 @@ namespace Main
             // The defaults are discarded when Deserialize replaces the object; if Deserialize
             // throws, they stay in the old object.
             Program.game.systemData.SetDefault();
-            Program.game.systemData = (SystemData)xmlS.Deserialize(stream);
-            stream.Close();
+            try
+            {
+                Program.game.systemData = (SystemData)xmlS.Deserialize(stream);
+            }
+            finally
+            {
+                stream.Close();
+            }
             storageSaveLoadContainer.Dispose();
             AudioCategory category = Program.game.audioEngine.GetCategory("Music");
             category.SetVolume(Program.game.systemData.bgmVolume / 100f);
@@ -479,8 +488,14 @@ namespace Main
         {
             Stream stream = storageSaveLoadContainer.CreateFile(SystemData.FILE_NAME);
             XmlSerializer xmlS = new XmlSerializer(typeof(SystemData));
-            xmlS.Serialize(stream, Program.game.systemData);
-            stream.Close();
+            try
+            {
+                xmlS.Serialize(stream, Program.game.systemData);
+            }
+            finally
+            {
+                stream.Close();
+            }
             storageSaveLoadContainer.Dispose();
         }
     }

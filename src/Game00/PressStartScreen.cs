@@ -111,10 +111,16 @@ namespace Main.Game00
             Stream stream = storageSaveLoadContainer.OpenFile(SystemData.FILE_NAME, FileMode.Open, FileAccess.Read);
             BinaryReader reader = new BinaryReader(stream);
             Program.game.systemData.SetDefault();
-            // Passes every remaining byte of the file to SystemData.
-            Program.game.systemData = new SystemData(reader.ReadBytes((int)(reader.BaseStream.Length - reader.BaseStream.Position)));
-            // Closing the BinaryReader also closes the underlying stream.
-            reader.Close();
+            try
+            {
+                // Passes every remaining byte of the file to SystemData.
+                Program.game.systemData = new SystemData(reader.ReadBytes((int)(reader.BaseStream.Length - reader.BaseStream.Position)));
+            }
+            finally
+            {
+                // Closing the BinaryReader also closes the underlying stream.
+                reader.Close();
+            }
 
             //コンテナを閉じる
             storageSaveLoadContainer.Dispose();

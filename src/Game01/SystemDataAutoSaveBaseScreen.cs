@@ -222,8 +222,14 @@ namespace Main.Game01
                             Stream stream = storageSaveLoadContainer.CreateFile(SystemData.FILE_NAME);
                             //ファイルに保存する
                             XmlSerializer serializer = new XmlSerializer(typeof(SystemData));
-                            serializer.Serialize(stream, Program.game.systemData);
-                            stream.Close();
+                            try
+                            {
+                                serializer.Serialize(stream, Program.game.systemData);
+                            }
+                            finally
+                            {
+                                stream.Close();
+                            }
 
                             // The container is disposed here, which ends the save and makes the
                             // disposal check above stop any further step.
@@ -237,6 +243,7 @@ namespace Main.Game01
                 {
                     // Any storage or serializer exception ends the loop. No error is reported from
                     // here.
+                    if (storageSaveLoadContainer != null) storageSaveLoadContainer.Dispose();
                     this.strageRun = Event.Done;
                 }
                 //待機時間は100ms

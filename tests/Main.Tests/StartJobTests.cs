@@ -75,6 +75,8 @@ namespace Main.Tests
                 h.WaitFor<MainMenuScreen>();
 
                 Assert.Equal(Defaults().GetBuffer(), File.ReadAllBytes(h.SystemFile));
+                // The file that failed to load is not held open.
+                Assert.DoesNotContain(Directory.GetFiles("/proc/self/fd"), fd => (new FileInfo(fd).LinkTarget ?? "").StartsWith(h.SystemFile));
             }
         }
 
