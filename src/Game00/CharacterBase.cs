@@ -1633,8 +1633,7 @@ namespace Main.Game00
                 }
             }
 
-            // The loop variable is a pass counter (0 or 1), not a time value.
-            for (int hour = 0; hour < 2; ++hour)
+            for (int pass = 0; pass < 2; ++pass)
             {
                 // The rotated OBB is rebuilt at the current pos on every pass, so pass 1 sees the
                 // push-out applied at the end of pass 0.
@@ -1673,7 +1672,7 @@ namespace Main.Game00
                     //------自分のキャラは相手にすりあわせるので位置と移動量を相手オブジェクトのサイズに合わせる
                     Ray sphereRayLocal = new Ray();
                     Ray spherePolyLocal = sphereRayLocal;
-                    if (hour == 0)
+                    if (pass == 0)
                     {
                         if (floorNumBegin <= i && i <= floorNumEnd)
                         {
@@ -1746,7 +1745,7 @@ namespace Main.Game00
 
 
 
-                    if (hour == 0)
+                    if (pass == 0)
                     {
                         //床全体のバウンディングボックスで大まかに判定する
                         mapCollsionCalcData.floorCalcEnableFlag[i] = screen.map.floorList[i].boundingBox.Intersects(boundingBox);
@@ -2215,7 +2214,7 @@ namespace Main.Game00
                     groundEnable = true;
                 }
 
-                if (hour == 0)
+                if (pass == 0)
                 {
                     #region @C-3 当っているのなら移動ベクトルへの影響を加算する
                     //　壁面に対して水平方向の移動をしようとしている場合に床に対して垂直方向へ押し戻す量を調べる
