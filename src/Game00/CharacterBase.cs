@@ -1654,7 +1654,7 @@ namespace Main.Game00
                 Vector3 yOffsetBeginPos = screen.map.drawFrontArea.offsetBegin;
                 float yScaleSizeX = screen.map.drawFrontArea.sizeBegin;
 
-                for (int i = (int)(screen.map.drawFrontArea.floorBegin); i <= screen.map.drawFrontArea.floorEnd; i++)
+                for (int i = screen.map.drawFrontArea.floorBegin; i <= screen.map.drawFrontArea.floorEnd; i++)
                 {
                     int floorIndex = (int)screen.map.floorList[i].type;
                     Map.FloorCollisionList floorCollision = Map.floorCollision[floorIndex];
@@ -2456,11 +2456,11 @@ namespace Main.Game00
                 src2.Normalize();
                 if (src.Z >= 0)
                 {
-                    rotY = (float)System.Math.Asin((double)src2.X);
+                    rotY = (float)System.Math.Asin(src2.X);
                 }
                 else
                 {
-                    rotY = (float)(System.Math.PI - System.Math.Asin((double)src2.X));
+                    rotY = (float)(System.Math.PI - System.Math.Asin(src2.X));
                 }
                 return rotY;
             }
