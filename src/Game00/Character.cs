@@ -99,7 +99,7 @@ namespace Main.Game00
 	    /// <summary>
 	    /// Normal is only the starting value. The constructor replaces it with the saved setting.
 	    /// </summary>
-	    ComAlgorithm comAlgorithm = (ComAlgorithm)ComAlgorithm.Normal;
+	    ComAlgorithm comAlgorithm = ComAlgorithm.Normal;
 
 		//===========================================================
 		//コンストラクタ
@@ -2563,7 +2563,7 @@ namespace Main.Game00
 		{
 			// The send time must be read first because the writer puts it straight after the
 			// header. The field order here must match WriteCharacterPacket exactly.
-			packetSendTime = (float)packetReader.ReadSingle();
+			packetSendTime = packetReader.ReadSingle();
 
 			//遅延を計算
 			latency = screen.networkSession.SimulatedLatency + TimeSpan.FromTicks(sender.RoundtripTime.Ticks / 2);
@@ -2582,7 +2582,7 @@ namespace Main.Game00
 				    sendState.padRun = (packetReader.ReadByte() != 0);
 				}
         		if(packetReader.Position < packetReader.Length){
-				    sendState.padLs = (Vector2)packetReader.ReadVector2();
+				    sendState.padLs = packetReader.ReadVector2();
 				}
 			}
 
@@ -2674,7 +2674,7 @@ namespace Main.Game00
 		{
 			// The value is read as a signed 16-bit number, matching the (short) written by
 			// PointAdd. Changes beyond ±32767 would not survive the trip.
-			int add = (short)packetReader.ReadInt16();
+			int add = packetReader.ReadInt16();
 			PointAddAction( add );
 			point += add;
 		}
@@ -2712,8 +2712,8 @@ namespace Main.Game00
 		//===========================================================
 		public void ReadCheckPointPacket( GameMain.PacketType type, PacketReader packetReader, GameTime gameTime, NetworkGamer sender )
 		{
-		    int rank = (int)packetReader.ReadByte();
-		    int index = (int)packetReader.ReadInt16();
+		    int rank = packetReader.ReadByte();
+		    int index = packetReader.ReadInt16();
 			// Both values come from the network and are checked against the array bounds before
 			// use as indexes.
 			if(index < 0 || index >= screen.map.checkPointState.Length){return;}
@@ -2737,7 +2737,7 @@ namespace Main.Game00
 		//===========================================================
 		public void ReadGoalPacket( GameMain.PacketType type, PacketReader packetReader, GameTime gameTime, NetworkGamer sender )
 		{
-		    int rank = (int)packetReader.ReadByte();
+		    int rank = packetReader.ReadByte();
 		    int point = packetReader.ReadInt32();
 			if(rank < 0 || rank >= screen.map.goalPointState.index.Length || rank >= PointGoalRank.Length){return;}
 
