@@ -1708,7 +1708,7 @@ namespace Main.Game00
 			matRight = Matrix.Identity;
 			switch(state){
 			case STATE.AttackRight:		//右の出っ張る
-				avatarBone = (AvatarBone)46;
+				avatarBone = AvatarBone.FingerRingRight;
 				break;
 			case STATE.AttackBack:		//左の出っ張る
 				avatarBone = AvatarBone.WristLeft;
@@ -1719,7 +1719,7 @@ namespace Main.Game00
 				avatarBone = AvatarBone.BallLeft;
 				break;
 			case STATE.AttackLeft:		//前の出っ張る（左）
-				avatarBone = (AvatarBone)39;
+				avatarBone = AvatarBone.FingerRingLeft;
 				break;
 			case STATE.JumpAttack:		//ジャンプ中
 				avatarBone = AvatarBone.BallLeft;
