@@ -1716,13 +1716,13 @@ namespace Main.Game00
 			    matRight = Matrix.CreateTranslation(0, RunAddSpeed, 0 );
 				break;
 			case STATE.AttackFront:		//前の出っ張る
-				avatarBone = AvatarBone.BallLeft;
+				avatarBone = AvatarBone.ToeLeft;
 				break;
 			case STATE.AttackLeft:		//前の出っ張る（左）
 				avatarBone = AvatarBone.FingerRingLeft;
 				break;
 			case STATE.JumpAttack:		//ジャンプ中
-				avatarBone = AvatarBone.BallLeft;
+				avatarBone = AvatarBone.ToeLeft;
 				break;
 			default:
 				return;
