@@ -264,10 +264,10 @@ namespace Main.Game00
                 // this frame's camera move. The character gets a small forward and upward push.
                 // posbef is set too, so the jump is not treated as motion through the course.
                 pos.X = CourseReturnX + screen.camera.GetMove().X + screen.camera.scrollPos.X;
-                pos.Y = 150 + screen.camera.GetMove().Y + screen.camera.scrollPos.Y;
+                pos.Y = CourseReturnY + screen.camera.GetMove().Y + screen.camera.scrollPos.Y;
                 posbef = pos;
-                vec.X = 8;
-                vec.Y = 2;
+                vec.X = CourseReturnVecX;
+                vec.Y = CourseReturnVecY;
                 vec.Z = 0;
                 pos += vec;
 
@@ -280,9 +280,9 @@ namespace Main.Game00
                 //--------------
                 //ペナルティ
                 //--------------
-                PointAdd( -100 );
+                PointAdd( PointCourseOut );
                 //ダッシュゲージ
-                BoostGageAdd( 0.5f );
+                BoostGageAdd( BoostGageCourseOutAdd );
 
                 //--------------
                 //ネット
@@ -309,7 +309,7 @@ namespace Main.Game00
                 //位置のリセット
                 if(camergarPos.X <= CourseOutX || camergarPos.X >= 275){
                     pos.X = CourseReturnX + screen.camera.GetMove().X + screen.camera.scrollPos.X;
-                    pos.Y = 150 + screen.camera.GetMove().Y + screen.camera.scrollPos.Y;
+                    pos.Y = CourseReturnY + screen.camera.GetMove().Y + screen.camera.scrollPos.Y;
                     posbef = pos;
                     vec = Vector3.Zero;
                     pos += vec;
@@ -327,10 +327,10 @@ namespace Main.Game00
                 if(camergarPos.X > CourseOutX){return;}
 
                 pos.X = CourseReturnX + screen.camera.GetMove().X + screen.camera.scrollPos.X;
-                pos.Y = 150 + screen.camera.GetMove().Y + screen.camera.scrollPos.Y;
+                pos.Y = CourseReturnY + screen.camera.GetMove().Y + screen.camera.scrollPos.Y;
                 posbef = pos;
-                vec.X = 8;
-                vec.Y = 2;
+                vec.X = CourseReturnVecX;
+                vec.Y = CourseReturnVecY;
                 vec.Z = 0;
                 pos += vec;
 
@@ -343,9 +343,9 @@ namespace Main.Game00
                 //--------------
                 //ペナルティ
                 //--------------
-                PointAdd( -100 );
+                PointAdd( PointCourseOut );
                 //ダッシュゲージ
-                BoostGageAdd( 0.5f );
+                BoostGageAdd( BoostGageCourseOutAdd );
             }
 		}
 
@@ -2651,16 +2651,16 @@ namespace Main.Game00
 		public void ReadCourseOutPacket( GameMain.PacketType type, PacketReader packetReader, GameTime gameTime, NetworkGamer sender )
 		{
 			pos.X = CourseReturnX + screen.camera.GetMove().X + screen.camera.scrollPos.X;
-			pos.Y = 150 + screen.camera.GetMove().Y + screen.camera.scrollPos.Y;
+			pos.Y = CourseReturnY + screen.camera.GetMove().Y + screen.camera.scrollPos.Y;
 			posbef = pos;
-			vec.X = 8;
-			vec.Y = 2;
+			vec.X = CourseReturnVecX;
+			vec.Y = CourseReturnVecY;
 			vec.Z = 0;
 			pos += vec;
 
 			//着地にしておく
 			groundEnable = false;
-			ungroundCount = 6;
+			ungroundCount = UnGroundCountNum;
 			ChangeState( STATE.Jump );
 
 			//SEの再生
