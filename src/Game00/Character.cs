@@ -1620,7 +1620,7 @@ namespace Main.Game00
 						    SetVibration( 1, -0.05f, 1, -0.05f );
 
 						    //ペナルティ
-						    PointAdd( -20 );
+						    PointAdd( PointDownFloor );
 					    }
 					}
 					break;
@@ -1825,10 +1825,10 @@ namespace Main.Game00
 					        //--------------
 					        //得点増減
 					        //--------------
-					        PointAdd( 100 );
+					        PointAdd( PointAttack );
 					        // The attacker gains 100 and the victim loses 100. Each PointAdd call
 					        // is broadcast only by the machine that owns that character.
-					        enemy.PointAdd( -100 );
+					        enemy.PointAdd( PointDown );
 				        }
 			        }
 		        }
