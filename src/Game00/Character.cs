@@ -1315,7 +1315,7 @@ namespace Main.Game00
 			    //--------------
 			    //ダッシュの為の傾斜（正面のみ傾斜値が働く）
 			    //--------------
-			    float swayXRunBoost = 4.0f + 2.0f * swayXTarget;
+			    float swayXRunBoost = RunMaxSpeed + RunMaxAddSpeed * swayXTarget;
 
 			    if(IsGround == true){
 				    if(state >= STATE.Stand && state <= STATE.Run){
@@ -1329,7 +1329,7 @@ namespace Main.Game00
 
 					    // On the ground, sideways speed is set directly from the stick. In the air
 					    // it is added instead, so steering there accumulates.
-					    vec.Z = 2.0f * -pad.lsy;
+					    vec.Z = MoveZSpeed * -pad.lsy;
 
 					    //--------------
 					    //ブーストの判定
@@ -1352,7 +1352,7 @@ namespace Main.Game00
 							    //--------------
 							    //移動セット
 							    //--------------
-							    vec = dir * swayXRunBoost * 2.0f;
+							    vec = dir * swayXRunBoost * BoostRateSpeed;
 
 							    SetVibration( 0, 0, 1, -0.08f );
 
