@@ -633,9 +633,9 @@ namespace Main.Game00
 				bool change = false;
 
 				//メインの法線処理
-				int priM = algoCollsionFloor[0].MaterialPriority();
-				int priZ = algoCollsionFloor[2].MaterialPriority();
-				int priZNext = algoCollsionFloor[1].MaterialPriority();
+				int priM = algoCollsionFloor[(int)AlgoFloorSearchType.Front].MaterialPriority();
+				int priZ = algoCollsionFloor[(int)AlgoFloorSearchType.FarLeft].MaterialPriority();
+				int priZNext = algoCollsionFloor[(int)AlgoFloorSearchType.FarRight].MaterialPriority();
 				// CPU characters steer sideways toward whichever neighbouring floor material has
 				// the higher priority than the floor underfoot. Positive lsy steers toward the
 				// floor probed by index 2.
@@ -651,8 +651,8 @@ namespace Main.Game00
 				}
 
 				//エリア変更の法線処理
-				int priAreaZ = algoCollsionFloor[4].MaterialPriority();
-				int priAreaZNext = algoCollsionFloor[3].MaterialPriority();
+				int priAreaZ = algoCollsionFloor[(int)AlgoFloorSearchType.DownLeft].MaterialPriority();
+				int priAreaZNext = algoCollsionFloor[(int)AlgoFloorSearchType.DownRight].MaterialPriority();
 				// A difference between the two area probes overrides the choice above.
 				if(priAreaZ != priAreaZNext){
 					if(priAreaZ > priAreaZNext){
@@ -669,8 +669,8 @@ namespace Main.Game00
 				if(change == false){
 				 	Vector3 normalAreaZ = Vector3.Up;
 					Vector3 normalAreaZNext = Vector3.Up;
-				 	if(algoCollsionFloor[4].IsEnable() == true){normalAreaZ = algoCollsionFloor[4].planeNormal;}
-					if(algoCollsionFloor[3].IsEnable() == true){normalAreaZNext = algoCollsionFloor[3].planeNormal;}
+				 	if(algoCollsionFloor[(int)AlgoFloorSearchType.DownLeft].IsEnable() == true){normalAreaZ = algoCollsionFloor[(int)AlgoFloorSearchType.DownLeft].planeNormal;}
+					if(algoCollsionFloor[(int)AlgoFloorSearchType.DownRight].IsEnable() == true){normalAreaZNext = algoCollsionFloor[(int)AlgoFloorSearchType.DownRight].planeNormal;}
 					float dotAreaZY = Vector3.Dot( normalAreaZ, Vector3.Up );
 					float dotAreaZNextY = Vector3.Dot( normalAreaZNext, Vector3.Up );
 
@@ -714,9 +714,9 @@ namespace Main.Game00
 				//--------------
 				//正面に移動不可能
 				//--------------
-				if(algoCollsionFront[0].IsEnable() == true && algoCollsionFront[0].length < 20){
+				if(algoCollsionFront[(int)AlgoFrontSearchType.Front].IsEnable() == true && algoCollsionFront[(int)AlgoFrontSearchType.Front].length < 20){
 					float dot = Vector3.Dot( Vector3.Right, 
-						algoCollsionFront[0].planeNormal );
+						algoCollsionFront[(int)AlgoFrontSearchType.Front].planeNormal );
 					pad.lsx = dot;
 					switch(comAlgorithm){
 					case ComAlgorithm.Easy:
