@@ -2006,7 +2006,7 @@ namespace Main.Game00
 		//===========================================================
 		public override void PointAdd( int add )
 		{
-		    // Below Count the race is running, so only the owner changes points and broadcasts
+		    // Below Result the race is running, so only the owner changes points and broadcasts
 		    // them. On the results screen the change is applied locally.
 		    if(screen.state < GameMain.STATE.Result){
 		        //ゲーム中
@@ -2144,8 +2144,8 @@ namespace Main.Game00
 		//===========================================================
 		public void BoostNumAdd( int add, bool action )
 		{
-		    // screen.state below Count means the race is running, and only the owning machine may
-		    // change boost and broadcast it. From Count upward (results) the change is applied
+		    // screen.state below Result means the race is running, and only the owning machine may
+		    // change boost and broadcast it. From Result upward (results) the change is applied
 		    // locally with no packet.
 		    if(screen.state < GameMain.STATE.Result){
 		        //ゲーム中
