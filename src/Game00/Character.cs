@@ -641,11 +641,11 @@ namespace Main.Game00
 				// floor probed by index 2.
 				if(priM < priZ || priM < priZNext){
 					if(priZ > priZNext){
-						pad.lsy = 0.5f + (float)Program.game.random.NextDouble() * RunAddSpeed;
+						pad.lsy = 0.5f + (float)Program.game.random.NextDouble() * 0.3f;
 						change = true;
 					}
 					else if(priZ < priZNext){
-						pad.lsy = -0.5f - (float)Program.game.random.NextDouble() * RunAddSpeed;
+						pad.lsy = -0.5f - (float)Program.game.random.NextDouble() * 0.3f;
 						change = true;
 					}
 				}
@@ -656,11 +656,11 @@ namespace Main.Game00
 				// A difference between the two area probes overrides the choice above.
 				if(priAreaZ != priAreaZNext){
 					if(priAreaZ > priAreaZNext){
-						pad.lsy = 0.5f + (float)Program.game.random.NextDouble() * RunAddSpeed;
+						pad.lsy = 0.5f + (float)Program.game.random.NextDouble() * 0.3f;
 						change = true;
 					}
 					else if(priAreaZ < priAreaZNext){
-						pad.lsy = -0.5f - (float)Program.game.random.NextDouble() * RunAddSpeed;
+						pad.lsy = -0.5f - (float)Program.game.random.NextDouble() * 0.3f;
 						change = true;
 					}
 				}
@@ -678,11 +678,11 @@ namespace Main.Game00
 					// tilts closer than 0.01 are treated as equal.
 					if(Math.Abs(dotAreaZY - dotAreaZNextY) > 0.01f){
 						if(dotAreaZY > dotAreaZNextY){
-							pad.lsy = 0.5f + (float)Program.game.random.NextDouble() * RunAddSpeed;
+							pad.lsy = 0.5f + (float)Program.game.random.NextDouble() * 0.3f;
 							change = true;
 						}
 						else if(dotAreaZY < dotAreaZNextY){
-							pad.lsy = -0.5f - (float)Program.game.random.NextDouble() * RunAddSpeed;
+							pad.lsy = -0.5f - (float)Program.game.random.NextDouble() * 0.3f;
 							change = true;
 						}
 					}
@@ -692,12 +692,12 @@ namespace Main.Game00
 				//傾き維持
 				//--------------
 				if(change == false){
-					// With no reason to turn, the CPU drifts randomly within ±0.5 * RunAddSpeed.
-					pad.lsy = ((float)Program.game.random.NextDouble() - 0.5f) * RunAddSpeed;
+					// With no reason to turn, the CPU drifts randomly within ±0.15.
+					pad.lsy = ((float)Program.game.random.NextDouble() - 0.5f) * 0.3f;
 				}
 			}
 			else{
-				pad.lsy = ((float)Program.game.random.NextDouble() - 0.5f) * RunAddSpeed;
+				pad.lsy = ((float)Program.game.random.NextDouble() - 0.5f) * 0.3f;
 			}
 		}
 
@@ -1293,13 +1293,13 @@ namespace Main.Game00
 			    float swayXTarget;
 			    if(false){
 			        swayXTarget = 0;
-				    swayX += (swayXTarget - swayX) * RunAddSpeed;
+				    swayX += (swayXTarget - swayX) * 0.3f;
 		        }
 			    else{
 			        // A full stick deflection leans the character 40 degrees.
 			        float sub = MathHelper.ToRadians( 40 );
 				    float swayXCur = pad.lsx * sub;
-				    swayX += (swayXCur - swayX) * RunAddSpeed;
+				    swayX += (swayXCur - swayX) * 0.3f;
 
 				    up = Vector3.Transform( Vector3.Up, 
 						    Matrix.CreateRotationZ( -swayX ) );
@@ -1466,7 +1466,7 @@ namespace Main.Game00
 			    float swayXTarget;
 			    if(false){
 			        swayXTarget = 0;
-				    swayX += (swayXTarget - swayX) * RunAddSpeed;
+				    swayX += (swayXTarget - swayX) * 0.3f;
 		        }
 			    else{
 			        float sub = MathHelper.ToRadians( 40 );
@@ -1475,7 +1475,7 @@ namespace Main.Game00
 
 				    // With ascent at 0, the lean decays toward upright after the goal.
 				    float swayXCur = ascent * sub;
-				    swayX += (swayXCur - swayX) * RunAddSpeed;
+				    swayX += (swayXCur - swayX) * 0.3f;
 
 				    up = Vector3.Transform( Vector3.Up, 
 						    Matrix.CreateFromYawPitchRoll( 
@@ -1712,8 +1712,8 @@ namespace Main.Game00
 				break;
 			case STATE.AttackBack:		//左の出っ張る
 				avatarBone = AvatarBone.WristLeft;
-			    // The hit point for AttackBack is shifted up along the wrist bone by RunAddSpeed.
-			    matRight = Matrix.CreateTranslation(0, RunAddSpeed, 0 );
+			    // The hit point for AttackBack is shifted up along the wrist bone by 0.3.
+			    matRight = Matrix.CreateTranslation(0, 0.3f, 0 );
 				break;
 			case STATE.AttackFront:		//前の出っ張る
 				avatarBone = AvatarBone.ToeLeft;
@@ -1937,7 +1937,7 @@ namespace Main.Game00
 		    //アクション
 		    //--------------
 			Vector3 drawPos = Pos() - screen.camera.scrollPos;
-			screen.AddPointLightEffect(gameTime, 1.0f, drawPos, 60.0f, new Vector3(1, 1, 0.5f), SlowMaterialSlowDownSpeedAdd, 1.0f, 0.0f );
+			screen.AddPointLightEffect(gameTime, 1.0f, drawPos, 60.0f, new Vector3(1, 1, 0.5f), 0.8f, 1.0f, 0.0f );
 			screen.starParticle.AddParticle(drawPos, Vector3.Zero, 
 
 				30);
@@ -1969,7 +1969,7 @@ namespace Main.Game00
 		    //アクション
 		    //--------------
 			Vector3 drawPos = Pos() - screen.camera.scrollPos;
-			screen.AddPointLightEffect(gameTime, 1.0f, drawPos, 60.0f, new Vector3(1, 1, 0.5f), SlowMaterialSlowDownSpeedAdd, 1.0f, 0.0f );
+			screen.AddPointLightEffect(gameTime, 1.0f, drawPos, 60.0f, new Vector3(1, 1, 0.5f), 0.8f, 1.0f, 0.0f );
 			screen.starParticle.AddParticle(drawPos, Vector3.Zero, 
 
 				30);
@@ -2199,7 +2199,7 @@ namespace Main.Game00
 			Vector3 drawPos = model.WorldMatrix().Translation;
 			drawPos.Y += 20;
 
-			screen.AddPointLightEffect(gameTime, 1.0f, drawPos, 60.0f, new Vector3(SlowMaterialSlowDownSpeedAdd, SlowMaterialSlowDownSpeedAdd, 0.2f), SlowMaterialSlowDownSpeedAdd, 1.0f, 0.0f );
+			screen.AddPointLightEffect(gameTime, 1.0f, drawPos, 60.0f, new Vector3(0.8f, 0.8f, 0.2f), 0.8f, 1.0f, 0.0f );
 
 			// Ten star particles are spawned at the model's origin for the pickup flash.
 			for(int i = 0;i < 10;i++){
@@ -2263,7 +2263,7 @@ namespace Main.Game00
 			Vector3 drawPos = model.WorldMatrix().Translation;
 			drawPos.Y += 20;
 
-			screen.AddPointLightEffect(gameTime, 1.0f, drawPos, 60.0f, new Vector3(SlowMaterialSlowDownSpeedAdd, SlowMaterialSlowDownSpeedAdd, 0.2f), SlowMaterialSlowDownSpeedAdd, 1.0f, 0.0f );
+			screen.AddPointLightEffect(gameTime, 1.0f, drawPos, 60.0f, new Vector3(0.8f, 0.8f, 0.2f), 0.8f, 1.0f, 0.0f );
 
 			for(int i = 0;i < 10;i++){
 				screen.starParticle.AddParticle(model.WorldMatrix().Translation, Vector3.Zero);
@@ -2468,10 +2468,10 @@ namespace Main.Game00
 	            Vector2 nameDim = Program.game.menuFont.MeasureString( name );
 				Program.game.spriteBatch.DrawString( Program.game.menuFont, name, 
 					new Vector2( (int)screen.characterStatus.pos.X - 68 + 1, (int)screen.characterStatus.pos.Y - 2 + 1 ), new Color( 0, 0, 0, 0.7f ), 
-					0, new Vector2( 0, nameDim.Y ), SlowMaterialSlowDownSpeedAdd, SpriteEffects.None, 0 );
+					0, new Vector2( 0, nameDim.Y ), 0.8f, SpriteEffects.None, 0 );
 				Program.game.spriteBatch.DrawString( Program.game.menuFont, name, 
 					new Vector2( (int)screen.characterStatus.pos.X - 68, (int)screen.characterStatus.pos.Y - 2 ), Color.White, 
-					0, new Vector2( 0, nameDim.Y ), SlowMaterialSlowDownSpeedAdd, SpriteEffects.None, 0 );
+					0, new Vector2( 0, nameDim.Y ), 0.8f, SpriteEffects.None, 0 );
 
 				//--------------
 				//Gamerpic
@@ -2612,7 +2612,7 @@ namespace Main.Game00
 			//パケットが遅くなった分の速度を上げる
 			float sub = (float)(latency.TotalMilliseconds / Program.game.TargetElapsedTime.TotalMilliseconds);
 			float curSmoothing = 0.2f + 0.7f * (sub / 8);
-			curSmoothing = MathHelper.Clamp( curSmoothing, 0.2f, SlowDownSpeed );
+			curSmoothing = MathHelper.Clamp( curSmoothing, 0.2f, 0.9f );
 			// The smoothing moves only 20% of the way toward the new target per packet, so one
 			// late packet cannot jerk it.
 			currentSmoothing = MathHelper.Lerp( currentSmoothing, curSmoothing, 0.2f );
