@@ -157,19 +157,19 @@ namespace Main.Game00
             else
             {
                 // The same object compared with itself must return 0, or List.Sort may misbehave.
-                if ((object)a != (object)b)
+                if (a != b)
                 {
                     int aOrder = -1;
                     int bOrder = -1;
 
                     for (int i = 0; i < a.screen.map.goalPointState.index.Length; i++)
                     {
-                        if ((object)a.screen.map.goalPointState.index[i] == (object)a)
+                        if (a.screen.map.goalPointState.index[i] == a)
                         {
                             aOrder = i;
                         }
 
-                        if ((object)a.screen.map.goalPointState.index[i] == (object)b)
+                        if (a.screen.map.goalPointState.index[i] == b)
                         {
                             bOrder = i;
                         }
