@@ -188,7 +188,7 @@ namespace Main.Game00
                     if (Program.game.AddRanking(dTemp.onlineRanking
                         , Program.game.currentGamer.Gamertag, gameTimeTotal.Ticks, false, 100))
                     {
-                        dTemp.lastUpdateTimeTick = System.DateTime.Now.Ticks;
+                        dTemp.lastUpdateTimeTick = DateTime.Now.Ticks;
                     }
                     if (gameTimeTotal.Ticks < dTemp.ghostLocalTimeTick)
                     {
@@ -413,8 +413,8 @@ namespace Main.Game00
                 {
                     i.FloorListDataRefresh();
                 }
-                screenTimeTotal = screenTimeTotalBefore = System.TimeSpan.Zero;
-                gameTimeTotal = gameTimeTotalBefore = System.TimeSpan.Zero;
+                screenTimeTotal = screenTimeTotalBefore = TimeSpan.Zero;
+                gameTimeTotal = gameTimeTotalBefore = TimeSpan.Zero;
 
                 camera.EditCameraScrollUpdate();
 
@@ -432,7 +432,7 @@ namespace Main.Game00
             // The first frame of a run records a sample at once; after that one sample is taken
             // each time GhostData.SaveTime has accumulated, so sample n sits at n * SaveTime of
             // game time.
-            if (ghostReplaySaved == System.TimeSpan.Zero)
+            if (ghostReplaySaved == TimeSpan.Zero)
             {
                 // Recording stops one short of the list's capacity, so the list never has to grow
                 // during a run.

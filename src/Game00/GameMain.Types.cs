@@ -28,9 +28,9 @@ namespace Main.Game00
             {
                 public byte[] AvatarDescription;
                 public byte[] AvatarRandomDescription;
-                public Microsoft.Xna.Framework.GamerServices.Gamer Gamer;
-                public Microsoft.Xna.Framework.GamerServices.GamerProfile GamerProfile;
-                public Microsoft.Xna.Framework.Graphics.Texture2D GamerIcon;
+                public Gamer Gamer;
+                public GamerProfile GamerProfile;
+                public Texture2D GamerIcon;
                 public string GamerTag;
                 /// <summary>
                 /// True when the seat is driven by the computer; set when a signed-in or networked
