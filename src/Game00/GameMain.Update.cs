@@ -726,7 +726,7 @@ namespace Main.Game00
                 this.networkSession.Update();
 
                 // フレーム更新
-                if (++this.framesSinceLastSend >= 3)
+                if (++this.framesSinceLastSend >= FramesBetweenPackets)
                 {
                     this.framesSinceLastSend = 0;
                 }
