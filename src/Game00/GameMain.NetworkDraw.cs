@@ -549,7 +549,7 @@ namespace Main.Game00
 					// with a width of 1280 each column is 320 wide.
 					pos3.X = titleSafeArea.Left + coloum2 * (titleSafeArea.Width / coloum1) + characterStatus.sourceRectangle.Width / 2 +
 						(titleSafeArea.Width / coloum1 - characterStatus.sourceRectangle.Width) / 2;
-					pos3.Y = titleSafeArea.Top + characterStatus.sourceRectangle.Height / 2 + GameMain.HowToPlayReplaseFloor;
+					pos3.Y = titleSafeArea.Top + characterStatus.sourceRectangle.Height / 2 + 12;
 					// Hours are folded into minutes so a long run keeps the mm:ss.fff shape. For
 					// example, 1 h 2 min 3.4 s shows as 62:03.400.
 					int time2Hours = gameTimeTotal.Minutes + gameTimeTotal.Hours * 60;
