@@ -395,7 +395,7 @@ namespace Main.Game00
             gameTimeTotal += gameTime.ElapsedGameTime;
 
             // ゴーストの経過時間更新
-            gameTimeTotalGhost+=gameTime.ElapsedGameTime;;
+            gameTimeTotalGhost+=gameTime.ElapsedGameTime;
         }
 
 		// ゴール
