@@ -399,8 +399,7 @@ namespace Main.Game00 {
 							// Between polls the loop sleeps for one frame's worth of milliseconds
 							// and pumps the session so new packets and leave events can arrive.
 							if(waiting){
-								TimeSpan time = Program.game.TargetElapsedTime;
-								Thread.Sleep( time.Milliseconds );
+								Thread.Sleep( Program.game.TargetElapsedTime.Milliseconds );
 								networkSession.Update();
 							}
 						} while ( waiting );
@@ -452,8 +451,7 @@ namespace Main.Game00 {
 						}
 
 						if ( !flag ) {
-							TimeSpan time = Program.game.TargetElapsedTime;
-							Thread.Sleep( time.Milliseconds );
+							Thread.Sleep( Program.game.TargetElapsedTime.Milliseconds );
 							networkSession.Update();
 						}
 					} while ( !flag );
@@ -514,8 +512,7 @@ namespace Main.Game00 {
 			}
 
 			if ( threadCharacter4 != null ) {
-				ThreadStart s = new ThreadStart( CharacterCollisionMapThread4.Run );
-				collisionMapThread4 = new Thread( s );
+				collisionMapThread4 = new Thread( new ThreadStart( CharacterCollisionMapThread4.Run ) );
 				collisionMapThreadStart4 = new AutoResetEvent( false );
 				// The end events start signalled, so the first wait for an idle worker does not
 				// block before any work has been queued.
@@ -523,8 +520,7 @@ namespace Main.Game00 {
 				collisionMapThread4.Start();
 			}
 			if ( threadCharacter5 != null ) {
-				ThreadStart s = new ThreadStart( CharacterCollisionMapThread5.Run );
-				collisionMapThread5 = new Thread( s );
+				collisionMapThread5 = new Thread( new ThreadStart( CharacterCollisionMapThread5.Run ) );
 				collisionMapThreadStart5 = new AutoResetEvent( false );
 				collisionMapThreadEnd5 = new AutoResetEvent( true );
 				collisionMapThread5.Start();

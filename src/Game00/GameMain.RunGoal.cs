@@ -511,10 +511,9 @@ namespace Main.Game00
                             {
                                 foreach (LocalNetworkGamer gamer in networkSession.LocalGamers)
                                 {
-                                    int id;
                                     // gamer.Tag has to hold the boxed int index of this gamer's
                                     // character. Any other content makes this cast throw.
-                                    id = (int)gamer.Tag;
+                                    int id = (int)gamer.Tag;
                                     if ((character[id].pad.press & AsGamer.BUTTON_A) != 0)
                                     {
                                         character[id].resultwinner = 0;
@@ -537,8 +536,7 @@ namespace Main.Game00
                                     {
                                         if (!remoteGamer.IsDisposed)
                                         {
-                                            byte data;
-                                            data = (byte)PacketType.ResultWinnerData;
+                                            byte data = (byte)PacketType.ResultWinnerData;
                                             // The packet byte packs the message type into the low
                                             // four bits and the character id into the high four
                                             // bits. For example, id 2 gives 0x20 ORed with the

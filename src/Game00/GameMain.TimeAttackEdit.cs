@@ -276,8 +276,7 @@ namespace Main.Game00
                 // Other course types record no ranking or ghost; only system data is saved.
                 if (Program.game.storageDevice != null && Program.game.storageDevice.IsConnected)
                 {
-                    System.EventHandler<PlayerIndexEventArgs> handler = null;
-                    handler = (a, b) =>
+                    EventHandler<PlayerIndexEventArgs> handler = (a, b) =>
                     {
                         LoadingScreen.Load(ScreenManager, false, null, null, new BackgroundScreen(), new CourseSelectScreen(null));
                     };
