@@ -187,13 +187,13 @@ namespace Main.Game00 {
 					// player. It gets the random avatar, its gamer data is cleared, and it is
 					// labelled COM1 to COM4 from its index.
 					if ( !gameDataList.chara[ i ].Com ) {
-						bool flag = false;
+						bool gamerPresent = false;
 						foreach ( NetworkGamer gamer in networkSession.AllGamers ) {
 							if ( ( int )gamer.Tag == i && gamer.IsDisposed == false ) {
-								flag = true;
+								gamerPresent = true;
 							}
 						}
-						if ( !flag ) {
+						if ( !gamerPresent ) {
 							gameDataList.chara[ i ].AvatarDescription = gameDataList.chara[ i ].AvatarRandomDescription;
 							gameDataList.chara[ i ].Gamer = null;
 							gameDataList.chara[ i ].GamerProfile = null;
@@ -318,13 +318,13 @@ namespace Main.Game00 {
 					TimeSpan subTimer = TimeSpan.FromTicks( gameDataList.ghostLocalData.Value.timeTick );
 					// Hours are folded into minutes so the display reads mm:ss.fff. For example,
 					// 1h 2m 3.456s shows as "62:03.456".
-					int m = subTimer.Minutes + subTimer.Hours * 60;
-					timeLocal1st = String.Format( "{0}:{1}.{2}", m.ToString( "D2" ), subTimer.Seconds.ToString( "D2" ), subTimer.Milliseconds.ToString( "D3" ) );
+					int minutes = subTimer.Minutes + subTimer.Hours * 60;
+					timeLocal1st = String.Format( "{0}:{1}.{2}", minutes.ToString( "D2" ), subTimer.Seconds.ToString( "D2" ), subTimer.Milliseconds.ToString( "D3" ) );
 				}
 				if ( gameDataList.ghostOnlineData.HasValue ) {
 					TimeSpan subTimer = TimeSpan.FromTicks( gameDataList.ghostOnlineData.Value.timeTick );
-					int m = subTimer.Minutes + subTimer.Hours * 60;
-					timeOnline1st = String.Format( "{0}:{1}.{2}", m.ToString( "D2" ), subTimer.Seconds.ToString( "D2" ), subTimer.Milliseconds.ToString( "D3" ) );
+					int minutes = subTimer.Minutes + subTimer.Hours * 60;
+					timeOnline1st = String.Format( "{0}:{1}.{2}", minutes.ToString( "D2" ), subTimer.Seconds.ToString( "D2" ), subTimer.Milliseconds.ToString( "D3" ) );
 				}
 			}
 
@@ -339,7 +339,7 @@ namespace Main.Game00 {
 				if ( networkSession.IsHost ) {
 					if ( networkSession.RemoteGamers.Count > 0 ) {
 						Stopwatch stopwatch = Stopwatch.StartNew();
-						List<int> list = new List<int>( networkSession.RemoteGamers.Count );
+						List<int> readyTags = new List<int>( networkSession.RemoteGamers.Count );
 						bool waiting;
 						do {
 							foreach ( LocalNetworkGamer gamer in networkSession.LocalGamers ) {
@@ -356,7 +356,7 @@ namespace Main.Game00 {
 											// a later pass. The loop stops only when every live
 											// remote gamer's tag is in the list. A sender that has
 											// left the session since is no longer known.
-											if ( sender != null ) list.Add( ( int )sender.Tag );
+											if ( sender != null ) readyTags.Add( ( int )sender.Tag );
 											break;
 									}
 								}
@@ -364,7 +364,7 @@ namespace Main.Game00 {
 
 							foreach ( NetworkGamer gamer in networkSession.RemoteGamers ) {
 								if ( gamer.IsDisposed ) {
-									list.Add( ( int )gamer.Tag );
+									readyTags.Add( ( int )gamer.Tag );
 								}
 							}
 
@@ -373,19 +373,19 @@ namespace Main.Game00 {
 							if ( stopwatch.Elapsed > TimeSpan.FromSeconds( 60 ) ) {
 								foreach ( NetworkGamer gamer in networkSession.RemoteGamers ) {
 									if ( !gamer.IsDisposed ) {
-										int n = ( int )gamer.Tag;
+										int tag = ( int )gamer.Tag;
 
-										bool b = false;
-										foreach ( int m in list ) {
-											if ( m == n ) {
-												b = true;
+										bool found = false;
+										foreach ( int readyTag in readyTags ) {
+											if ( readyTag == tag ) {
+												found = true;
 												break;
 											}
 										}
 
-										if ( !b ) {
+										if ( !found ) {
 											gamer.Machine.RemoveFromSession();
-											list.Add( n );
+											readyTags.Add( tag );
 										}
 									}
 								}
@@ -393,7 +393,7 @@ namespace Main.Game00 {
 
 							waiting = false;
 							foreach ( NetworkGamer gamer in networkSession.RemoteGamers ) {
-								if ( !gamer.IsDisposed && !list.Contains( ( int )gamer.Tag ) ) waiting = true;
+								if ( !gamer.IsDisposed && !readyTags.Contains( ( int )gamer.Tag ) ) waiting = true;
 							}
 
 							// Between polls the loop sleeps for one frame's worth of milliseconds
@@ -427,7 +427,7 @@ namespace Main.Game00 {
 					}
 
 					Stopwatch stopwatch = Stopwatch.StartNew();
-					bool flag = false;
+					bool waitDone = false;
 					do {
 						foreach ( LocalNetworkGamer gamer in networkSession.LocalGamers ) {
 							while ( gamer.IsDataAvailable ) {
@@ -438,7 +438,7 @@ namespace Main.Game00 {
 									PacketType packetType = ( PacketType )packetReader.ReadByte();
 									switch ( packetType ) {
 										case PacketType.GameStartData:
-											flag = true;
+											waitDone = true;
 											break;
 									}
 								}
@@ -447,14 +447,14 @@ namespace Main.Game00 {
 						// The client stops waiting if the session is disposed or after 30 seconds,
 						// so loading can never block longer than that.
 						if ( networkSession.IsDisposed || stopwatch.Elapsed > TimeSpan.FromSeconds( 30 ) ) {
-							flag = true;
+							waitDone = true;
 						}
 
-						if ( !flag ) {
+						if ( !waitDone ) {
 							Thread.Sleep( Program.game.TargetElapsedTime.Milliseconds );
 							networkSession.Update();
 						}
-					} while ( !flag );
+					} while ( !waitDone );
 				}
 			}
 
