@@ -228,14 +228,14 @@ namespace Main.Game00
 			// index.
 			int index = (int)sender.Tag;
 			// Read the packet contents.
-			TimeSpan time = TimeSpan.FromTicks(packetReader.ReadInt64()) + character[index].latency;
-			TimeSpan time2 = TimeSpan.FromTicks(packetReader.ReadInt64()) + character[index].latency;
+			TimeSpan remoteScreenTime = TimeSpan.FromTicks(packetReader.ReadInt64()) + character[index].latency;
+			TimeSpan remoteGameTime = TimeSpan.FromTicks(packetReader.ReadInt64()) + character[index].latency;
 			
 			// Only a screen time that is not behind the local one is accepted, so a late or
 			// reordered packet never winds the clocks back. Game time moves only together with it.
-			if (time >= screenTimeTotal) {
-				screenTimeTotal = time;
-				gameTimeTotal = time2;
+			if (remoteScreenTime >= screenTimeTotal) {
+				screenTimeTotal = remoteScreenTime;
+				gameTimeTotal = remoteGameTime;
 			}
 		}
 
@@ -543,23 +543,23 @@ namespace Main.Game00
 					// 画面領域
 					Rectangle titleSafeArea = Program.game.viewport.TitleSafeArea;
 
-					Vector2 pos3;
+					Vector2 timePosition;
 					// The safe area is split into 4 equal columns, and the icon is centred in
 					// column coloum2 (1 = timer, 2 = local ghost, 3 = online ghost). For example,
 					// with a width of 1280 each column is 320 wide.
-					pos3.X = titleSafeArea.Left + coloum2 * (titleSafeArea.Width / coloum1) + characterStatus.sourceRectangle.Width / 2 +
+					timePosition.X = titleSafeArea.Left + coloum2 * (titleSafeArea.Width / coloum1) + characterStatus.sourceRectangle.Width / 2 +
 						(titleSafeArea.Width / coloum1 - characterStatus.sourceRectangle.Width) / 2;
-					pos3.Y = titleSafeArea.Top + characterStatus.sourceRectangle.Height / 2 + 12;
+					timePosition.Y = titleSafeArea.Top + characterStatus.sourceRectangle.Height / 2 + 12;
 					// Hours are folded into minutes so a long run keeps the mm:ss.fff shape. For
 					// example, 1 h 2 min 3.4 s shows as 62:03.400.
-					int time2Hours = gameTimeTotal.Minutes + gameTimeTotal.Hours * 60;
+					int minutes = gameTimeTotal.Minutes + gameTimeTotal.Hours * 60;
 					timeString.Remove(0, timeString.Length);
-					timeString.AppendFormat("{0}:{1}.{2}", time2Hours.ToString("D2"), gameTimeTotal.Seconds.ToString("D2"), gameTimeTotal.Milliseconds.ToString("D3"));
+					timeString.AppendFormat("{0}:{1}.{2}", minutes.ToString("D2"), gameTimeTotal.Seconds.ToString("D2"), gameTimeTotal.Milliseconds.ToString("D3"));
 					Vector2 timeStringSize = Program.game.timeFont.MeasureString(timeString);
 					// Each string is drawn twice: a translucent black copy offset by one pixel as
 					// a drop shadow, then the white text.
-					Program.game.spriteBatch.DrawString(Program.game.timeFont, timeString, new Vector2((int)pos3.X - 120 + 1, (int)pos3.Y + 1), new Color(0, 0, 0, 0.7f), 0, new Vector2(0, timeStringSize.Y / 2), 1.0f, SpriteEffects.None, 0.0f);
-					Program.game.spriteBatch.DrawString(Program.game.timeFont, timeString, new Vector2((int)pos3.X - 120, (int)pos3.Y), Color.White, 0, new Vector2(0, timeStringSize.Y / 2), 1.0f, SpriteEffects.None, 0.0f);
+					Program.game.spriteBatch.DrawString(Program.game.timeFont, timeString, new Vector2((int)timePosition.X - 120 + 1, (int)timePosition.Y + 1), new Color(0, 0, 0, 0.7f), 0, new Vector2(0, timeStringSize.Y / 2), 1.0f, SpriteEffects.None, 0.0f);
+					Program.game.spriteBatch.DrawString(Program.game.timeFont, timeString, new Vector2((int)timePosition.X - 120, (int)timePosition.Y), Color.White, 0, new Vector2(0, timeStringSize.Y / 2), 1.0f, SpriteEffects.None, 0.0f);
 
 					if (gameDataList.ghostLocalData != null) {
 						// 自分
@@ -570,9 +570,9 @@ namespace Main.Game00
 						// does not touch the screen edge.
 						ghostLocalStatus.pos.Y = titleSafeArea.Top + ghostLocalStatus.sourceRectangle.Height / 2 + (titleSafeArea.Top == 0 ? 4 : 0);
 						ghostLocalStatus.DrawNonBatch();
-						Vector2 name2 = Program.game.menuFont.MeasureString(gameDataList.ghostLocalData.Value.name);
-						Program.game.spriteBatch.DrawString(Program.game.menuFont, gameDataList.ghostLocalData.Value.name, new Vector2((int)ghostLocalStatus.pos.X - 68 + 1, (int)ghostLocalStatus.pos.Y - 2 + 1), new Color(0, 0, 0, 0.7f), 0, new Vector2(0, name2.Y), 0.8f, SpriteEffects.None, 0.0f);
-						Program.game.spriteBatch.DrawString(Program.game.menuFont, gameDataList.ghostLocalData.Value.name, new Vector2((int)ghostLocalStatus.pos.X - 68, (int)ghostLocalStatus.pos.Y - 2), Color.White, 0, new Vector2(0, name2.Y), 0.8f, SpriteEffects.None, 0.0f);
+						Vector2 nameSize = Program.game.menuFont.MeasureString(gameDataList.ghostLocalData.Value.name);
+						Program.game.spriteBatch.DrawString(Program.game.menuFont, gameDataList.ghostLocalData.Value.name, new Vector2((int)ghostLocalStatus.pos.X - 68 + 1, (int)ghostLocalStatus.pos.Y - 2 + 1), new Color(0, 0, 0, 0.7f), 0, new Vector2(0, nameSize.Y), 0.8f, SpriteEffects.None, 0.0f);
+						Program.game.spriteBatch.DrawString(Program.game.menuFont, gameDataList.ghostLocalData.Value.name, new Vector2((int)ghostLocalStatus.pos.X - 68, (int)ghostLocalStatus.pos.Y - 2), Color.White, 0, new Vector2(0, nameSize.Y), 0.8f, SpriteEffects.None, 0.0f);
 
 						Vector2 timeStringSize2 = Program.game.timeFont.MeasureString(timeString);
 						Program.game.spriteBatch.DrawString(Program.game.timeFont, timeLocal1st, new Vector2((int)ghostLocalStatus.pos.X - 48 + 1, (int)ghostLocalStatus.pos.Y + 13 + 1), new Color(0, 0, 0, 0.7f), 0, new Vector2(0, timeStringSize2.Y / 2), 0.6f, SpriteEffects.None, 0.0f);
@@ -587,9 +587,9 @@ namespace Main.Game00
 						ghostOnlineStatus.pos.Y = titleSafeArea.Top + ghostOnlineStatus.sourceRectangle.Height / 2 + (titleSafeArea.Top == 0 ? 4 : 0);
 						ghostOnlineStatus.DrawNonBatch();
 
-						Vector2 name2 = Program.game.menuFont.MeasureString(gameDataList.ghostOnlineData.Value.name);
-						Program.game.spriteBatch.DrawString(Program.game.menuFont, gameDataList.ghostOnlineData.Value.name, new Vector2((int)ghostOnlineStatus.pos.X - 68 + 1, (int)ghostOnlineStatus.pos.Y - 2 + 1), new Color(0, 0, 0, 0.7f), 0, new Vector2(0, name2.Y), 0.8f, SpriteEffects.None, 0.0f);
-						Program.game.spriteBatch.DrawString(Program.game.menuFont, gameDataList.ghostOnlineData.Value.name, new Vector2((int)ghostOnlineStatus.pos.X - 68, (int)ghostOnlineStatus.pos.Y - 2), Color.White, 0, new Vector2(0, name2.Y), 0.8f, SpriteEffects.None, 0.0f);
+						Vector2 nameSize = Program.game.menuFont.MeasureString(gameDataList.ghostOnlineData.Value.name);
+						Program.game.spriteBatch.DrawString(Program.game.menuFont, gameDataList.ghostOnlineData.Value.name, new Vector2((int)ghostOnlineStatus.pos.X - 68 + 1, (int)ghostOnlineStatus.pos.Y - 2 + 1), new Color(0, 0, 0, 0.7f), 0, new Vector2(0, nameSize.Y), 0.8f, SpriteEffects.None, 0.0f);
+						Program.game.spriteBatch.DrawString(Program.game.menuFont, gameDataList.ghostOnlineData.Value.name, new Vector2((int)ghostOnlineStatus.pos.X - 68, (int)ghostOnlineStatus.pos.Y - 2), Color.White, 0, new Vector2(0, nameSize.Y), 0.8f, SpriteEffects.None, 0.0f);
 
 						Vector2 timeStringSize2 = Program.game.timeFont.MeasureString(timeString);
 						Program.game.spriteBatch.DrawString(Program.game.timeFont, timeOnline1st, new Vector2((int)ghostOnlineStatus.pos.X - 48 + 1, (int)ghostOnlineStatus.pos.Y + 13 + 1), new Color(0, 0, 0, 0.7f), 0, new Vector2(0, timeStringSize2.Y / 2), 0.6f, SpriteEffects.None, 0.0f);
