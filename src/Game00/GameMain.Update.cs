@@ -36,9 +36,9 @@ namespace Main.Game00
                 }
 
                 // パーティクル
-                foreach (var a in this.listParticle)
+                foreach (var particle in this.listParticle)
                 {
-                    a.ClearParticle();
+                    particle.ClearParticle();
                 }
 
                 // マップ
@@ -394,7 +394,7 @@ namespace Main.Game00
                                 if ((asPad.repeat & (AsPad.Key.Up | AsPad.Key.Down)) != 0)
                                 {
                                     // フロアの高さを編集
-                                    var temp = this.map.floorList[this.editFloorIndex].editScaleY;
+                                    var previous = this.map.floorList[this.editFloorIndex].editScaleY;
                                     this.map.floorList[this.editFloorIndex].editScaleY = (float)(Math.Round( this.map.floorList[this.editFloorIndex].editScaleY * 10 ) /10);
                                     var add = 0f;
                                     if ((asPad.repeat & AsPad.Key.Down) != 0)
@@ -420,7 +420,7 @@ namespace Main.Game00
                                     {
                                         this.map.floorList[this.editFloorIndex].editScaleY = 1.0f;
                                     }
-                                    if (temp != this.map.floorList[this.editFloorIndex].editScaleY)
+                                    if (previous != this.map.floorList[this.editFloorIndex].editScaleY)
                                     {
                                         Program.game.SE_PlayCursor();
                                     }
@@ -433,7 +433,7 @@ namespace Main.Game00
                                 else
                                 if ((asPad.repeat & (AsPad.Key.Left | AsPad.Key.Right)) != 0)
                                 {
-                                    var temp = this.map.floorList[this.editFloorIndex].editBulgeSpeed;
+                                    var previous = this.map.floorList[this.editFloorIndex].editBulgeSpeed;
                                     this.map.floorList[this.editFloorIndex].editBulgeSpeed = (float)(Math.Round(this.map.floorList[this.editFloorIndex].editBulgeSpeed * 10) / 10);
                                     var add = 0f;
                                     if ((asPad.repeat & AsPad.Key.Left) != 0)
@@ -470,7 +470,7 @@ namespace Main.Game00
                                     {
                                         this.map.floorList[this.editFloorIndex].editBulgeSpeed = 0.0f;
                                     }
-                                    if (temp != this.map.floorList[this.editFloorIndex].editBulgeSpeed)
+                                    if (previous != this.map.floorList[this.editFloorIndex].editBulgeSpeed)
                                     {
                                         Program.game.SE_PlayCursor();
                                     }
@@ -783,8 +783,8 @@ namespace Main.Game00
                 }
 
                 // フェードアウトフィルター
-                var f = new FadeoutFilterScreen();
-                f.Exit += (a, b) =>
+                var fadeout = new FadeoutFilterScreen();
+                fadeout.Exit += (a, b) =>
                 {
                     switch (Program.game.runData.gameMode)
                     {
@@ -798,7 +798,7 @@ namespace Main.Game00
                             throw new SystemException();
                     }
                 };
-                ScreenManager.AddScreen(f, null);
+                ScreenManager.AddScreen(fadeout, null);
 
                 // ネットワークセッションBEGINを防ぐ
                 this.IsExiting = true;
