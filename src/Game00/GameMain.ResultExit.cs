@@ -250,13 +250,13 @@ namespace Main.Game00
 				scrn.TransitionOffTime = TimeSpan.Zero;
 			}
 			{
-				var ago = new FadeoutFilterScreen();
+				var fadeout = new FadeoutFilterScreen();
 				// Leaving the game waits until the fade screen exits.
-				ago.Exit += (a, b) =>
+				fadeout.Exit += (a, b) =>
 				{
 					ExitGame();
 				};
-				ScreenManager.AddScreen(ago, null);
+				ScreenManager.AddScreen(fadeout, null);
 				// Changing state keeps the fade screen from being added again on the next update.
 				state = STATE.Exit;
 				stateTime = TimeSpan.FromSeconds(0);

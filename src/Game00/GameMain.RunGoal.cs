@@ -409,9 +409,9 @@ namespace Main.Game00
             bool allgoal = true;
             // This checks whether every runner has goalDone. An empty character array counts as
             // all finished.
-            foreach (Character i in character)
+            foreach (Character chara in character)
             {
-                if (i.goalDone == false)
+                if (chara.goalDone == false)
                 {
                     allgoal = false;
                     break;
@@ -468,11 +468,11 @@ namespace Main.Game00
                     // レース
                     if (Program.game.runData.gameMode == RunData.GameMode.ScoreAttack)
                     {
-                        FilterScreen filtered2 = new FilterScreen();
+                        FilterScreen filter = new FilterScreen();
                         // Everything in this handler runs once, when the filter exits. This
                         // includes reading the winner vote, moving the camera and staging the
                         // runners.
-                        filtered2.Exit += delegate(object a, EventArgs b)
+                        filter.Exit += delegate(object a, EventArgs b)
                         {
                             state = STATE.Result;
                             stateTime = TimeSpan.FromSeconds(0.0);
@@ -609,7 +609,7 @@ namespace Main.Game00
                             // bgm再生
                             Program.game.BGM_Play("bgm_system");
                         };
-                        ScreenManager.AddScreen(filtered2);
+                        ScreenManager.AddScreen(filter);
                     }
 
                     // タイムアタック
@@ -617,17 +617,17 @@ namespace Main.Game00
                     {
                         // Every screen's off-transition is set to zero, so screens removed during
                         // the fade disappear at once instead of animating.
-                        foreach (var v in ScreenManager.GetScreens())
+                        foreach (var screen in ScreenManager.GetScreens())
                         {
-                            v.TransitionOffTime = TimeSpan.Zero;
+                            screen.TransitionOffTime = TimeSpan.Zero;
                         }
-                        FadeoutFilterScreen filtered2 = new FadeoutFilterScreen();
-                        filtered2.Exit += delegate(object a, EventArgs b)
+                        FadeoutFilterScreen fadeout = new FadeoutFilterScreen();
+                        fadeout.Exit += delegate(object a, EventArgs b)
                         {
                             // The game exits only after the fade-out filter finishes.
                             ExitGame();
                         };
-                        ScreenManager.AddScreen(filtered2);
+                        ScreenManager.AddScreen(fadeout);
                         // Exit is set immediately, not in the callback, so this goal logic does
                         // not run again while the fade plays.
                         state = STATE.Exit;
