@@ -60,9 +60,9 @@ namespace Main.Game00
                 {
                     // RankingList is copied out, changed and written back, because changing a
                     // struct element of a List directly is not allowed.
-                    SystemData.RankingList tb = Program.game.systemData.localRanking[indexLocal];
-                    tb.ghostTimeTick = gameTimeTotal.Ticks;
-                    Program.game.systemData.localRanking[indexLocal] = tb;
+                    SystemData.RankingList ranking = Program.game.systemData.localRanking[indexLocal];
+                    ranking.ghostTimeTick = gameTimeTotal.Ticks;
+                    Program.game.systemData.localRanking[indexLocal] = ranking;
                 }
 
                 int indexOnline = -1;
@@ -75,9 +75,9 @@ namespace Main.Game00
                 }
                 if (indexOnline >= 0 && gameTimeTotal.Ticks < Program.game.systemData.onlineRanking[indexOnline].ghostTimeTick)
                 {
-                    SystemData.RankingList td = Program.game.systemData.onlineRanking[indexOnline];
-                    td.ghostTimeTick = gameTimeTotal.Ticks;
-                    Program.game.systemData.onlineRanking[indexOnline] = td;
+                    SystemData.RankingList ranking = Program.game.systemData.onlineRanking[indexOnline];
+                    ranking.ghostTimeTick = gameTimeTotal.Ticks;
+                    Program.game.systemData.onlineRanking[indexOnline] = ranking;
                 }
 
                 // とりあえず保存してみるコーナー //
@@ -171,26 +171,26 @@ namespace Main.Game00
                 {
                     // EditCourseData is a value copied out and written back at the end of this
                     // block.
-                    EditCourseData dTemp = Program.game.editCourseDataAll[editIndex];
-                    dTemp.newFlag = false;
-                    Program.game.AddRanking(dTemp.localRanking
+                    EditCourseData course = Program.game.editCourseDataAll[editIndex];
+                    course.newFlag = false;
+                    Program.game.AddRanking(course.localRanking
                         , Program.game.currentGamer.Gamertag, gameTimeTotal.Ticks, true, 10);
                     // The edit course's last update time changes only when AddRanking reports true
                     // for the online list, which holds 100 entries here.
-                    if (Program.game.AddRanking(dTemp.onlineRanking
+                    if (Program.game.AddRanking(course.onlineRanking
                         , Program.game.currentGamer.Gamertag, gameTimeTotal.Ticks, false, 100))
                     {
-                        dTemp.lastUpdateTimeTick = DateTime.Now.Ticks;
+                        course.lastUpdateTimeTick = DateTime.Now.Ticks;
                     }
-                    if (gameTimeTotal.Ticks < dTemp.ghostLocalTimeTick)
+                    if (gameTimeTotal.Ticks < course.ghostLocalTimeTick)
                     {
-                        dTemp.ghostLocalTimeTick = gameTimeTotal.Ticks;
+                        course.ghostLocalTimeTick = gameTimeTotal.Ticks;
                     }
-                    if (gameTimeTotal.Ticks < dTemp.ghostOnlineTimeTick)
+                    if (gameTimeTotal.Ticks < course.ghostOnlineTimeTick)
                     {
-                        dTemp.ghostOnlineTimeTick = gameTimeTotal.Ticks;
+                        course.ghostOnlineTimeTick = gameTimeTotal.Ticks;
                     }
-                    Program.game.editCourseDataAll[editIndex] = dTemp;
+                    Program.game.editCourseDataAll[editIndex] = course;
                 }
 
                 // とりあえず保存してみるコーナー //
@@ -353,11 +353,11 @@ namespace Main.Game00
                     editFloorEditCopyList = new List<EditCourseData.Floor>(editFloorEditEndCursor - editFloorEditStartCursor);
                     for (int i = editFloorEditStartCursor; i < editFloorEditEndCursor; i++)
                     {
-                        EditCourseData.Floor dTemp = new EditCourseData.Floor();
-                        dTemp.floorType = (int)map.floorList[i].type;
-                        dTemp.editScaleY = map.floorList[i].editScaleY;
-                        dTemp.editBulgeSpeed = map.floorList[i].editBulgeSpeed;
-                        editFloorEditCopyList.Add(dTemp);
+                        EditCourseData.Floor floor = new EditCourseData.Floor();
+                        floor.floorType = (int)map.floorList[i].type;
+                        floor.editScaleY = map.floorList[i].editScaleY;
+                        floor.editBulgeSpeed = map.floorList[i].editBulgeSpeed;
+                        editFloorEditCopyList.Add(floor);
                     }
                     // The floors are copied before removal so the cut range can be pasted later.
                     map.RemoveFloorList(editFloorEditStartCursor, editFloorEditEndCursor - editFloorEditStartCursor);
@@ -369,11 +369,11 @@ namespace Main.Game00
                     editFloorEditCopyList = new List<EditCourseData.Floor>(editFloorEditEndCursor - editFloorEditStartCursor);
                     for (int i = editFloorEditStartCursor; i < editFloorEditEndCursor; i++)
                     {
-                        EditCourseData.Floor dTemp = new EditCourseData.Floor();
-                        dTemp.floorType = (int)map.floorList[i].type;
-                        dTemp.editScaleY = map.floorList[i].editScaleY;
-                        dTemp.editBulgeSpeed = map.floorList[i].editBulgeSpeed;
-                        editFloorEditCopyList.Add(dTemp);
+                        EditCourseData.Floor floor = new EditCourseData.Floor();
+                        floor.floorType = (int)map.floorList[i].type;
+                        floor.editScaleY = map.floorList[i].editScaleY;
+                        floor.editBulgeSpeed = map.floorList[i].editBulgeSpeed;
+                        editFloorEditCopyList.Add(floor);
                     }
                     editFloorEditStartCursor = editFloorEditEndCursor = -1;
                     break;
@@ -400,9 +400,9 @@ namespace Main.Game00
 
                 // Characters hold their own floor data, so it must be rebuilt after any change,
                 // and both timers restart so the test run begins from zero.
-                foreach (CharacterBase i in character)
+                foreach (CharacterBase chara in character)
                 {
-                    i.FloorListDataRefresh();
+                    chara.FloorListDataRefresh();
                 }
                 screenTimeTotal = screenTimeTotalBefore = TimeSpan.Zero;
                 gameTimeTotal = gameTimeTotalBefore = TimeSpan.Zero;
@@ -551,10 +551,10 @@ namespace Main.Game00
 
             if (IsActiveGame)
             {
-                foreach (ParticleSystem_DeferredShading i in listParticle)
+                foreach (ParticleSystem_DeferredShading particle in listParticle)
                 {
-                    i.Pause = false;
-                    i.SetCamera(view, proj);
+                    particle.Pause = false;
+                    particle.SetCamera(view, proj);
                 }
 
                 // Particles live in screen-relative space, so each frame they are moved against
@@ -589,16 +589,16 @@ namespace Main.Game00
             {
                 // When the game is inactive every particle system is paused but still updated
                 // below, so existing particles hold in place rather than vanish.
-                foreach (ParticleSystem_DeferredShading i in listParticle)
+                foreach (ParticleSystem_DeferredShading particle in listParticle)
                 {
-                    i.Pause = true;
+                    particle.Pause = true;
                 }
             }
 
 
-            foreach (ParticleSystem_DeferredShading i in listParticle)
+            foreach (ParticleSystem_DeferredShading particle in listParticle)
             {
-                i.Update(gameTime);
+                particle.Update(gameTime);
             }
         }
     }
