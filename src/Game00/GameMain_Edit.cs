@@ -197,13 +197,13 @@ namespace Main.Game00
 
 				// Slide offset that eases from one full piece width down to 0. The row therefore
 				// starts where it stood before the scroll and settles on the new cursor.
-				float tempValue = MathHelper.SmoothStep(scale, 0, scaleAnimetionTime);
+				float slideOffset = MathHelper.SmoothStep(scale, 0, scaleAnimetionTime);
 
 				// With a negative move, the right neighbour is the piece that was just centred. It
 				// shrinks from 1.3 to 1.0 and dims, while the new centre grows and brightens.
 				if (editFloorCursorScrollMove < 0)
 				{
-					screenCenter.X -= tempValue;
+					screenCenter.X -= slideOffset;
 					scaleHidden = MathHelper.SmoothStep(1.3f, 1.0f, scaleAnimetionTime);
 					scaleBorder = MathHelper.SmoothStep(1.3f, 1.0f, 1 - scaleAnimetionTime);
 					alphaHidden = new Color(Vector4.SmoothStep(Vector4.One, alphaLitCenter.ToVector4(), scaleAnimetionTime));
@@ -211,7 +211,7 @@ namespace Main.Game00
 				}
 				else if (editFloorCursorScrollMove > 0)
 				{
-					screenCenter.X += tempValue;
+					screenCenter.X += slideOffset;
 					scaleCenter = MathHelper.SmoothStep(1.3f, 1.0f, scaleAnimetionTime);
 					scaleBorder = MathHelper.SmoothStep(1.3f, 1.0f, 1 - scaleAnimetionTime);
 					alphaMltCenter = new Color(Vector4.SmoothStep(Vector4.One, alphaLitCenter.ToVector4(), scaleAnimetionTime));
