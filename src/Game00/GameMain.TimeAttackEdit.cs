@@ -459,8 +459,8 @@ namespace Main.Game00
                 // The last sample has no successor, so it is used without interpolation.
                 if (indexBegin + 1 < gameDataList.ghostLocalData.Value.data.Length)
                 {
-                    Vector3 posTemp2 = gameDataList.ghostLocalData.Value.data[indexBegin + 1];
-                    Vector3.Lerp(ref posTemp, ref posTemp2, (float)(point - (int)point), out posTemp);
+                    Vector3 nextPos = gameDataList.ghostLocalData.Value.data[indexBegin + 1];
+                    Vector3.Lerp(ref posTemp, ref nextPos, (float)(point - (int)point), out posTemp);
                 }
                 // Recorded positions are raised by half the player's collision box Y offset so the
                 // particle sits at body height rather than at the feet.
@@ -481,14 +481,14 @@ namespace Main.Game00
                     // The position is shifted into the back area's space and rotated 180 degrees
                     // about Y, so the ghost runs the opposite way on the far track.
                     posTemp.X += map.drawBackArea.offsetBegin.X;
-                    Quaternion rot2 = Quaternion.CreateFromAxisAngle(Vector3.UnitY, MathHelper.ToRadians(180.0f));
-                    Vector3.Transform(ref posTemp, ref rot2, out posTemp);
-                    Vector3 pos2 = map.drawBackArea.offsetBegin + camera.scrollPos;
+                    Quaternion halfTurn = Quaternion.CreateFromAxisAngle(Vector3.UnitY, MathHelper.ToRadians(180.0f));
+                    Vector3.Transform(ref posTemp, ref halfTurn, out posTemp);
+                    Vector3 backOffset = map.drawBackArea.offsetBegin + camera.scrollPos;
                     // Fixed X and Z offsets place the rotated ghost onto the far track; they must
                     // match wherever the back area is drawn.
-                    pos2.X += 790;
-                    pos2.Z = -150;
-                    posTemp += pos2;
+                    backOffset.X += 790;
+                    backOffset.Z = -150;
+                    posTemp += backOffset;
 
                     // Back-area ghosts take the bloom depth-of-field values so they blur like the
                     // distant scenery, while front ghosts use zero.
@@ -508,8 +508,8 @@ namespace Main.Game00
                 Vector3 posTemp = gameDataList.ghostOnlineData.Value.data[indexBegin];
                 if (indexBegin + 1 < gameDataList.ghostOnlineData.Value.data.Length)
                 {
-                    Vector3 posTemp2 = gameDataList.ghostOnlineData.Value.data[indexBegin + 1];
-                    Vector3.Lerp(ref posTemp, ref posTemp2, (float)(point - (int)point), out posTemp);
+                    Vector3 nextPos = gameDataList.ghostOnlineData.Value.data[indexBegin + 1];
+                    Vector3.Lerp(ref posTemp, ref nextPos, (float)(point - (int)point), out posTemp);
                 }
                 posTemp.Y += ((AsLib.AsCollision.AABB)character[0].mapCollsion).pos.Y / 2;
 
@@ -526,12 +526,12 @@ namespace Main.Game00
                     ghostRedParticleDisp = GhostDisp.Back;
 
                     posTemp.X += map.drawBackArea.offsetBegin.X;
-                    Quaternion rot2 = Quaternion.CreateFromAxisAngle(Vector3.UnitY, MathHelper.ToRadians(180.0f));
-                    Vector3.Transform(ref posTemp, ref rot2, out posTemp);
-                    Vector3 pos2 = map.drawBackArea.offsetBegin + camera.scrollPos;
-                    pos2.X += 790;
-                    pos2.Z = -150;
-                    posTemp += pos2;
+                    Quaternion halfTurn = Quaternion.CreateFromAxisAngle(Vector3.UnitY, MathHelper.ToRadians(180.0f));
+                    Vector3.Transform(ref posTemp, ref halfTurn, out posTemp);
+                    Vector3 backOffset = map.drawBackArea.offsetBegin + camera.scrollPos;
+                    backOffset.X += 790;
+                    backOffset.Z = -150;
+                    posTemp += backOffset;
 
                     ghostRedParticle.effectFocalPlane.SetValue(bloom.FocalPlane);
                     ghostRedParticle.effectHyperFocalDistance.SetValue(bloom.HyperFocalDistance);
