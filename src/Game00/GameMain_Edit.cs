@@ -163,12 +163,12 @@ namespace Main.Game00
 				int step = 160;
 				// Every floor texture is assumed to share the width of entry 0. This width is both
 				// the slide distance of the scroll animation and the basis for the draw origin.
-				int scale = map.courseEditData[0].floorRenderTexture.Width;
+				int floorWidth = map.courseEditData[0].floorRenderTexture.Width;
 				Color alphaLitCenter = new Color(.7f, .7f, .7f, .7f);
 				var fireStateTime = TimeSpan.FromSeconds(0.2f);
 				
-				Vector2 half = new Vector2(scale / 2, scale / 2);
-				Vector2 screenCenter = new Vector2((Program.game.viewport.Width - scale) / 2, infoTop) + half;
+				Vector2 half = new Vector2(floorWidth / 2, floorWidth / 2);
+				Vector2 screenCenter = new Vector2((Program.game.viewport.Width - floorWidth) / 2, infoTop) + half;
 				// Counts the pieces needed to fill half the screen. For a width of 1280 this is
 				// 1280/2/160+1 = 5. The loops below draw i = 5..2, and the i = 1 neighbours are
 				// drawn separately because they animate.
@@ -197,7 +197,7 @@ namespace Main.Game00
 
 				// Slide offset that eases from one full piece width down to 0. The row therefore
 				// starts where it stood before the scroll and settles on the new cursor.
-				float slideOffset = MathHelper.SmoothStep(scale, 0, scaleAnimetionTime);
+				float slideOffset = MathHelper.SmoothStep(floorWidth, 0, scaleAnimetionTime);
 
 				// With a negative move, the right neighbour is the piece that was just centred. It
 				// shrinks from 1.3 to 1.0 and dims, while the new centre grows and brightens.
