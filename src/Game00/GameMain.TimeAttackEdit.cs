@@ -464,7 +464,7 @@ namespace Main.Game00
                 }
                 // Recorded positions are raised by half the player's collision box Y offset so the
                 // particle sits at body height rather than at the feet.
-                posTemp.Y += ((AsLib.AsCollision.AABB)character[0].mapCollsion).pos.Y / 2;
+                posTemp.Y += character[0].mapCollsion.pos.Y / 2;
 
                 // ゴーストの表示 //
                 if (posTemp.X >= map.drawFrontArea.offsetBegin.X && posTemp.X <= map.drawFrontArea.offsetEnd.X)
@@ -511,7 +511,7 @@ namespace Main.Game00
                     Vector3 nextPos = gameDataList.ghostOnlineData.Value.data[indexBegin + 1];
                     Vector3.Lerp(ref posTemp, ref nextPos, (float)(point - (int)point), out posTemp);
                 }
-                posTemp.Y += ((AsLib.AsCollision.AABB)character[0].mapCollsion).pos.Y / 2;
+                posTemp.Y += character[0].mapCollsion.pos.Y / 2;
 
                 // ゴーストの表示 //
                 if (posTemp.X >= map.drawFrontArea.offsetBegin.X && posTemp.X <= map.drawFrontArea.offsetEnd.X)
