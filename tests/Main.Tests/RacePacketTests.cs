@@ -9,7 +9,7 @@ using Xunit;
 namespace Main.Tests
 {
     // A packet the race writes, read back by the race: the course the host's Map sends to each
-    // client at the start of a network race (Map.2.cs), over a System Link session of this process.
+    // client at the start of a network race (Map.Update.cs), over a System Link session of this process.
     [Collection("Game")]
     public class RacePacketTests : IClassFixture<MapFixture>
     {
