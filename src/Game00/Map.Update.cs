@@ -1,26 +1,34 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Threading;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+using Microsoft.Xna.Framework.Net;
+
 namespace Main.Game00 {
 	public partial class Map {
-		public Map.FloorType[] Random_TrapezoidNormal = new global::Main.Game00.Map.FloorType[] {Map.FloorType.Floor01_00, Map.FloorType.Floor01_10, Map.FloorType.Floor01_20, Map.FloorType.Floor01_30, Map.FloorType.Floor01_40, Map.FloorType.Floor01_50, Map.FloorType.Floor01_60};
-		public Map.FloorType[] Random_TrapezoidInclined = new global::Main.Game00.Map.FloorType[] {Map.FloorType.Floor01_01, Map.FloorType.Floor01_02, Map.FloorType.Floor01_03, Map.FloorType.Floor01_04, Map.FloorType.Floor01_11, Map.FloorType.Floor01_12, Map.FloorType.Floor01_13, Map.FloorType.Floor01_14, Map.FloorType.Floor01_21, Map.FloorType.Floor01_22, Map.FloorType.Floor01_23, Map.FloorType.Floor01_24, Map.FloorType.Floor01_31, Map.FloorType.Floor01_32, Map.FloorType.Floor01_33, Map.FloorType.Floor01_34, Map.FloorType.Floor01_41, Map.FloorType.Floor01_42, Map.FloorType.Floor01_43, Map.FloorType.Floor01_44, Map.FloorType.Floor01_51, Map.FloorType.Floor01_52, Map.FloorType.Floor01_53, Map.FloorType.Floor01_54, Map.FloorType.Floor01_61, Map.FloorType.Floor01_62, Map.FloorType.Floor01_63, Map.FloorType.Floor01_64};
-		public Map.FloorType[] Random_SpeedDown = new global::Main.Game00.Map.FloorType[] {Map.FloorType.Floor02_00, Map.FloorType.Floor02_01, Map.FloorType.Floor02_02, Map.FloorType.Floor02_03, Map.FloorType.Floor02_04, Map.FloorType.Floor02_05};
-		public Map.FloorType[] Random_DownFloor = new global::Main.Game00.Map.FloorType[] {Map.FloorType.Floor03_00, Map.FloorType.Floor03_01, Map.FloorType.Floor03_02, Map.FloorType.Floor03_03, Map.FloorType.Floor03_04, Map.FloorType.Floor03_05, Map.FloorType.Floor03_06, Map.FloorType.Floor03_07};
-		public Map.FloorType[] Random_Boost = new global::Main.Game00.Map.FloorType[] {Map.FloorType.Floor04_00, Map.FloorType.Floor04_01, Map.FloorType.Floor04_02, Map.FloorType.Floor04_03, Map.FloorType.Floor04_10, Map.FloorType.Floor04_11, Map.FloorType.Floor04_12, Map.FloorType.Floor04_13};
-		public Map.FloorType[] Random_Jump = new global::Main.Game00.Map.FloorType[] {Map.FloorType.Floor05_00, Map.FloorType.Floor05_01, Map.FloorType.Floor05_02, Map.FloorType.Floor05_03, Map.FloorType.Floor05_04, Map.FloorType.Floor05_05};
-		public Map.FloorType[] Random_Scroll = new global::Main.Game00.Map.FloorType[] {Map.FloorType.Floor06_00, Map.FloorType.Floor06_01, Map.FloorType.Floor06_02, Map.FloorType.Floor06_03, Map.FloorType.Floor06_04, Map.FloorType.Floor06_05, Map.FloorType.Floor06_06, Map.FloorType.Floor06_07, Map.FloorType.Floor06_08, Map.FloorType.Floor06_09, Map.FloorType.Floor06_10, Map.FloorType.Floor06_11};
-		public Map.FloorType[] Random_Special = new global::Main.Game00.Map.FloorType[] {Map.FloorType.Floor80_00, Map.FloorType.Floor80_10, Map.FloorType.Floor80_20, Map.FloorType.Floor80_30};
-		public Map.FloorType[] ScaleYEnableFloor = new global::Main.Game00.Map.FloorType[] {Map.FloorType.Floor01_00, Map.FloorType.Floor01_01, Map.FloorType.Floor01_02, Map.FloorType.Floor01_03, Map.FloorType.Floor01_04, Map.FloorType.Floor01_10, Map.FloorType.Floor01_11, Map.FloorType.Floor01_12, Map.FloorType.Floor01_13, Map.FloorType.Floor01_14, Map.FloorType.Floor01_20, Map.FloorType.Floor01_21, Map.FloorType.Floor01_22, Map.FloorType.Floor01_23, Map.FloorType.Floor01_24, Map.FloorType.Floor01_30, Map.FloorType.Floor01_31, Map.FloorType.Floor01_32, Map.FloorType.Floor01_33, Map.FloorType.Floor01_34, Map.FloorType.Floor01_40, Map.FloorType.Floor01_41, Map.FloorType.Floor01_42, Map.FloorType.Floor01_43, Map.FloorType.Floor01_44, Map.FloorType.Floor01_50, Map.FloorType.Floor01_51, Map.FloorType.Floor01_52, Map.FloorType.Floor01_53, Map.FloorType.Floor01_54, Map.FloorType.Floor01_60, Map.FloorType.Floor01_61, Map.FloorType.Floor01_62, Map.FloorType.Floor01_63, Map.FloorType.Floor01_64, Map.FloorType.Floor80_00, Map.FloorType.Floor80_10, Map.FloorType.Floor80_20, Map.FloorType.Floor80_30};
-		global::Microsoft.Xna.Framework.Vector3 editModelPos = global::Microsoft.Xna.Framework.Vector3.Zero;
-		global::Microsoft.Xna.Framework.Vector3 editStartModelPos = global::Microsoft.Xna.Framework.Vector3.Zero;
-		global::Microsoft.Xna.Framework.Vector3 editEndModelPos = global::Microsoft.Xna.Framework.Vector3.Zero;
+		public Map.FloorType[] Random_TrapezoidNormal = new Map.FloorType[] {Map.FloorType.Floor01_00, Map.FloorType.Floor01_10, Map.FloorType.Floor01_20, Map.FloorType.Floor01_30, Map.FloorType.Floor01_40, Map.FloorType.Floor01_50, Map.FloorType.Floor01_60};
+		public Map.FloorType[] Random_TrapezoidInclined = new Map.FloorType[] {Map.FloorType.Floor01_01, Map.FloorType.Floor01_02, Map.FloorType.Floor01_03, Map.FloorType.Floor01_04, Map.FloorType.Floor01_11, Map.FloorType.Floor01_12, Map.FloorType.Floor01_13, Map.FloorType.Floor01_14, Map.FloorType.Floor01_21, Map.FloorType.Floor01_22, Map.FloorType.Floor01_23, Map.FloorType.Floor01_24, Map.FloorType.Floor01_31, Map.FloorType.Floor01_32, Map.FloorType.Floor01_33, Map.FloorType.Floor01_34, Map.FloorType.Floor01_41, Map.FloorType.Floor01_42, Map.FloorType.Floor01_43, Map.FloorType.Floor01_44, Map.FloorType.Floor01_51, Map.FloorType.Floor01_52, Map.FloorType.Floor01_53, Map.FloorType.Floor01_54, Map.FloorType.Floor01_61, Map.FloorType.Floor01_62, Map.FloorType.Floor01_63, Map.FloorType.Floor01_64};
+		public Map.FloorType[] Random_SpeedDown = new Map.FloorType[] {Map.FloorType.Floor02_00, Map.FloorType.Floor02_01, Map.FloorType.Floor02_02, Map.FloorType.Floor02_03, Map.FloorType.Floor02_04, Map.FloorType.Floor02_05};
+		public Map.FloorType[] Random_DownFloor = new Map.FloorType[] {Map.FloorType.Floor03_00, Map.FloorType.Floor03_01, Map.FloorType.Floor03_02, Map.FloorType.Floor03_03, Map.FloorType.Floor03_04, Map.FloorType.Floor03_05, Map.FloorType.Floor03_06, Map.FloorType.Floor03_07};
+		public Map.FloorType[] Random_Boost = new Map.FloorType[] {Map.FloorType.Floor04_00, Map.FloorType.Floor04_01, Map.FloorType.Floor04_02, Map.FloorType.Floor04_03, Map.FloorType.Floor04_10, Map.FloorType.Floor04_11, Map.FloorType.Floor04_12, Map.FloorType.Floor04_13};
+		public Map.FloorType[] Random_Jump = new Map.FloorType[] {Map.FloorType.Floor05_00, Map.FloorType.Floor05_01, Map.FloorType.Floor05_02, Map.FloorType.Floor05_03, Map.FloorType.Floor05_04, Map.FloorType.Floor05_05};
+		public Map.FloorType[] Random_Scroll = new Map.FloorType[] {Map.FloorType.Floor06_00, Map.FloorType.Floor06_01, Map.FloorType.Floor06_02, Map.FloorType.Floor06_03, Map.FloorType.Floor06_04, Map.FloorType.Floor06_05, Map.FloorType.Floor06_06, Map.FloorType.Floor06_07, Map.FloorType.Floor06_08, Map.FloorType.Floor06_09, Map.FloorType.Floor06_10, Map.FloorType.Floor06_11};
+		public Map.FloorType[] Random_Special = new Map.FloorType[] {Map.FloorType.Floor80_00, Map.FloorType.Floor80_10, Map.FloorType.Floor80_20, Map.FloorType.Floor80_30};
+		public Map.FloorType[] ScaleYEnableFloor = new Map.FloorType[] {Map.FloorType.Floor01_00, Map.FloorType.Floor01_01, Map.FloorType.Floor01_02, Map.FloorType.Floor01_03, Map.FloorType.Floor01_04, Map.FloorType.Floor01_10, Map.FloorType.Floor01_11, Map.FloorType.Floor01_12, Map.FloorType.Floor01_13, Map.FloorType.Floor01_14, Map.FloorType.Floor01_20, Map.FloorType.Floor01_21, Map.FloorType.Floor01_22, Map.FloorType.Floor01_23, Map.FloorType.Floor01_24, Map.FloorType.Floor01_30, Map.FloorType.Floor01_31, Map.FloorType.Floor01_32, Map.FloorType.Floor01_33, Map.FloorType.Floor01_34, Map.FloorType.Floor01_40, Map.FloorType.Floor01_41, Map.FloorType.Floor01_42, Map.FloorType.Floor01_43, Map.FloorType.Floor01_44, Map.FloorType.Floor01_50, Map.FloorType.Floor01_51, Map.FloorType.Floor01_52, Map.FloorType.Floor01_53, Map.FloorType.Floor01_54, Map.FloorType.Floor01_60, Map.FloorType.Floor01_61, Map.FloorType.Floor01_62, Map.FloorType.Floor01_63, Map.FloorType.Floor01_64, Map.FloorType.Floor80_00, Map.FloorType.Floor80_10, Map.FloorType.Floor80_20, Map.FloorType.Floor80_30};
+		Vector3 editModelPos = Vector3.Zero;
+		Vector3 editStartModelPos = Vector3.Zero;
+		Vector3 editEndModelPos = Vector3.Zero;
 		public Map (GameMain s) {
 			screen = s;
 			drawFrontArea = new Map.DrawFloorArea();
 			drawBackArea = new Map.DrawFloorArea();
-			pointLightShader = new global::AsLib.AsPointLight();
+			pointLightShader = new AsPointLight();
 			int offsetEndCount = 0;
-			if ((global::System.Object)screen.networkSession == null || screen.networkSession.IsHost) {
+			if ((object)screen.networkSession == null || screen.networkSession.IsHost) {
 				if (screen.gameDataList.course.type == Map.CourseType.RandomCreate) {
-					floorList = new global::System.Collections.Generic.List<Map.Floor>();
+					floorList = new List<Map.Floor>();
 					for (int i = 0; i < 10; i++) {
 						floorList.Add(new Map.Floor(Map.FloorType.Floor00_00));
 						if (i == 4) {
@@ -33,13 +41,13 @@ namespace Main.Game00 {
 					while (true) {
 						Map.FloorType type = Map.FloorType.Floor00_00;
 						while (true) {
-							int n = global::Program.game.random.Next(9);
+							int n = Program.game.random.Next(9);
 							if (n < 8) {
-								if (screen.gameDataList.course.randomParam[n] <= global::Program.game.random.Next(Map.FloorCapacityMin)) {
+								if (screen.gameDataList.course.randomParam[n] <= Program.game.random.Next(Map.FloorCapacityMin)) {
 									continue;
 								}
 								Map.FloorType[] list = null;
-								switch (((global::Main.Game00.Map.RadomCreateParamType)n)) {
+								switch (((Map.RadomCreateParamType)n)) {
 								case Map.RadomCreateParamType.TrapezoidNormal:
 									list = Random_TrapezoidNormal;
 									break;
@@ -65,7 +73,7 @@ namespace Main.Game00 {
 									list = Random_Special;
 									break;
 								}
-								type = list[global::Program.game.random.Next(list.Length)];
+								type = list[Program.game.random.Next(list.Length)];
 							}
 							break;
 						}
@@ -73,10 +81,10 @@ namespace Main.Game00 {
 						if (length + capacity > screen.gameDataList.course.floorCapacityLength) {
 							break;
 						}
-						bool editEnableScaleY = screen.gameDataList.course.floorEditBulgePercentage > (global::Program.game.random.NextDouble() * 100);
+						bool editEnableScaleY = screen.gameDataList.course.floorEditBulgePercentage > (Program.game.random.NextDouble() * 100);
 						{
-							global::System.Boolean scaleYEnable = false;
-							foreach (global::Main.Game00.Map.FloorType value in ScaleYEnableFloor) if (type == value) {
+							bool scaleYEnable = false;
+							foreach (Map.FloorType value in ScaleYEnableFloor) if (type == value) {
 									scaleYEnable = true;
 									break;
 								}
@@ -84,7 +92,7 @@ namespace Main.Game00 {
 								editEnableScaleY = false;
 							}
 						}
-						global::Main.Game00.Map.Floor floor = new global::Main.Game00.Map.Floor(type, editEnableScaleY == false ? 1f : screen.gameDataList.course.floorEditBaseScaleYMin + (float)((screen.gameDataList.course.floorEditBaseScaleYMax - screen.gameDataList.course.floorEditBaseScaleYMin) * global::Program.game.random.NextDouble()), editEnableScaleY == false ? 0 : screen.gameDataList.course.floorEditBulgeSpeedMin + (float)((screen.gameDataList.course.floorEditBulgeSpeedMax - screen.gameDataList.course.floorEditBulgeSpeedMin) * global::Program.game.random.NextDouble()));
+						Map.Floor floor = new Map.Floor(type, editEnableScaleY == false ? 1f : screen.gameDataList.course.floorEditBaseScaleYMin + (float)((screen.gameDataList.course.floorEditBaseScaleYMax - screen.gameDataList.course.floorEditBaseScaleYMin) * Program.game.random.NextDouble()), editEnableScaleY == false ? 0 : screen.gameDataList.course.floorEditBulgeSpeedMin + (float)((screen.gameDataList.course.floorEditBulgeSpeedMax - screen.gameDataList.course.floorEditBulgeSpeedMin) * Program.game.random.NextDouble()));
 						floorList.Add(floor);
 						if (screen.gameDataList.course.floorCheckPointLength > 0 && ((int)((float)(length) / screen.gameDataList.course.floorCheckPointLength)) != (((int)((float)(length + capacity) / screen.gameDataList.course.floorCheckPointLength)))) {
 							floorList.Add(new Map.Floor(Map.FloorType.Floor91_00));
@@ -101,7 +109,7 @@ namespace Main.Game00 {
 					}
 				}
 				 else if (screen.gameDataList.course.type == Map.CourseType.CourseListCreate || screen.gameDataList.course.type == Map.CourseType.FixedListCreate || screen.gameDataList.course.type == Map.CourseType.Debug) {
-					floorList = new global::System.Collections.Generic.List<Map.Floor>();
+					floorList = new List<Map.Floor>();
 					for (int i = 0; i < 10; i++) {
 						floorList.Add(new Map.Floor(Map.FloorType.Floor00_00));
 						if (i == 4) {
@@ -124,56 +132,56 @@ namespace Main.Game00 {
 					}
 				}
 				 else {
-					throw new global::System.SystemException();
+					throw new SystemException();
 				}
-				if ((global::System.Object)screen.networkSession != null) {
-					int seed = global::Program.game.random.Next();
-					global::Program.game.random = new global::System.Random(seed);
-					global::AsLib.AsLib.random = global::Program.game.random;
-					foreach (global::Microsoft.Xna.Framework.Net.LocalNetworkGamer local in screen.networkSession.LocalGamers) {
-						foreach (global::Microsoft.Xna.Framework.Net.NetworkGamer remote in screen.networkSession.RemoteGamers) {
+				if ((object)screen.networkSession != null) {
+					int seed = Program.game.random.Next();
+					Program.game.random = new Random(seed);
+					AsLib.AsLib.random = Program.game.random;
+					foreach (LocalNetworkGamer local in screen.networkSession.LocalGamers) {
+						foreach (NetworkGamer remote in screen.networkSession.RemoteGamers) {
 							if (!remote.IsDisposed) {
 								screen.packetWriter.Write((byte)GameMain.PacketType.MapData);
 								screen.packetWriter.Write(seed);
 								screen.packetWriter.Write(offsetEndCount);
 								screen.packetWriter.Write(floorList.Count);
-								foreach (global::Main.Game00.Map.Floor floor in floorList) {
+								foreach (Map.Floor floor in floorList) {
 									screen.packetWriter.Write((byte)(floor.type));
 									screen.packetWriter.Write(floor.editScaleY);
 									screen.packetWriter.Write(floor.editBulgeSpeed);
 								}
-								local.SendData(screen.packetWriter, global::Microsoft.Xna.Framework.Net.SendDataOptions.Reliable, remote);
+								local.SendData(screen.packetWriter, SendDataOptions.Reliable, remote);
 							}
 						}
 					}
 				}
 			}
 			 else {
-				global::System.Diagnostics.Stopwatch stopWatch = global::System.Diagnostics.Stopwatch.StartNew();
+				Stopwatch stopWatch = Stopwatch.StartNew();
 				bool bComp = false;
 				do {
-					foreach (global::Microsoft.Xna.Framework.Net.LocalNetworkGamer local in screen.networkSession.LocalGamers) {
+					foreach (LocalNetworkGamer local in screen.networkSession.LocalGamers) {
 						while (local.IsDataAvailable) {
-							global::Microsoft.Xna.Framework.Net.NetworkGamer sender;
+							NetworkGamer sender;
 							local.ReceiveData(screen.packetReader, out sender);
 							if (sender.IsHost) {
-								global::Main.Game00.GameMain.PacketType packetType = (global::Main.Game00.GameMain.PacketType)screen.packetReader.ReadByte();
+								GameMain.PacketType packetType = (GameMain.PacketType)screen.packetReader.ReadByte();
 								switch (packetType) {
 								case GameMain.PacketType.MapData:
 									try {
 										int seed = screen.packetReader.ReadInt32();
-										global::Program.game.random = new global::System.Random(seed);
-										global::AsLib.AsLib.random = global::Program.game.random;
+										Program.game.random = new Random(seed);
+										AsLib.AsLib.random = Program.game.random;
 										offsetEndCount = screen.packetReader.ReadInt32();
 										int floorCount = screen.packetReader.ReadInt32();
 										if (floorCount < 0 || floorCount > (screen.packetReader.Length - screen.packetReader.Position) / (sizeof(byte) + sizeof(float) * 2)) {
-											throw new global::System.FormatException();
+											throw new FormatException();
 										}
-										floorList = new global::System.Collections.Generic.List<Map.Floor>(floorCount);
+										floorList = new List<Map.Floor>(floorCount);
 										for (int n = 0; n < floorList.Capacity; n++) {
 											byte floorType = screen.packetReader.ReadByte();
 											if (floorType >= Map.FloorSize.Length || floorType >= floorCollision.Length || floorType >= floorTypeList.Length) {
-												throw new global::System.FormatException();
+												throw new FormatException();
 											}
 											float editScaleY = screen.packetReader.ReadSingle();
 											float editBulgeSpeed = screen.packetReader.ReadSingle();
@@ -188,20 +196,20 @@ namespace Main.Game00 {
 							}
 						}
 					}
-					if (screen.networkSession.IsDisposed || stopWatch.Elapsed > global::System.TimeSpan.FromSeconds(30)) {
+					if (screen.networkSession.IsDisposed || stopWatch.Elapsed > TimeSpan.FromSeconds(30)) {
 						offsetEndCount = 0;
-						floorList = new global::System.Collections.Generic.List<Map.Floor>();
+						floorList = new List<Map.Floor>();
 						bComp = true;
 					}
 					if (!bComp) {
-						global::System.Threading.Thread.Sleep(global::Program.game.TargetElapsedTime.Milliseconds);
+						Thread.Sleep(Program.game.TargetElapsedTime.Milliseconds);
 						screen.networkSession.Update();
 					}
 				}
 				while(!bComp);
 			}
 			FloorListDataRefresh();
-			offsetEndCount = global::System.Math.Max(offsetEndCount, 10);
+			offsetEndCount = Math.Max(offsetEndCount, 10);
 			checkPointState = new Map.CheckPointState[offsetEndCount];
 			for (int i = 0; i < offsetEndCount; i++) {
 				checkPointState[i] = new Map.CheckPointState(screen.playerNum);
@@ -211,7 +219,7 @@ namespace Main.Game00 {
 		public virtual void UnloadContent () {
 			ReleaseCourseEditDate();
 		}
-		public void Update (global::Microsoft.Xna.Framework.GameTime gameTime) {
+		public void Update (GameTime gameTime) {
 			if (screen.IsActiveGame) {
 				if (screen.state <= GameMain.STATE.End) {
 					UpdateFloorModel(gameTime);
@@ -234,54 +242,54 @@ namespace Main.Game00 {
 				}
 			}
 		}
-		void UpdateFloorModel (global::Microsoft.Xna.Framework.GameTime gameTime) {
-			float moveSpeed = global::Microsoft.Xna.Framework.MathHelper.TwoPi / 240;
+		void UpdateFloorModel (GameTime gameTime) {
+			float moveSpeed = MathHelper.TwoPi / 240;
 			for (int i = drawFrontArea.floorBegin; i <= drawFrontArea.floorEnd; i++) {
 				Map.Floor floor = floorList[i];
 				if (floor.objectTypeOffsetMatrix == null) {
 					continue;
 				}
 				float angle = floor.count * moveSpeed;
-				float width = Map.FloorSapalateSize * (float)global::System.Math.Sin(angle);
-				global::Microsoft.Xna.Framework.BoundingBox box = floorCollision[(int)floor.type].boundingBox;
-				global::Microsoft.Xna.Framework.Vector3 center = (box.Min + box.Max) / 2;
+				float width = Map.FloorSapalateSize * (float)Math.Sin(angle);
+				BoundingBox box = floorCollision[(int)floor.type].boundingBox;
+				Vector3 center = (box.Min + box.Max) / 2;
 				for (int n = 0; n < (int)Map.ObjectType.MAX; n++) {
 					if (!floor.objectTypeOffsetMatrix[n].HasValue) {
 						continue;
 					}
 					floor.objectTypeOffsetMatrixPrev[n] = floor.objectTypeOffsetMatrix[n];
-					global::Microsoft.Xna.Framework.Matrix move = global::Microsoft.Xna.Framework.Matrix.Identity;
+					Matrix move = Matrix.Identity;
 					switch ((Map.ObjectType)n) {
 					case Map.ObjectType.RotateRightFloor:
-						move = global::Microsoft.Xna.Framework.Matrix.CreateTranslation(-center) * global::Microsoft.Xna.Framework.Matrix.CreateRotationY(-angle) * global::Microsoft.Xna.Framework.Matrix.CreateTranslation(center);
+						move = Matrix.CreateTranslation(-center) * Matrix.CreateRotationY(-angle) * Matrix.CreateTranslation(center);
 						break;
 					case Map.ObjectType.RotateLeftFloor:
-						move = global::Microsoft.Xna.Framework.Matrix.CreateTranslation(-center) * global::Microsoft.Xna.Framework.Matrix.CreateRotationY(angle) * global::Microsoft.Xna.Framework.Matrix.CreateTranslation(center);
+						move = Matrix.CreateTranslation(-center) * Matrix.CreateRotationY(angle) * Matrix.CreateTranslation(center);
 						break;
 					case Map.ObjectType.RoundTripRightFloor:
-						move = global::Microsoft.Xna.Framework.Matrix.CreateTranslation(width, 0, 0);
+						move = Matrix.CreateTranslation(width, 0, 0);
 						break;
 					case Map.ObjectType.RoundTripLeftFloor:
-						move = global::Microsoft.Xna.Framework.Matrix.CreateTranslation(-width, 0, 0);
+						move = Matrix.CreateTranslation(-width, 0, 0);
 						break;
 					case Map.ObjectType.RoundTripUpFloor:
-						move = global::Microsoft.Xna.Framework.Matrix.CreateTranslation(0, width, 0);
+						move = Matrix.CreateTranslation(0, width, 0);
 						break;
 					case Map.ObjectType.RoundTripDownFloor:
-						move = global::Microsoft.Xna.Framework.Matrix.CreateTranslation(0, -width, 0);
+						move = Matrix.CreateTranslation(0, -width, 0);
 						break;
 					case Map.ObjectType.InfinityRightFloor:
-						move = global::Microsoft.Xna.Framework.Matrix.CreateTranslation(width, Map.FloorSapalateSize / 2 * (float)global::System.Math.Sin(angle * 2), 0);
+						move = Matrix.CreateTranslation(width, Map.FloorSapalateSize / 2 * (float)Math.Sin(angle * 2), 0);
 						break;
 					case Map.ObjectType.InfinityLeftFloor:
-						move = global::Microsoft.Xna.Framework.Matrix.CreateTranslation(-width, Map.FloorSapalateSize / 2 * (float)global::System.Math.Sin(angle * 2), 0);
+						move = Matrix.CreateTranslation(-width, Map.FloorSapalateSize / 2 * (float)Math.Sin(angle * 2), 0);
 						break;
 					}
 					floor.objectTypeOffsetMatrix[n] = move;
 				}
 			}
 		}
-		void UpdateFloorOffset (global::Microsoft.Xna.Framework.GameTime gameTime) {
+		void UpdateFloorOffset (GameTime gameTime) {
 			for (int i = drawFrontArea.floorBegin; i <= drawFrontArea.floorEnd; i++) {
 				Map.Floor floor = floorList[i];
 				floor.count++;
@@ -296,55 +304,55 @@ namespace Main.Game00 {
 				}
 			}
 		}
-		void UpdateBlockOffset (global::Microsoft.Xna.Framework.GameTime gameTime) {
+		void UpdateBlockOffset (GameTime gameTime) {
 			for (int i = drawFrontArea.floorBegin; i <= drawFrontArea.floorEnd; i++) {
 				foreach (Map.Floor.Block block in floorList[i].block) {
 					block.moveOffsetMatrixPrev = block.moveOffsetMatrix;
 				}
 			}
 		}
-		public bool GetBlockOffsetMatrix (int floorIndex, int blockIndex, out global::Microsoft.Xna.Framework.Matrix result) {
+		public bool GetBlockOffsetMatrix (int floorIndex, int blockIndex, out Matrix result) {
 			if (floorIndex >= 0 && blockIndex >= 0) {
-				result = global::Microsoft.Xna.Framework.Matrix.Identity;
+				result = Matrix.Identity;
 				bool offset = false;
 				int type = (int)floorList[floorIndex].type;
 				Map.FloorCollisionList floorColl = floorCollision[type];
 				if (floorList[floorIndex].block[blockIndex].moveEnable) {
-					global::Microsoft.Xna.Framework.Matrix.Multiply(ref result, ref floorList[floorIndex].block[blockIndex].moveOffsetMatrix, out result);
+					Matrix.Multiply(ref result, ref floorList[floorIndex].block[blockIndex].moveOffsetMatrix, out result);
 					offset = true;
 				}
 				Map.ObjectType objectType = floorTypeList[type].mesh[blockIndex].objectType;
-				global::System.Nullable<global::Microsoft.Xna.Framework.Matrix> value = floorList[floorIndex].objectTypeOffsetMatrix == null ? (global::System.Nullable<global::Microsoft.Xna.Framework.Matrix>)null : floorList[floorIndex].objectTypeOffsetMatrix[((int)(objectType))];
+				Matrix? value = floorList[floorIndex].objectTypeOffsetMatrix == null ? (Matrix?)null : floorList[floorIndex].objectTypeOffsetMatrix[((int)(objectType))];
 				if (value.HasValue) {
-					result = global::Microsoft.Xna.Framework.Matrix.Multiply(result, value.Value);
+					result = Matrix.Multiply(result, value.Value);
 					offset = true;
 				}
-				if (result == global::Microsoft.Xna.Framework.Matrix.Identity) {
+				if (result == Matrix.Identity) {
 					offset = false;
 				}
 				return offset;
 			}
 			else {
-				result = global::Microsoft.Xna.Framework.Matrix.Identity;
+				result = Matrix.Identity;
 				return false;
 			}
 		}
-		public bool GetPlaneOffsetMatrix (int floorIndex, Map.FloorCollisionList.Plane plane, out global::Microsoft.Xna.Framework.Matrix result) {
+		public bool GetPlaneOffsetMatrix (int floorIndex, Map.FloorCollisionList.Plane plane, out Matrix result) {
 			if (floorIndex >= 0 && (object)plane != null) {
 				int type = (int)floorList[floorIndex].type;
 				Map.FloorCollisionList floorColl = floorCollision[type];
 				return GetBlockOffsetMatrix(floorIndex, plane.block.index, out result);
 			}
 			else {
-				result = global::Microsoft.Xna.Framework.Matrix.Identity;
+				result = Matrix.Identity;
 				return false;
 			}
 		}
-		public bool GetBlockOffsetMatrixOne (int floorIndex, int blockIndex, out global::Microsoft.Xna.Framework.Matrix result) {
+		public bool GetBlockOffsetMatrixOne (int floorIndex, int blockIndex, out Matrix result) {
 			if (floorIndex >= 0 && blockIndex >= 0) {
 				bool offset = false;
-				global::Microsoft.Xna.Framework.Matrix result0 = global::Microsoft.Xna.Framework.Matrix.Identity;
-				global::Microsoft.Xna.Framework.Matrix result1 = global::Microsoft.Xna.Framework.Matrix.Identity;
+				Matrix result0 = Matrix.Identity;
+				Matrix result1 = Matrix.Identity;
 				int type = (int)floorList[floorIndex].type;
 				Map.FloorCollisionList floorColl = floorCollision[type];
 				if (floorList[floorIndex].block[blockIndex].moveEnable) {
@@ -353,29 +361,29 @@ namespace Main.Game00 {
 					offset = true;
 				}
 				Map.ObjectType objectType = floorTypeList[type].mesh[blockIndex].objectType;
-				global::System.Nullable<global::Microsoft.Xna.Framework.Matrix> value = floorList[floorIndex].objectTypeOffsetMatrix == null ? (global::System.Nullable<global::Microsoft.Xna.Framework.Matrix>)null : floorList[floorIndex].objectTypeOffsetMatrix[((int)(objectType))];
+				Matrix? value = floorList[floorIndex].objectTypeOffsetMatrix == null ? (Matrix?)null : floorList[floorIndex].objectTypeOffsetMatrix[((int)(objectType))];
 				if (value.HasValue) {
 					result0 *= value.Value;
 					offset = true;
 				}
-				global::System.Nullable<global::Microsoft.Xna.Framework.Matrix> prev = floorList[floorIndex].objectTypeOffsetMatrixPrev == null ? (global::System.Nullable<global::Microsoft.Xna.Framework.Matrix>)null : floorList[floorIndex].objectTypeOffsetMatrixPrev[((int)(objectType))];
+				Matrix? prev = floorList[floorIndex].objectTypeOffsetMatrixPrev == null ? (Matrix?)null : floorList[floorIndex].objectTypeOffsetMatrixPrev[((int)(objectType))];
 				if (prev.HasValue) {
 					result1 *= prev.Value;
 					offset = true;
 				}
-				result1 = global::Microsoft.Xna.Framework.Matrix.Invert(result1);
+				result1 = Matrix.Invert(result1);
 				result = result0 * result1;
-				if (result == global::Microsoft.Xna.Framework.Matrix.Identity) {
+				if (result == Matrix.Identity) {
 					offset = false;
 				}
 				return offset;
 			}
 			else {
-				result = global::Microsoft.Xna.Framework.Matrix.Identity;
+				result = Matrix.Identity;
 				return false;
 			}
 		}
-		public bool GetPlaneOffsetMatrixOne (int floorIndex, Map.FloorCollisionList.Plane plane, out global::Microsoft.Xna.Framework.Matrix result) {
+		public bool GetPlaneOffsetMatrixOne (int floorIndex, Map.FloorCollisionList.Plane plane, out Matrix result) {
 			if (floorIndex >= 0 && (object)plane != null) {
 				int type = (int)floorList[floorIndex].type;
 				Map.FloorCollisionList floorColl = floorCollision[type];
@@ -383,7 +391,7 @@ namespace Main.Game00 {
 				float transY = floorList[floorIndex].ScaleY(screen.screenTimeTotal) - floorList[floorIndex].ScaleY(screen.screenTimeTotalBefore);
 				if (offset) {
 					if (transY != 0) {
-						global::Microsoft.Xna.Framework.Matrix m = global::Microsoft.Xna.Framework.Matrix.CreateTranslation(0, plane.boundingSphere.Center.Y * transY, 0);
+						Matrix m = Matrix.CreateTranslation(0, plane.boundingSphere.Center.Y * transY, 0);
 						result = result * m;
 						offset = true;
 					}
@@ -391,14 +399,14 @@ namespace Main.Game00 {
 				}
 				else {
 					if (transY != 0) {
-						result = global::Microsoft.Xna.Framework.Matrix.CreateTranslation(0, plane.boundingSphere.Center.Y * transY, 0);
+						result = Matrix.CreateTranslation(0, plane.boundingSphere.Center.Y * transY, 0);
 						offset = true;
 					}
 					return offset;
 				}
 			}
 			else {
-				result = global::Microsoft.Xna.Framework.Matrix.Identity;
+				result = Matrix.Identity;
 				return false;
 			}
 		}
@@ -410,7 +418,7 @@ namespace Main.Game00 {
 				if (block.enable) {
 					if (block.moveEnable) {
 						offset = true;
-						maxY = global::System.Math.Max(maxY, block.moveOffsetMatrix.Translation.Y);
+						maxY = Math.Max(maxY, block.moveOffsetMatrix.Translation.Y);
 					}
 				}
 			}
@@ -423,10 +431,10 @@ namespace Main.Game00 {
 					case Map.ObjectType.InfinityLeftFloor:
 						if (floorList[floorIndex].objectTypeOffsetMatrix[((int)(objcetType))].HasValue) {
 							offset = true;
-							global::Microsoft.Xna.Framework.Vector3 transform;
+							Vector3 transform;
 							transform = floorList[floorIndex].objectTypeOffsetMatrix[((int)(objcetType))].Value.Translation;
-							minY = global::System.Math.Min(minY, transform.Y);
-							maxY = global::System.Math.Max(maxY, transform.Y);
+							minY = Math.Min(minY, transform.Y);
+							maxY = Math.Max(maxY, transform.Y);
 						}
 						break;
 					}
@@ -453,7 +461,7 @@ namespace Main.Game00 {
 				case Map.ObjectType.InfinityRightFloor:
 				case Map.ObjectType.InfinityLeftFloor:
 					res = true;
-					global::Microsoft.Xna.Framework.Vector3 transform;
+					Vector3 transform;
 					transform = floorList[floorIndex].objectTypeOffsetMatrix[((int)(floorTypeList[type].mesh[blockIndex].objectType))].Value.Translation;
 					transY += transform.Y;
 					break;
@@ -461,10 +469,10 @@ namespace Main.Game00 {
 			}
 			return res;
 		}
-		public global::Microsoft.Xna.Framework.Vector3 GetBlockWorldPosition (int floorIndex, int blockIndex) {
-			global::Microsoft.Xna.Framework.Vector3 boundingSpherePos = global::Microsoft.Xna.Framework.Vector3.Zero;
-			global::Microsoft.Xna.Framework.Vector3 vec = global::Microsoft.Xna.Framework.Vector3.Zero;
-			global::Microsoft.Xna.Framework.Vector3 offset = screen.map.drawFrontArea.offsetBegin;
+		public Vector3 GetBlockWorldPosition (int floorIndex, int blockIndex) {
+			Vector3 boundingSpherePos = Vector3.Zero;
+			Vector3 vec = Vector3.Zero;
+			Vector3 offset = screen.map.drawFrontArea.offsetBegin;
 			float sizeOffset = screen.map.drawFrontArea.sizeBegin;
 			for (int i = screen.map.drawFrontArea.floorBegin; i <= screen.map.drawFrontArea.floorEnd; i++) {
 				int type = (int)screen.map.floorList[i].type;
@@ -472,18 +480,18 @@ namespace Main.Game00 {
 				vec.X = sizeOffset * Map.FloorSapalateSize;
 				var stage = floorTypeList[type].model;
 				if (i == floorIndex) {
-					global::Microsoft.Xna.Framework.Matrix offsetBlock;
+					Matrix offsetBlock;
 					bool offsetExists = screen.map.GetBlockOffsetMatrix(floorIndex, blockIndex, out offsetBlock);
 					if (offsetExists) {
-						global::Microsoft.Xna.Framework.BoundingSphere blockBoundingSphere;
+						BoundingSphere blockBoundingSphere;
 						blockBoundingSphere = floorColl.block[blockIndex].boundingSphere;
-						global::Microsoft.Xna.Framework.Vector3.Transform(ref blockBoundingSphere.Center, ref offsetBlock, out blockBoundingSphere.Center);
-						global::Microsoft.Xna.Framework.Vector3.Add(ref vec, ref blockBoundingSphere.Center, out boundingSpherePos);
+						Vector3.Transform(ref blockBoundingSphere.Center, ref offsetBlock, out blockBoundingSphere.Center);
+						Vector3.Add(ref vec, ref blockBoundingSphere.Center, out boundingSpherePos);
 					}
 					else {
-						global::Microsoft.Xna.Framework.BoundingSphere blockBoundingSphere;
+						BoundingSphere blockBoundingSphere;
 						blockBoundingSphere = floorColl.block[blockIndex].boundingSphere;
-						global::Microsoft.Xna.Framework.Vector3.Add(ref vec, ref blockBoundingSphere.Center, out boundingSpherePos);
+						Vector3.Add(ref vec, ref blockBoundingSphere.Center, out boundingSpherePos);
 					}
 					break;
 				}
@@ -492,18 +500,18 @@ namespace Main.Game00 {
 			}
 			return boundingSpherePos;
 		}
-		public void Draw (global::Microsoft.Xna.Framework.GameTime gameTime, int pass) {
-			global::Program.game.graphics.GraphicsDevice.BlendState = global::Microsoft.Xna.Framework.Graphics.BlendState.Opaque;
-			global::Program.game.graphics.GraphicsDevice.DepthStencilState = global::Microsoft.Xna.Framework.Graphics.DepthStencilState.Default;
-			global::Program.game.graphics.GraphicsDevice.RasterizerState = global::Microsoft.Xna.Framework.Graphics.RasterizerState.CullCounterClockwise;
+		public void Draw (GameTime gameTime, int pass) {
+			Program.game.graphics.GraphicsDevice.BlendState = BlendState.Opaque;
+			Program.game.graphics.GraphicsDevice.DepthStencilState = DepthStencilState.Default;
+			Program.game.graphics.GraphicsDevice.RasterizerState = RasterizerState.CullCounterClockwise;
 			for (int i = 0; i < 16; i++) {
-				global::Program.game.GraphicsDevice.SamplerStates[i] = global::Microsoft.Xna.Framework.Graphics.SamplerState.LinearWrap;
-				global::Program.game.GraphicsDevice.Textures[i] = null;
+				Program.game.GraphicsDevice.SamplerStates[i] = SamplerState.LinearWrap;
+				Program.game.GraphicsDevice.Textures[i] = null;
 			}
 			if (screen.state <= GameMain.STATE.End) {
 				if (pass == 0) {
-					global::Microsoft.Xna.Framework.Matrix view = screen.camera.ViewMatrix();
-					global::Microsoft.Xna.Framework.Matrix projection = screen.camera.ProjectionMatrix();
+					Matrix view = screen.camera.ViewMatrix();
+					Matrix projection = screen.camera.ProjectionMatrix();
 					for (int i = 0; i < floorMaterial.model.model.Meshes.Count; i++) {
 						for (int n = 0; n < floorMaterial.model.model.Meshes[i].Effects.Count; n++) {
 							floorMaterial.mesh[i].effect[n].View.SetValue(view);
