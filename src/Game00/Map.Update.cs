@@ -26,7 +26,7 @@ namespace Main.Game00 {
 			drawBackArea = new Map.DrawFloorArea();
 			pointLightShader = new AsPointLight();
 			int offsetEndCount = 0;
-			if ((object)screen.networkSession == null || screen.networkSession.IsHost) {
+			if (screen.networkSession == null || screen.networkSession.IsHost) {
 				if (screen.gameDataList.course.type == Map.CourseType.RandomCreate) {
 					floorList = new List<Map.Floor>();
 					for (int i = 0; i < 10; i++) {
@@ -47,7 +47,7 @@ namespace Main.Game00 {
 									continue;
 								}
 								Map.FloorType[] list = null;
-								switch (((Map.RadomCreateParamType)n)) {
+								switch ((Map.RadomCreateParamType)n) {
 								case Map.RadomCreateParamType.TrapezoidNormal:
 									list = Random_TrapezoidNormal;
 									break;
@@ -77,7 +77,7 @@ namespace Main.Game00 {
 							}
 							break;
 						}
-						int capacity = Map.FloorSize[((int)(type))];
+						int capacity = Map.FloorSize[(int)type];
 						if (length + capacity > screen.gameDataList.course.floorCapacityLength) {
 							break;
 						}
@@ -94,7 +94,7 @@ namespace Main.Game00 {
 						}
 						Map.Floor floor = new Map.Floor(type, editEnableScaleY == false ? 1f : screen.gameDataList.course.floorEditBaseScaleYMin + (float)((screen.gameDataList.course.floorEditBaseScaleYMax - screen.gameDataList.course.floorEditBaseScaleYMin) * Program.game.random.NextDouble()), editEnableScaleY == false ? 0 : screen.gameDataList.course.floorEditBulgeSpeedMin + (float)((screen.gameDataList.course.floorEditBulgeSpeedMax - screen.gameDataList.course.floorEditBulgeSpeedMin) * Program.game.random.NextDouble()));
 						floorList.Add(floor);
-						if (screen.gameDataList.course.floorCheckPointLength > 0 && ((int)((float)(length) / screen.gameDataList.course.floorCheckPointLength)) != (((int)((float)(length + capacity) / screen.gameDataList.course.floorCheckPointLength)))) {
+						if (screen.gameDataList.course.floorCheckPointLength > 0 && (int)((float)length / screen.gameDataList.course.floorCheckPointLength) != (int)((float)(length + capacity) / screen.gameDataList.course.floorCheckPointLength)) {
 							floorList.Add(new Map.Floor(Map.FloorType.Floor91_00));
 							length += Map.FloorSize[80];
 							offsetEndCount++;
@@ -134,7 +134,7 @@ namespace Main.Game00 {
 				 else {
 					throw new SystemException();
 				}
-				if ((object)screen.networkSession != null) {
+				if (screen.networkSession != null) {
 					int seed = Program.game.random.Next();
 					Program.game.random = new Random(seed);
 					AsLib.AsLib.random = Program.game.random;
@@ -146,7 +146,7 @@ namespace Main.Game00 {
 								screen.packetWriter.Write(offsetEndCount);
 								screen.packetWriter.Write(floorList.Count);
 								foreach (Map.Floor floor in floorList) {
-									screen.packetWriter.Write((byte)(floor.type));
+									screen.packetWriter.Write((byte)floor.type);
 									screen.packetWriter.Write(floor.editScaleY);
 									screen.packetWriter.Write(floor.editBulgeSpeed);
 								}
@@ -185,7 +185,7 @@ namespace Main.Game00 {
 											}
 											float editScaleY = screen.packetReader.ReadSingle();
 											float editBulgeSpeed = screen.packetReader.ReadSingle();
-											floorList.Add(new Map.Floor((Map.FloorType)(floorType), editScaleY, editBulgeSpeed));
+											floorList.Add(new Map.Floor((Map.FloorType)floorType, editScaleY, editBulgeSpeed));
 										}
 										bComp = true;
 									}
@@ -322,7 +322,7 @@ namespace Main.Game00 {
 					offset = true;
 				}
 				Map.ObjectType objectType = floorTypeList[type].mesh[blockIndex].objectType;
-				Matrix? value = floorList[floorIndex].objectTypeOffsetMatrix == null ? (Matrix?)null : floorList[floorIndex].objectTypeOffsetMatrix[((int)(objectType))];
+				Matrix? value = floorList[floorIndex].objectTypeOffsetMatrix == null ? null : floorList[floorIndex].objectTypeOffsetMatrix[(int)objectType];
 				if (value.HasValue) {
 					result = Matrix.Multiply(result, value.Value);
 					offset = true;
@@ -338,7 +338,7 @@ namespace Main.Game00 {
 			}
 		}
 		public bool GetPlaneOffsetMatrix (int floorIndex, Map.FloorCollisionList.Plane plane, out Matrix result) {
-			if (floorIndex >= 0 && (object)plane != null) {
+			if (floorIndex >= 0 && plane != null) {
 				int type = (int)floorList[floorIndex].type;
 				Map.FloorCollisionList floorColl = floorCollision[type];
 				return GetBlockOffsetMatrix(floorIndex, plane.block.index, out result);
@@ -361,12 +361,12 @@ namespace Main.Game00 {
 					offset = true;
 				}
 				Map.ObjectType objectType = floorTypeList[type].mesh[blockIndex].objectType;
-				Matrix? value = floorList[floorIndex].objectTypeOffsetMatrix == null ? (Matrix?)null : floorList[floorIndex].objectTypeOffsetMatrix[((int)(objectType))];
+				Matrix? value = floorList[floorIndex].objectTypeOffsetMatrix == null ? null : floorList[floorIndex].objectTypeOffsetMatrix[(int)objectType];
 				if (value.HasValue) {
 					result0 *= value.Value;
 					offset = true;
 				}
-				Matrix? prev = floorList[floorIndex].objectTypeOffsetMatrixPrev == null ? (Matrix?)null : floorList[floorIndex].objectTypeOffsetMatrixPrev[((int)(objectType))];
+				Matrix? prev = floorList[floorIndex].objectTypeOffsetMatrixPrev == null ? null : floorList[floorIndex].objectTypeOffsetMatrixPrev[(int)objectType];
 				if (prev.HasValue) {
 					result1 *= prev.Value;
 					offset = true;
@@ -384,7 +384,7 @@ namespace Main.Game00 {
 			}
 		}
 		public bool GetPlaneOffsetMatrixOne (int floorIndex, Map.FloorCollisionList.Plane plane, out Matrix result) {
-			if (floorIndex >= 0 && (object)plane != null) {
+			if (floorIndex >= 0 && plane != null) {
 				int type = (int)floorList[floorIndex].type;
 				Map.FloorCollisionList floorColl = floorCollision[type];
 				bool offset = GetBlockOffsetMatrixOne(floorIndex, plane.block.index, out result);
@@ -423,16 +423,16 @@ namespace Main.Game00 {
 				}
 			}
 			if (floorList[floorIndex].objectTypeOffsetMatrix != null) {
-				for (Map.ObjectType objcetType = Map.ObjectType.Frame; (int)objcetType < (int)Map.ObjectType.MAX; objcetType++) {
+				for (Map.ObjectType objcetType = Map.ObjectType.Frame; objcetType < Map.ObjectType.MAX; objcetType++) {
 					switch (objcetType) {
 					case Map.ObjectType.RoundTripUpFloor:
 					case Map.ObjectType.RoundTripDownFloor:
 					case Map.ObjectType.InfinityRightFloor:
 					case Map.ObjectType.InfinityLeftFloor:
-						if (floorList[floorIndex].objectTypeOffsetMatrix[((int)(objcetType))].HasValue) {
+						if (floorList[floorIndex].objectTypeOffsetMatrix[(int)objcetType].HasValue) {
 							offset = true;
 							Vector3 transform;
-							transform = floorList[floorIndex].objectTypeOffsetMatrix[((int)(objcetType))].Value.Translation;
+							transform = floorList[floorIndex].objectTypeOffsetMatrix[(int)objcetType].Value.Translation;
 							minY = Math.Min(minY, transform.Y);
 							maxY = Math.Max(maxY, transform.Y);
 						}
@@ -462,7 +462,7 @@ namespace Main.Game00 {
 				case Map.ObjectType.InfinityLeftFloor:
 					res = true;
 					Vector3 transform;
-					transform = floorList[floorIndex].objectTypeOffsetMatrix[((int)(floorTypeList[type].mesh[blockIndex].objectType))].Value.Translation;
+					transform = floorList[floorIndex].objectTypeOffsetMatrix[(int)floorTypeList[type].mesh[blockIndex].objectType].Value.Translation;
 					transY += transform.Y;
 					break;
 				}
