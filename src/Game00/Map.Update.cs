@@ -29,7 +29,7 @@ namespace Main.Game00 {
 			if (screen.networkSession == null || screen.networkSession.IsHost) {
 				if (screen.gameDataList.course.type == Map.CourseType.RandomCreate) {
 					floorList = new List<Map.Floor>();
-					for (int i = 0; i < 10; i++) {
+					for (int i = 0; i < Map.FloorBeginSepalate; i++) {
 						floorList.Add(new Map.Floor(Map.FloorType.Floor00_00));
 						if (i == 4) {
 							floorListBegin = floorList.Count;
@@ -42,7 +42,7 @@ namespace Main.Game00 {
 						Map.FloorType type = Map.FloorType.Floor00_00;
 						while (true) {
 							int n = Program.game.random.Next(9);
-							if (n < 8) {
+							if (n < (int)Map.RadomCreateParamType.Max) {
 								if (screen.gameDataList.course.randomParam[n] <= Program.game.random.Next(Map.FloorCapacityMin)) {
 									continue;
 								}
@@ -96,7 +96,7 @@ namespace Main.Game00 {
 						floorList.Add(floor);
 						if (screen.gameDataList.course.floorCheckPointLength > 0 && (int)((float)length / screen.gameDataList.course.floorCheckPointLength) != (int)((float)(length + capacity) / screen.gameDataList.course.floorCheckPointLength)) {
 							floorList.Add(new Map.Floor(Map.FloorType.Floor91_00));
-							length += Map.FloorSize[80];
+							length += Map.FloorSize[(int)Map.FloorType.Floor91_00];
 							offsetEndCount++;
 						}
 						length += capacity;
@@ -110,7 +110,7 @@ namespace Main.Game00 {
 				}
 				 else if (screen.gameDataList.course.type == Map.CourseType.CourseListCreate || screen.gameDataList.course.type == Map.CourseType.FixedListCreate || screen.gameDataList.course.type == Map.CourseType.Debug) {
 					floorList = new List<Map.Floor>();
-					for (int i = 0; i < 10; i++) {
+					for (int i = 0; i < Map.FloorBeginSepalate; i++) {
 						floorList.Add(new Map.Floor(Map.FloorType.Floor00_00));
 						if (i == 4) {
 							floorListBegin = floorList.Count;
