@@ -41,13 +41,13 @@ namespace Main.Game00 {
 					while (true) {
 						Map.FloorType type = Map.FloorType.Floor00_00;
 						while (true) {
-							int n = Program.game.random.Next(9);
-							if (n < (int)Map.RadomCreateParamType.Max) {
-								if (screen.gameDataList.course.randomParam[n] <= Program.game.random.Next(Map.FloorCapacityMin)) {
+							int paramType = Program.game.random.Next(9);
+							if (paramType < (int)Map.RadomCreateParamType.Max) {
+								if (screen.gameDataList.course.randomParam[paramType] <= Program.game.random.Next(Map.FloorCapacityMin)) {
 									continue;
 								}
 								Map.FloorType[] list = null;
-								switch ((Map.RadomCreateParamType)n) {
+								switch ((Map.RadomCreateParamType)paramType) {
 								case Map.RadomCreateParamType.TrapezoidNormal:
 									list = Random_TrapezoidNormal;
 									break;
