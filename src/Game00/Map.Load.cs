@@ -103,16 +103,16 @@ namespace Main.Game00 {
 
                 model.modelMeshPartsMaterial = new List<MaterialType[]>( model.model.model.Meshes.Count );
                 // 作成
-                var model00 = model.model;
+                var asModel = model.model;
                 int vertex = 0;
                 int primitive = 0;
                 // The first pass only counts vertices and indices of parts whose Tag contains
                 // MaterialString, so pos and plane can be allocated once. The second pass must
                 // skip exactly the same parts, or the running offsets will drift.
-                for ( int l = 0; l < model00.model.Meshes.Count; l++ ) {
-                    var mesh_1 = model00.model.Meshes[ l ];
-                    for ( int m = 0; m < mesh_1.MeshParts.Count; m++ ) {
-                        var part = mesh_1.MeshParts[ m ];
+                for ( int l = 0; l < asModel.model.Meshes.Count; l++ ) {
+                    var mesh = asModel.model.Meshes[ l ];
+                    for ( int m = 0; m < mesh.MeshParts.Count; m++ ) {
+                        var part = mesh.MeshParts[ m ];
                         var name = ( string )part.Tag;
                         int matIndex = name.IndexOf( MaterialString );
                         if ( matIndex < 0 ) continue;
@@ -123,17 +123,17 @@ namespace Main.Game00 {
                 collision.pos   = new Microsoft.Xna.Framework.Vector3[ vertex ];
                 collision.plane = new Map.FloorCollisionList.Plane[ primitive / 3 ];
 
-                for ( int m00 = 0; m00 < model.model.model.Meshes.Count; m00++ ) {
-                    var mesh = model.model.model.Meshes[ m00 ];
-                    model.mesh[ m00 ].objectType = ( ObjectType )( -1 );
+                for ( int meshIndex = 0; meshIndex < model.model.model.Meshes.Count; meshIndex++ ) {
+                    var mesh = model.model.model.Meshes[ meshIndex ];
+                    model.mesh[ meshIndex ].objectType = ( ObjectType )( -1 );
                     var meshName = mesh.Name;
                     ModelBone modelBone;
                     // Walks up to the child of "#Root" and matches that bone's name against
                     // ObjectType. A mesh whose top bone matches no value keeps objectType at -1.
                     for ( modelBone = mesh.ParentBone.Parent; modelBone.Name != "#Root"; modelBone = modelBone.Parent ) meshName = modelBone.Name;
-                    for ( int m00_6 = 0; m00_6 < ( int )ObjectType.MAX; m00_6++ ) {
-                        if ( meshName == ( ( ObjectType )m00_6 ).ToString() ) {
-                            model.mesh[ m00 ].objectType = ( ObjectType )m00_6;
+                    for ( int typeIndex = 0; typeIndex < ( int )ObjectType.MAX; typeIndex++ ) {
+                        if ( meshName == ( ( ObjectType )typeIndex ).ToString() ) {
+                            model.mesh[ meshIndex ].objectType = ( ObjectType )typeIndex;
                             break;
                         }
                     }
@@ -142,25 +142,24 @@ namespace Main.Game00 {
                 vertex    = 0;
                 primitive = 0;
 
-                for ( int m0 = 0; m0 < model.model.model.Meshes.Count; m0++ ) {
-                    var model01   = model.model;
-                    var mesh     = model.model.model.Meshes[ m0 ];
-                    short[] array = null;
+                for ( int meshIndex = 0; meshIndex < model.model.model.Meshes.Count; meshIndex++ ) {
+                    var mesh     = model.model.model.Meshes[ meshIndex ];
+                    short[] indices = null;
                     Vector3[] polygon   = new Vector3[ 3 ];
                     model.modelMeshPartsMaterial.Add( new MaterialType[ mesh.MeshParts.Count ] );
-                    for ( int m1 = 0; m1 < mesh.MeshParts.Count; m1++ ) {
-                        var part00 = mesh.MeshParts[ m1 ];
-                        var name = ( string )part00.Tag;
+                    for ( int partIndex = 0; partIndex < mesh.MeshParts.Count; partIndex++ ) {
+                        var part = mesh.MeshParts[ partIndex ];
+                        var name = ( string )part.Tag;
                         int matIndex = name.IndexOf( MaterialString );
                         if ( matIndex < 0 ) {
-                            model.modelMeshPartsMaterial[ m0 ][ m1 ] = ( MaterialType )( -1 );
+                            model.modelMeshPartsMaterial[ meshIndex ][ partIndex ] = ( MaterialType )( -1 );
                             continue;
                         }
 
                         MaterialType materialType = ( MaterialType )( -1 );
-                        for ( var materialType2 = MaterialType.Mat_Normal; materialType2 < MaterialType.MAX; materialType2++ ) {
-                            if ( name == materialType2.ToString() ) {
-                                materialType = materialType2;
+                        for ( var type = MaterialType.Mat_Normal; type < MaterialType.MAX; type++ ) {
+                            if ( name == type.ToString() ) {
+                                materialType = type;
                                 break;
                             }
                         }
@@ -168,57 +167,57 @@ namespace Main.Game00 {
                         // stops the whole load. The exception type doesn't describe the fault, but
                         // callers may catch it.
                         if ( ( int )materialType < 0 ) throw new ArgumentNullException( @"マテリアル名が無効" );
-                        model.modelMeshPartsMaterial[ m0 ][ m1 ] = materialType;
+                        model.modelMeshPartsMaterial[ meshIndex ][ partIndex ] = materialType;
 
                         // The index buffer is reused across parts and only grown, so it must hold
                         // the whole buffer that GetData copies in.
-                        if ( array == null || array.Length < part00.IndexBuffer.IndexCount ) {
-                            array = new short[ part00.IndexBuffer.IndexCount ];
+                        if ( indices == null || indices.Length < part.IndexBuffer.IndexCount ) {
+                            indices = new short[ part.IndexBuffer.IndexCount ];
                         }
-                        part00.IndexBuffer.GetData<short>( array, 0, part00.IndexBuffer.IndexCount );
-                        var positionList = model01.GetVertexPositionList( part00 );
-                        for ( int m2 = 0; m2 < part00.NumVertices; m2++ ) {
-                            collision.pos[ vertex + m2 ] = positionList[ part00.VertexOffset + m2 ];
+                        part.IndexBuffer.GetData<short>( indices, 0, part.IndexBuffer.IndexCount );
+                        var positionList = asModel.GetVertexPositionList( part );
+                        for ( int i = 0; i < part.NumVertices; i++ ) {
+                            collision.pos[ vertex + i ] = positionList[ part.VertexOffset + i ];
                         }
 
-                        for ( int m3 = 0; m3 < part00.PrimitiveCount; m3++ ) {
+                        for ( int primitiveIndex = 0; primitiveIndex < part.PrimitiveCount; primitiveIndex++ ) {
                             // Face indices are stored as short and offset by the running vertex
                             // count across all material parts. If the total vertex count for one
                             // floor type goes above 32767, the index wraps negative.
-                            collision.plane[ primitive + m3 ] = new Map.FloorCollisionList.Plane {
-                                meshIndex       = m0,
-                                meshPartsIndex = m1,
+                            collision.plane[ primitive + primitiveIndex ] = new Map.FloorCollisionList.Plane {
+                                meshIndex       = meshIndex,
+                                meshPartsIndex = partIndex,
                                 face           = {
-                                    [ 0 ] = ( short )( vertex + ( int )array[ part00.StartIndex + m3 * 3 ] ),
-                                    [ 1 ] = ( short )( vertex + ( int )array[ part00.StartIndex + m3 * 3 + 1 ] ),
-                                    [ 2 ] = ( short )( vertex + ( int )array[ part00.StartIndex + m3 * 3 + 2 ] )
+                                    [ 0 ] = ( short )( vertex + ( int )indices[ part.StartIndex + primitiveIndex * 3 ] ),
+                                    [ 1 ] = ( short )( vertex + ( int )indices[ part.StartIndex + primitiveIndex * 3 + 1 ] ),
+                                    [ 2 ] = ( short )( vertex + ( int )indices[ part.StartIndex + primitiveIndex * 3 + 2 ] )
                                 }
                             };
                             // Plane may be a class. If so, setting material through this local
                             // also updates the array entry, and the normal and bounds pass below
                             // relies on the same sharing.
-                            var plane = collision.plane[ primitive + m3 ];
-                            plane.material = model.modelMeshPartsMaterial[ m0 ][ m1 ];
+                            var plane = collision.plane[ primitive + primitiveIndex ];
+                            plane.material = model.modelMeshPartsMaterial[ meshIndex ][ partIndex ];
                             plane.materialAlgoPriority = Map.MaterialPriority[ plane.material ];
                         }
 
-                        for ( int m4 = 0; m4 < part00.PrimitiveCount; m4++ ) {
-                            var plane2 = collision.plane[ primitive + m4 ];
-                            AsLib.AsCollision.PlaneNormal( ref collision.pos[ ( int )plane2.face[ 0 ] ], ref collision.pos[ ( int )plane2.face[ 1 ] ], ref collision.pos[ ( int )plane2.face[ 2 ] ], ref plane2.normal );
-                            polygon[ 0 ] = collision.pos[ ( int )plane2.face[ 0 ] ];
-                            polygon[ 1 ] = collision.pos[ ( int )plane2.face[ 1 ] ];
-                            polygon[ 2 ] = collision.pos[ ( int )plane2.face[ 2 ] ];
-                            plane2.boundingSphere = Microsoft.Xna.Framework.BoundingSphere.CreateFromPoints( polygon );
-                            plane2.boundingBox = Microsoft.Xna.Framework.BoundingBox.CreateFromPoints( polygon );
+                        for ( int primitiveIndex = 0; primitiveIndex < part.PrimitiveCount; primitiveIndex++ ) {
+                            var plane = collision.plane[ primitive + primitiveIndex ];
+                            AsLib.AsCollision.PlaneNormal( ref collision.pos[ ( int )plane.face[ 0 ] ], ref collision.pos[ ( int )plane.face[ 1 ] ], ref collision.pos[ ( int )plane.face[ 2 ] ], ref plane.normal );
+                            polygon[ 0 ] = collision.pos[ ( int )plane.face[ 0 ] ];
+                            polygon[ 1 ] = collision.pos[ ( int )plane.face[ 1 ] ];
+                            polygon[ 2 ] = collision.pos[ ( int )plane.face[ 2 ] ];
+                            plane.boundingSphere = Microsoft.Xna.Framework.BoundingSphere.CreateFromPoints( polygon );
+                            plane.boundingBox = Microsoft.Xna.Framework.BoundingBox.CreateFromPoints( polygon );
                             // This is the grid cell range covered by the triangle, in
                             // FloorSapalateSize units. The casts truncate toward zero, so negative
                             // coordinates round the wrong way. For example, with a size of 10 and
                             // X running from 25 to 43, Left is 2 and Width is 4 + 1 − 2 = 3.
-                            plane2.collisionArea = new Microsoft.Xna.Framework.Rectangle(
-                                ( int )( plane2.boundingBox.Min.X / FloorSapalateSize ),
-                                ( int )( plane2.boundingBox.Min.Z / FloorSapalateSize ),
-                                ( int )( plane2.boundingBox.Max.X / FloorSapalateSize ) + 1 - ( int )( plane2.boundingBox.Min.X / FloorSapalateSize ),
-                                ( int )( plane2.boundingBox.Max.Z / FloorSapalateSize ) + 1 - ( int )( plane2.boundingBox.Min.Z / FloorSapalateSize )
+                            plane.collisionArea = new Microsoft.Xna.Framework.Rectangle(
+                                ( int )( plane.boundingBox.Min.X / FloorSapalateSize ),
+                                ( int )( plane.boundingBox.Min.Z / FloorSapalateSize ),
+                                ( int )( plane.boundingBox.Max.X / FloorSapalateSize ) + 1 - ( int )( plane.boundingBox.Min.X / FloorSapalateSize ),
+                                ( int )( plane.boundingBox.Max.Z / FloorSapalateSize ) + 1 - ( int )( plane.boundingBox.Min.Z / FloorSapalateSize )
                             );
 
 
@@ -226,10 +225,10 @@ namespace Main.Game00 {
                             // loading doesn't starve other threads. When it is true, the loop runs
                             // flat out.
                             if ( !GameMain.busyLoadThread )
-                                if ( m4 != 0 && m4 % 50 == 0 ) Thread.Sleep( 1 );
+                                if ( primitiveIndex != 0 && primitiveIndex % 50 == 0 ) Thread.Sleep( 1 );
                         }
-                        vertex    += part00.NumVertices;
-                        primitive += part00.PrimitiveCount;
+                        vertex    += part.NumVertices;
+                        primitive += part.PrimitiveCount;
                     }
                 }
 
@@ -240,26 +239,26 @@ namespace Main.Game00 {
 
                 var planeList = new List<Map.FloorCollisionList.Plane>( collision.plane.Length );
                 for ( var planeIndex = 0; planeIndex < collision.plane.Length; planeIndex++ ) {
-                    var plane3 = collision.plane[planeIndex];
+                    var plane = collision.plane[planeIndex];
                     // A normal with no Up component is a wall. The face's first vertex,
                     // normalized, is compared with the wall normal. A wall lined up with that
                     // direction, where |dot| > 0.9, is dropped, and any other wall is tagged Left
                     // or Right by the sign of the cross product's Y.
-                    if ( Vector3.Dot( Vector3.Up, plane3.normal ) == 0f ) {
-                        var vNormal = collision.pos[ ( int )plane3.face[ 0 ] ];
+                    if ( Vector3.Dot( Vector3.Up, plane.normal ) == 0f ) {
+                        var vNormal = collision.pos[ ( int )plane.face[ 0 ] ];
                         vNormal.Normalize();
-                        float dot = Vector3.Dot( vNormal, plane3.normal );
+                        float dot = Vector3.Dot( vNormal, plane.normal );
                         if ( Math.Abs( dot ) > 0.9f ) continue; // キャラクターに直交するなら反射処理は不要
-                        var cross  = Vector3.Cross( vNormal, plane3.normal );
-                        if ( cross.Y > 0f ) plane3.normalType = Map.FloorCollisionList.Plane.NormalType.Right;
-                        else plane3.normalType                = Map.FloorCollisionList.Plane.NormalType.Left;
-                    } else if ( Vector3.Dot( Vector3.Right, plane3.normal ) == 0f ) {
-                        float dot = Vector3.Dot( Vector3.Up, plane3.normal );
+                        var cross  = Vector3.Cross( vNormal, plane.normal );
+                        if ( cross.Y > 0f ) plane.normalType = Map.FloorCollisionList.Plane.NormalType.Right;
+                        else plane.normalType                = Map.FloorCollisionList.Plane.NormalType.Left;
+                    } else if ( Vector3.Dot( Vector3.Right, plane.normal ) == 0f ) {
+                        float dot = Vector3.Dot( Vector3.Up, plane.normal );
                         if ( Math.Abs( dot ) < 0.99f ) continue; // 中間は反射処理は不要
-                        if ( dot > 0f ) plane3.normalType = Map.FloorCollisionList.Plane.NormalType.Up;
-                        else plane3.normalType            = Map.FloorCollisionList.Plane.NormalType.Down;
+                        if ( dot > 0f ) plane.normalType = Map.FloorCollisionList.Plane.NormalType.Up;
+                        else plane.normalType            = Map.FloorCollisionList.Plane.NormalType.Down;
                     }
-                    planeList.Add( plane3 );
+                    planeList.Add( plane );
 
                     if ( !GameMain.busyLoadThread )
                         if ( planeIndex != 0 && planeIndex % 50 == 0 ) Thread.Sleep( 1 );
@@ -273,16 +272,16 @@ namespace Main.Game00 {
                 for ( int planeIndex = 0; planeIndex < collision.plane.Length; planeIndex++ ) {
                     var mesh = model.model.model.Meshes[ collision.plane[ planeIndex ].meshIndex ];
                     Map.FloorCollisionList.Block block = null;
-                    foreach ( Map.FloorCollisionList.Block block2 in blockList ) {
-                        if ( block2.name == mesh.Name ) {
-                            block = block2;
+                    foreach ( Map.FloorCollisionList.Block candidate in blockList ) {
+                        if ( candidate.name == mesh.Name ) {
+                            block = candidate;
                             break;
                         }
                     }
                     if ( block == null ) {
-                        int num = 0;
-                        foreach ( ModelMeshPart modelMeshPart in mesh.MeshParts ) num += modelMeshPart.PrimitiveCount;
-                        block = new Map.FloorCollisionList.Block( mesh.Name, num );
+                        int primitiveCount = 0;
+                        foreach ( ModelMeshPart modelMeshPart in mesh.MeshParts ) primitiveCount += modelMeshPart.PrimitiveCount;
+                        block = new Map.FloorCollisionList.Block( mesh.Name, primitiveCount );
                         blockList.Add( block );
                     }
                     collision.plane[ planeIndex ].block = block;
@@ -295,15 +294,15 @@ namespace Main.Game00 {
                 // Meshes that kept no planes after filtering still get an empty block. That way
                 // collision.block can be indexed by mesh index.
                 if ( blockList.Count != model.model.model.Meshes.Count ) {
-                    foreach ( var mesh2 in model.model.model.Meshes ) {
-                        bool flag = false;
-                        foreach ( Map.FloorCollisionList.Block block3 in blockList ) {
-                            if ( mesh2.Name == block3.name ) {
-                                flag = true;
+                    foreach ( var mesh in model.model.model.Meshes ) {
+                        bool found = false;
+                        foreach ( Map.FloorCollisionList.Block block in blockList ) {
+                            if ( mesh.Name == block.name ) {
+                                found = true;
                                 break;
                             }
                         }
-                        if ( !flag ) blockList.Add( new Map.FloorCollisionList.Block( mesh2.Name, 0 ) );
+                        if ( !found ) blockList.Add( new Map.FloorCollisionList.Block( mesh.Name, 0 ) );
                     }
                 }
 
@@ -312,35 +311,35 @@ namespace Main.Game00 {
                 collision.block = new Map.FloorCollisionList.Block[ blockList.Count ];
                 for ( int meshIndex = 0; meshIndex < blockList.Count; meshIndex++ ) {
                     var mesh = model.model.model.Meshes[ meshIndex ];
-                    foreach ( Map.FloorCollisionList.Block block4 in blockList ) {
-                        if ( mesh.Name == block4.name ) {
-                            collision.block[ meshIndex ]          = block4;
+                    foreach ( Map.FloorCollisionList.Block block in blockList ) {
+                        if ( mesh.Name == block.name ) {
+                            collision.block[ meshIndex ]          = block;
                             collision.block[ meshIndex ].index = meshIndex;
                             break;
                         }
                     }
                 }
-                foreach ( Map.FloorCollisionList.Block block5 in collision.block ) {
+                foreach ( Map.FloorCollisionList.Block block in collision.block ) {
                     // Empty blocks keep their default bounds.
-                    if ( block5.plane.Count <= 0 ) {
+                    if ( block.plane.Count <= 0 ) {
                         continue;
                     }
                     Vector3 vMin = new Vector3( float.MaxValue, float.MaxValue, float.MaxValue );
                     Vector3 vMax = new Vector3( float.MinValue, float.MinValue, float.MinValue );
-                    int num3 = 0;
-                    foreach ( Map.FloorCollisionList.Plane plane4 in block5.plane ) {
-                        for ( int faceIndex = 0; faceIndex < plane4.face.Length; faceIndex++ ) {
-                            vMin.X = Math.Min( vMin.X, collision.pos[ ( int )plane4.face[ faceIndex ] ].X );
-                            vMin.Y = Math.Min( vMin.Y, collision.pos[ ( int )plane4.face[ faceIndex ] ].Y );
-                            vMin.Z = Math.Min( vMin.Z, collision.pos[ ( int )plane4.face[ faceIndex ] ].Z );
-                            vMax.X = Math.Max( vMax.X, collision.pos[ ( int )plane4.face[ faceIndex ] ].X );
-                            vMax.Y = Math.Max( vMax.Y, collision.pos[ ( int )plane4.face[ faceIndex ] ].Y );
-                            vMax.Z = Math.Max( vMax.Z, collision.pos[ ( int )plane4.face[ faceIndex ] ].Z );
+                    int planeIndex = 0;
+                    foreach ( Map.FloorCollisionList.Plane plane in block.plane ) {
+                        for ( int faceIndex = 0; faceIndex < plane.face.Length; faceIndex++ ) {
+                            vMin.X = Math.Min( vMin.X, collision.pos[ ( int )plane.face[ faceIndex ] ].X );
+                            vMin.Y = Math.Min( vMin.Y, collision.pos[ ( int )plane.face[ faceIndex ] ].Y );
+                            vMin.Z = Math.Min( vMin.Z, collision.pos[ ( int )plane.face[ faceIndex ] ].Z );
+                            vMax.X = Math.Max( vMax.X, collision.pos[ ( int )plane.face[ faceIndex ] ].X );
+                            vMax.Y = Math.Max( vMax.Y, collision.pos[ ( int )plane.face[ faceIndex ] ].Y );
+                            vMax.Z = Math.Max( vMax.Z, collision.pos[ ( int )plane.face[ faceIndex ] ].Z );
                         }
 
                         if ( !GameMain.busyLoadThread )
-                            if ( num3 != 0 && num3 % 50 == 0 ) Thread.Sleep( 1 );
-                        num3++;
+                            if ( planeIndex != 0 && planeIndex % 50 == 0 ) Thread.Sleep( 1 );
+                        planeIndex++;
                     }
                     // vCenter is half the extent, so the sphere's radius is half the box diagonal.
                     // For example, a box from (0,0,0) to (4,0,2) gives a center of (2,0,1) and a
@@ -348,47 +347,47 @@ namespace Main.Game00 {
                     var vCenter = ( vMax - vMin ) / 2f;
 
                     // コリジョンブロックのサイズを再計算する
-                    block5.boundingSphere.Center = vMin + vCenter;
-                    block5.boundingSphere.Radius = vCenter.Length();
-                    block5.boundingBox.Min = vMin;
-                    block5.boundingBox.Max = vMax;
+                    block.boundingSphere.Center = vMin + vCenter;
+                    block.boundingSphere.Radius = vCenter.Length();
+                    block.boundingBox.Min = vMin;
+                    block.boundingBox.Max = vMax;
                 }
 
                 // コリジョンブロックごとの判定用配列をつくる
-                foreach ( Map.FloorCollisionList.Block block6 in collision.block ) {
-                    int num6 = int.MaxValue;
+                foreach ( Map.FloorCollisionList.Block block in collision.block ) {
+                    int leftMin = int.MaxValue;
                     // At least one column, so a block with no planes gets one column with no
                     // planes in it.
-                    int num7 = 1;
-                    foreach ( Map.FloorCollisionList.Plane plane5 in block6.plane ) {
-                        if ( num6 > plane5.collisionArea.Left ) num6 = plane5.collisionArea.Left;
-                        if ( num7 < plane5.collisionArea.Right ) num7 = plane5.collisionArea.Right;
+                    int rightMax = 1;
+                    foreach ( Map.FloorCollisionList.Plane plane in block.plane ) {
+                        if ( leftMin > plane.collisionArea.Left ) leftMin = plane.collisionArea.Left;
+                        if ( rightMax < plane.collisionArea.Right ) rightMax = plane.collisionArea.Right;
                     }
 
                     // The array is sized to the largest Right edge, and the loop below only fills
                     // columns below that value. Rectangle.Right is Left + Width, which is one past
                     // the last grid column a triangle covers.
-                    block6.planeCollisionArea = new Map.FloorCollisionList.Block.PlaneCollisionArea[num7];
-                    for ( int num8 = 0; num8 < num7; num8++ ) {
+                    block.planeCollisionArea = new Map.FloorCollisionList.Block.PlaneCollisionArea[rightMax];
+                    for ( int column = 0; column < rightMax; column++ ) {
                         int start     = -1;
                         int end      = -1;
-                        int num10 = 0;
-                        for ( num10 = 0; num10 < block6.plane.Count; num10++ ) {
+                        int planeIndex = 0;
+                        for ( planeIndex = 0; planeIndex < block.plane.Count; planeIndex++ ) {
                             // Each column records the first and last matching plane index, not
                             // every plane between them. Planes in between that don't touch the
                             // column still fall inside the range. This lookup is only tight
                             // because the planes were sorted by collision area before the blocks
                             // were split. A column with no match keeps start and end at -1.
-                            if ( num8 >= block6.plane[ num10 ].collisionArea.Left && 
-                                 num8 <= block6.plane[ num10 ].collisionArea.Right ) {
-                                if ( start < 0 ) start = num10;
-                                end = num10;
+                            if ( column >= block.plane[ planeIndex ].collisionArea.Left && 
+                                 column <= block.plane[ planeIndex ].collisionArea.Right ) {
+                                if ( start < 0 ) start = planeIndex;
+                                end = planeIndex;
                             }
 
                             if ( !GameMain.busyLoadThread )
-                                if ( num10 != 0 && num10 % 50 == 0 ) Thread.Sleep( 1 );
+                                if ( planeIndex != 0 && planeIndex % 50 == 0 ) Thread.Sleep( 1 );
                         }
-                        block6.planeCollisionArea[ num8 ] = new Map.FloorCollisionList.Block.PlaneCollisionArea( start, end );
+                        block.planeCollisionArea[ column ] = new Map.FloorCollisionList.Block.PlaneCollisionArea( start, end );
                     }
                 }
 
