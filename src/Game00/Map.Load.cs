@@ -62,8 +62,6 @@ namespace Main.Game00 {
 
             // リザルト背景の読込
             if ( GameMain.exitLoadThread ) return;
-            // This second check is redundant but has no effect.
-            if ( GameMain.exitLoadThread ) return;
             Map.resultBg = new AsModel( loadStaticContent.Load<Model>( @"Game00/ResultBg" ) );
             Map.resultBg.pos.Y = Map.ResultBgDispY;
             // リザルト床の読込
