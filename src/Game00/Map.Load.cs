@@ -118,7 +118,7 @@ namespace Main.Game00 {
                         primitive += part.PrimitiveCount * 3;
                     }
                 }
-                collision.pos   = new Microsoft.Xna.Framework.Vector3[ vertex ];
+                collision.pos   = new Vector3[ vertex ];
                 collision.plane = new Map.FloorCollisionList.Plane[ primitive / 3 ];
 
                 for ( int meshIndex = 0; meshIndex < model.model.model.Meshes.Count; meshIndex++ ) {
@@ -205,13 +205,13 @@ namespace Main.Game00 {
                             polygon[ 0 ] = collision.pos[ ( int )plane.face[ 0 ] ];
                             polygon[ 1 ] = collision.pos[ ( int )plane.face[ 1 ] ];
                             polygon[ 2 ] = collision.pos[ ( int )plane.face[ 2 ] ];
-                            plane.boundingSphere = Microsoft.Xna.Framework.BoundingSphere.CreateFromPoints( polygon );
-                            plane.boundingBox = Microsoft.Xna.Framework.BoundingBox.CreateFromPoints( polygon );
+                            plane.boundingSphere = BoundingSphere.CreateFromPoints( polygon );
+                            plane.boundingBox = BoundingBox.CreateFromPoints( polygon );
                             // This is the grid cell range covered by the triangle, in
                             // FloorSapalateSize units. The casts truncate toward zero, so negative
                             // coordinates round the wrong way. For example, with a size of 10 and
                             // X running from 25 to 43, Left is 2 and Width is 4 + 1 − 2 = 3.
-                            plane.collisionArea = new Microsoft.Xna.Framework.Rectangle(
+                            plane.collisionArea = new Rectangle(
                                 ( int )( plane.boundingBox.Min.X / FloorSapalateSize ),
                                 ( int )( plane.boundingBox.Min.Z / FloorSapalateSize ),
                                 ( int )( plane.boundingBox.Max.X / FloorSapalateSize ) + 1 - ( int )( plane.boundingBox.Min.X / FloorSapalateSize ),
@@ -263,7 +263,7 @@ namespace Main.Game00 {
                 }
                 collision.plane = planeList.ToArray();
 
-                collision.boundingBox = Microsoft.Xna.Framework.BoundingBox.CreateFromPoints( collision.pos );
+                collision.boundingBox = BoundingBox.CreateFromPoints( collision.pos );
 
                 // ブロック分別
                 var blockList = new List<Map.FloorCollisionList.Block>( model.model.model.Meshes.Count );
