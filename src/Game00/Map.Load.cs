@@ -186,9 +186,9 @@ namespace Main.Game00 {
                                 meshIndex       = meshIndex,
                                 meshPartsIndex = partIndex,
                                 face           = {
-                                    [ 0 ] = ( short )( vertex + ( int )indices[ part.StartIndex + primitiveIndex * 3 ] ),
-                                    [ 1 ] = ( short )( vertex + ( int )indices[ part.StartIndex + primitiveIndex * 3 + 1 ] ),
-                                    [ 2 ] = ( short )( vertex + ( int )indices[ part.StartIndex + primitiveIndex * 3 + 2 ] )
+                                    [ 0 ] = ( short )( vertex + indices[ part.StartIndex + primitiveIndex * 3 ] ),
+                                    [ 1 ] = ( short )( vertex + indices[ part.StartIndex + primitiveIndex * 3 + 1 ] ),
+                                    [ 2 ] = ( short )( vertex + indices[ part.StartIndex + primitiveIndex * 3 + 2 ] )
                                 }
                             };
                             // Plane may be a class. If so, setting material through this local
@@ -201,10 +201,10 @@ namespace Main.Game00 {
 
                         for ( int primitiveIndex = 0; primitiveIndex < part.PrimitiveCount; primitiveIndex++ ) {
                             var plane = collision.plane[ primitive + primitiveIndex ];
-                            AsLib.AsCollision.PlaneNormal( ref collision.pos[ ( int )plane.face[ 0 ] ], ref collision.pos[ ( int )plane.face[ 1 ] ], ref collision.pos[ ( int )plane.face[ 2 ] ], ref plane.normal );
-                            polygon[ 0 ] = collision.pos[ ( int )plane.face[ 0 ] ];
-                            polygon[ 1 ] = collision.pos[ ( int )plane.face[ 1 ] ];
-                            polygon[ 2 ] = collision.pos[ ( int )plane.face[ 2 ] ];
+                            AsLib.AsCollision.PlaneNormal( ref collision.pos[ plane.face[ 0 ] ], ref collision.pos[ plane.face[ 1 ] ], ref collision.pos[ plane.face[ 2 ] ], ref plane.normal );
+                            polygon[ 0 ] = collision.pos[ plane.face[ 0 ] ];
+                            polygon[ 1 ] = collision.pos[ plane.face[ 1 ] ];
+                            polygon[ 2 ] = collision.pos[ plane.face[ 2 ] ];
                             plane.boundingSphere = BoundingSphere.CreateFromPoints( polygon );
                             plane.boundingBox = BoundingBox.CreateFromPoints( polygon );
                             // This is the grid cell range covered by the triangle, in
@@ -243,7 +243,7 @@ namespace Main.Game00 {
                     // direction, where |dot| > 0.9, is dropped, and any other wall is tagged Left
                     // or Right by the sign of the cross product's Y.
                     if ( Vector3.Dot( Vector3.Up, plane.normal ) == 0f ) {
-                        var vNormal = collision.pos[ ( int )plane.face[ 0 ] ];
+                        var vNormal = collision.pos[ plane.face[ 0 ] ];
                         vNormal.Normalize();
                         float dot = Vector3.Dot( vNormal, plane.normal );
                         if ( Math.Abs( dot ) > 0.9f ) continue; // キャラクターに直交するなら反射処理は不要
@@ -327,12 +327,12 @@ namespace Main.Game00 {
                     int planeIndex = 0;
                     foreach ( Map.FloorCollisionList.Plane plane in block.plane ) {
                         for ( int faceIndex = 0; faceIndex < plane.face.Length; faceIndex++ ) {
-                            vMin.X = Math.Min( vMin.X, collision.pos[ ( int )plane.face[ faceIndex ] ].X );
-                            vMin.Y = Math.Min( vMin.Y, collision.pos[ ( int )plane.face[ faceIndex ] ].Y );
-                            vMin.Z = Math.Min( vMin.Z, collision.pos[ ( int )plane.face[ faceIndex ] ].Z );
-                            vMax.X = Math.Max( vMax.X, collision.pos[ ( int )plane.face[ faceIndex ] ].X );
-                            vMax.Y = Math.Max( vMax.Y, collision.pos[ ( int )plane.face[ faceIndex ] ].Y );
-                            vMax.Z = Math.Max( vMax.Z, collision.pos[ ( int )plane.face[ faceIndex ] ].Z );
+                            vMin.X = Math.Min( vMin.X, collision.pos[ plane.face[ faceIndex ] ].X );
+                            vMin.Y = Math.Min( vMin.Y, collision.pos[ plane.face[ faceIndex ] ].Y );
+                            vMin.Z = Math.Min( vMin.Z, collision.pos[ plane.face[ faceIndex ] ].Z );
+                            vMax.X = Math.Max( vMax.X, collision.pos[ plane.face[ faceIndex ] ].X );
+                            vMax.Y = Math.Max( vMax.Y, collision.pos[ plane.face[ faceIndex ] ].Y );
+                            vMax.Z = Math.Max( vMax.Z, collision.pos[ plane.face[ faceIndex ] ].Z );
                         }
 
                         if ( !GameMain.busyLoadThread )
