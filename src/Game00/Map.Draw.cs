@@ -184,8 +184,8 @@ namespace Main.Game00
                             {
                                 floorTypeList[i].mesh[j].effect[k].View.SetValue(v);
                                 floorTypeList[i].mesh[j].effect[k].Projection.SetValue(p);
-                                floorTypeList[i].mesh[j].effect[k].FocalPlane.SetValue(((BloomComponent_DepthOfField)screen.bloom).FocalPlane);
-                                floorTypeList[i].mesh[j].effect[k].HyperFocalDistance.SetValue(((BloomComponent_DepthOfField)screen.bloom).HyperFocalDistance);
+                                floorTypeList[i].mesh[j].effect[k].FocalPlane.SetValue(screen.bloom.FocalPlane);
+                                floorTypeList[i].mesh[j].effect[k].HyperFocalDistance.SetValue(screen.bloom.HyperFocalDistance);
                             }
                         }
                     }
@@ -224,8 +224,8 @@ namespace Main.Game00
                         {
                             floorCaterpillar.mesh[i].effect[j].View.SetValue(v);
                             floorCaterpillar.mesh[i].effect[j].Projection.SetValue(p);
-                            floorCaterpillar.mesh[i].effect[j].FocalPlane.SetValue(((BloomComponent_DepthOfField)screen.bloom).FocalPlane);
-                            floorCaterpillar.mesh[i].effect[j].HyperFocalDistance.SetValue(((BloomComponent_DepthOfField)screen.bloom).HyperFocalDistance);
+                            floorCaterpillar.mesh[i].effect[j].FocalPlane.SetValue(screen.bloom.FocalPlane);
+                            floorCaterpillar.mesh[i].effect[j].HyperFocalDistance.SetValue(screen.bloom.HyperFocalDistance);
                         }
                     }
                 }
@@ -296,8 +296,8 @@ namespace Main.Game00
                         {
                             floorCogwheel.mesh[i].effect[j].View.SetValue(v);
                             floorCogwheel.mesh[i].effect[j].Projection.SetValue(p);
-                            floorCogwheel.mesh[i].effect[j].FocalPlane.SetValue(((BloomComponent_DepthOfField)screen.bloom).FocalPlane);
-                            floorCogwheel.mesh[i].effect[j].HyperFocalDistance.SetValue(((BloomComponent_DepthOfField)screen.bloom).HyperFocalDistance);
+                            floorCogwheel.mesh[i].effect[j].FocalPlane.SetValue(screen.bloom.FocalPlane);
+                            floorCogwheel.mesh[i].effect[j].HyperFocalDistance.SetValue(screen.bloom.HyperFocalDistance);
                         }
                     }
                 }
@@ -382,8 +382,8 @@ namespace Main.Game00
                         {
                             floorHome.mesh[i].effect[j].View.SetValue(v);
                             floorHome.mesh[i].effect[j].Projection.SetValue(p);
-                            floorHome.mesh[i].effect[j].FocalPlane.SetValue(((BloomComponent_DepthOfField)screen.bloom).FocalPlane);
-                            floorHome.mesh[i].effect[j].HyperFocalDistance.SetValue(((BloomComponent_DepthOfField)screen.bloom).HyperFocalDistance);
+                            floorHome.mesh[i].effect[j].FocalPlane.SetValue(screen.bloom.FocalPlane);
+                            floorHome.mesh[i].effect[j].HyperFocalDistance.SetValue(screen.bloom.HyperFocalDistance);
                         }
                     }
                 }
@@ -429,8 +429,8 @@ namespace Main.Game00
                                     {
                                         editFloorCursorModel.mesh[i].effect[j].View.SetValue(v);
                                         editFloorCursorModel.mesh[i].effect[j].Projection.SetValue(p);
-                                        editFloorCursorModel.mesh[i].effect[j].FocalPlane.SetValue(((BloomComponent_DepthOfField)screen.bloom).FocalPlane);
-                                        editFloorCursorModel.mesh[i].effect[j].HyperFocalDistance.SetValue(((BloomComponent_DepthOfField)screen.bloom).HyperFocalDistance);
+                                        editFloorCursorModel.mesh[i].effect[j].FocalPlane.SetValue(screen.bloom.FocalPlane);
+                                        editFloorCursorModel.mesh[i].effect[j].HyperFocalDistance.SetValue(screen.bloom.HyperFocalDistance);
                                     }
                                 }
                                 for (int i = 0; i < editFloorSelectModel.model.model.Meshes.Count; i++)
@@ -439,8 +439,8 @@ namespace Main.Game00
                                     {
                                         editFloorSelectModel.mesh[i].effect[j].View.SetValue(v);
                                         editFloorSelectModel.mesh[i].effect[j].Projection.SetValue(p);
-                                        editFloorSelectModel.mesh[i].effect[j].FocalPlane.SetValue(((BloomComponent_DepthOfField)screen.bloom).FocalPlane);
-                                        editFloorSelectModel.mesh[i].effect[j].HyperFocalDistance.SetValue(((BloomComponent_DepthOfField)screen.bloom).HyperFocalDistance);
+                                        editFloorSelectModel.mesh[i].effect[j].FocalPlane.SetValue(screen.bloom.FocalPlane);
+                                        editFloorSelectModel.mesh[i].effect[j].HyperFocalDistance.SetValue(screen.bloom.HyperFocalDistance);
                                     }
                                 }
 
@@ -492,8 +492,8 @@ namespace Main.Game00
                                     {
                                         editFloorCursorModel.mesh[i].effect[j].View.SetValue(v);
                                         editFloorCursorModel.mesh[i].effect[j].Projection.SetValue(p);
-                                        editFloorCursorModel.mesh[i].effect[j].FocalPlane.SetValue(((BloomComponent_DepthOfField)screen.bloom).FocalPlane);
-                                        editFloorCursorModel.mesh[i].effect[j].HyperFocalDistance.SetValue(((BloomComponent_DepthOfField)screen.bloom).HyperFocalDistance);
+                                        editFloorCursorModel.mesh[i].effect[j].FocalPlane.SetValue(screen.bloom.FocalPlane);
+                                        editFloorCursorModel.mesh[i].effect[j].HyperFocalDistance.SetValue(screen.bloom.HyperFocalDistance);
                                     }
                                 }
 
