@@ -111,7 +111,7 @@ namespace Main.Game00
                 }
 
 
-                Quaternion bd_no_2 = Quaternion.CreateFromAxisAngle(Vector3.UnitY, MathHelper.ToRadians(180));
+                Quaternion rotate_bd = Quaternion.CreateFromAxisAngle(Vector3.UnitY, MathHelper.ToRadians(180));
                 Vector3 offset_pos_bd = drawBackArea.offsetBegin;
                 offset_size = drawBackArea.sizeBegin;
                 dispFloor = false;
@@ -140,7 +140,7 @@ namespace Main.Game00
                         pos.X = pos.X + FloorBackDispFrontX;
                         pos.Z = FloorBackDispZ;
                         model.instance.objectInstances[model.instance.ObjectCount].Position = pos;
-                        model.instance.objectInstances[model.instance.ObjectCount].Rotate = bd_no_2;
+                        model.instance.objectInstances[model.instance.ObjectCount].Rotate = rotate_bd;
                         model.instance.objectInstances[model.instance.ObjectCount].Scale =
                             floorList[i].ScaleY(screen.screenTimeTotal);
                         model.instance.ObjectCount = model.instance.ObjectCount + 1;
@@ -470,9 +470,9 @@ namespace Main.Game00
                                 // between 0 and 1, so the scale swings between 0.7 and 0.7 +
                                 // FloorBulgeSpeedMin.
                                 if (screen.IsActiveGame) editFloorCursorModelTime += 0.15f;
-                                float cos = (float)Math.Sin(editFloorCursorModelTime) + 1f;
-                                cos /= 2f;
-                                editFloorCursorModel.instance.objectInstances[editFloorCursorModel.instance.ObjectCount].Scale = 0.7f + FloorBulgeSpeedMin * cos;
+                                float pulse = (float)Math.Sin(editFloorCursorModelTime) + 1f;
+                                pulse /= 2f;
+                                editFloorCursorModel.instance.objectInstances[editFloorCursorModel.instance.ObjectCount].Scale = 0.7f + FloorBulgeSpeedMin * pulse;
                                 editFloorCursorModel.instance.ObjectCount = editFloorCursorModel.instance.ObjectCount + 1;
                             }
                             break;
