@@ -329,11 +329,11 @@ namespace Main.Game00
                         {
                             // Nine slots indexed by ObjectType; they are created only for pieces
                             // that have a moving mesh type, and stay null otherwise.
-                            floorList[i].objectTypeOffsetMatrix = new Matrix?[9];
+                            floorList[i].objectTypeOffsetMatrix = new Matrix?[(int)ObjectType.MAX];
                         }
                         if (floorList[i].objectTypeOffsetMatrixPrev == null)
                         {
-                            floorList[i].objectTypeOffsetMatrixPrev = new Matrix?[9];
+                            floorList[i].objectTypeOffsetMatrixPrev = new Matrix?[(int)ObjectType.MAX];
                         }
 
                         // Both the current and the previous matrix start at identity, so the first
