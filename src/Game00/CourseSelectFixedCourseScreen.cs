@@ -1,5 +1,8 @@
 using System;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+
+using DorvaBex.Main.Localization;
 
 namespace Main.Game00
 {
@@ -39,7 +42,7 @@ namespace Main.Game00
             {
                 totalSize += Map.FloorSize[Map.FixedCourseList[courseIndex].floorList[i].floorType];
             }
-            totalSizeText = ((int)System.Math.Ceiling(totalSize)).ToString();
+            totalSizeText = ((int)Math.Ceiling(totalSize)).ToString();
 
 
             MenuEntry[] entries;
@@ -64,11 +67,11 @@ namespace Main.Game00
             {
                 // The ranking buttons are listed and wired only in time attack mode. In other
                 // modes, X and Y do nothing for this entry.
-                entries[0].keyInfoData.Add(new MenuEntry.KeyInfoData(MenuEntry.KeyInfoData.Buttom.X, DorvaBex.Main.Localization.Strings.CourseSelect_LocalRanking));
-                entries[0].keyInfoData.Add(new MenuEntry.KeyInfoData(MenuEntry.KeyInfoData.Buttom.Y, DorvaBex.Main.Localization.Strings.CourseSelect_OnlineRanking));
+                entries[0].keyInfoData.Add(new MenuEntry.KeyInfoData(MenuEntry.KeyInfoData.Buttom.X, Strings.CourseSelect_LocalRanking));
+                entries[0].keyInfoData.Add(new MenuEntry.KeyInfoData(MenuEntry.KeyInfoData.Buttom.Y, Strings.CourseSelect_OnlineRanking));
             }
-            entries[0].keyInfoData.Add(new MenuEntry.KeyInfoData(MenuEntry.KeyInfoData.Buttom.A, DorvaBex.Main.Localization.Strings.Common_Confirm));
-            entries[0].keyInfoData.Add(new MenuEntry.KeyInfoData(MenuEntry.KeyInfoData.Buttom.B, DorvaBex.Main.Localization.Strings.Common_Back));
+            entries[0].keyInfoData.Add(new MenuEntry.KeyInfoData(MenuEntry.KeyInfoData.Buttom.A, Strings.Common_Confirm));
+            entries[0].keyInfoData.Add(new MenuEntry.KeyInfoData(MenuEntry.KeyInfoData.Buttom.B, Strings.Common_Back));
             if (Program.game.runData.gameMode == RunData.GameMode.TimeAttack)
             {
                 entries[0].SelectedX += MenuEntrySelectedX;
@@ -79,7 +82,7 @@ namespace Main.Game00
                 this.MenuEntries.Add(entry);
         }
 
-        public override void HandleInput(AsLib.AsPad[] input)
+        public override void HandleInput(AsPad[] input)
         {
             // When the trial state changes, for example after a purchase, the label is reset to
             // the bare name and drops the "(Lock)" suffix.
@@ -92,31 +95,31 @@ namespace Main.Game00
             // Handles at most one action per frame: the first pad with a matching press wins.
             // Confirm and cancel use trigger bits, while cursor moves use repeat bits so that
             // holding a direction keeps stepping.
-            foreach (AsLib.AsPad p in input)
+            foreach (AsPad p in input)
             {
-                Microsoft.Xna.Framework.PlayerIndex playerIndex = p.index;
+                PlayerIndex playerIndex = p.index;
 
-                if ((p.trig & AsLib.AsPad.KeyBit.A) != 0) // 決定
+                if ((p.trig & AsPad.KeyBit.A) != 0) // 決定
                 {
                     OnSelectEntry(selectedEntry, playerIndex);
                     break;
                 }
-                else if ((p.trig & AsLib.AsPad.KeyBit.X) != 0) // 決定＋ランキング
+                else if ((p.trig & AsPad.KeyBit.X) != 0) // 決定＋ランキング
                 {
                     OnSelectEntryX(selectedEntry, playerIndex);
                     break;
                 }
-                else if ((p.trig & AsLib.AsPad.KeyBit.Y) != 0) // 決定＋ランキング
+                else if ((p.trig & AsPad.KeyBit.Y) != 0) // 決定＋ランキング
                 {
                     OnSelectEntryY(selectedEntry, playerIndex);
                     break;
                 }
-                else if ((p.trig & AsLib.AsPad.KeyBit.B) != 0) // 戻る
+                else if ((p.trig & AsPad.KeyBit.B) != 0) // 戻る
                 {
                     OnCancel(playerIndex);
                     break;
                 }
-                else if ((p.repeat & AsLib.AsPad.KeyBit.Up) != 0) // 上
+                else if ((p.repeat & AsPad.KeyBit.Up) != 0) // 上
                 {
                     selectedEntry--;
                     if (selectedEntry < 0)
@@ -127,7 +130,7 @@ namespace Main.Game00
                     Program.game.SE_PlayCursor();
                     break;
                 }
-                else if ((p.repeat & AsLib.AsPad.KeyBit.Down) != 0) // 下
+                else if ((p.repeat & AsPad.KeyBit.Down) != 0) // 下
                 {
                     selectedEntry++;
                     if (selectedEntry >= menuEntries.Count)
@@ -138,14 +141,14 @@ namespace Main.Game00
                     Program.game.SE_PlayCursor();
                     break;
                 }
-                else if ((p.repeat & AsLib.AsPad.KeyBit.Left) != 0) // 左
+                else if ((p.repeat & AsPad.KeyBit.Left) != 0) // 左
                 {
                     // Left and right page to the previous or next course and close this popup.
                     CoursePrev();
                     Program.game.SE_PlayCursor();
                     break;
                 }
-                else if ((p.repeat & AsLib.AsPad.KeyBit.Right) != 0) // 右
+                else if ((p.repeat & AsPad.KeyBit.Right) != 0) // 右
                 {
                     CourseNext();
                     Program.game.SE_PlayCursor();
@@ -175,7 +178,7 @@ namespace Main.Game00
                 }
             }
             ScreenManager.AddScreen(new RankingScreen(
-                string.Format(DorvaBex.Main.Localization.Strings.Ranking_LocalRankingTitle, GetEditCourseData().name),
+                string.Format(Strings.Ranking_LocalRankingTitle, GetEditCourseData().name),
                 idx >= 0 ? Program.game.systemData.localRanking[idx].ranking : null, -1), e.PlayerIndex);
         }
 
@@ -186,7 +189,7 @@ namespace Main.Game00
             if (!Program.game.systemData.p2pShare)
             {
                 Program.game.SE_PlayNG();
-                MessageBoxOKScreen confirmExitMessageBox = new MessageBoxOKScreen(DorvaBex.Main.Localization.Strings.Common_P2PSharingDisableError, null);
+                MessageBoxOKScreen confirmExitMessageBox = new MessageBoxOKScreen(Strings.Common_P2PSharingDisableError, null);
                 ScreenManager.AddScreen(confirmExitMessageBox, e.PlayerIndex);
 
                 return;
@@ -195,7 +198,7 @@ namespace Main.Game00
             if (!Program.game.currentGamer.IsSignedInToLive || !Program.game.currentGamer.Privileges.AllowOnlineSessions)
             {
                 Program.game.SE_PlayNG();
-                MessageBoxOKScreen confirmExitMessageBox = new MessageBoxOKScreen(DorvaBex.Main.Localization.Strings.ErrorGamerPrivilege, null);
+                MessageBoxOKScreen confirmExitMessageBox = new MessageBoxOKScreen(Strings.ErrorGamerPrivilege, null);
                 ScreenManager.AddScreen(confirmExitMessageBox, ControllingPlayer.Value);
 
                 return;
@@ -234,11 +237,11 @@ namespace Main.Game00
             }
 
             ScreenManager.AddScreen(new RankingScreen(
-                string.Format(DorvaBex.Main.Localization.Strings.Ranking_OnlineRankingTitle, GetEditCourseData().name),
+                string.Format(Strings.Ranking_OnlineRankingTitle, GetEditCourseData().name),
                 idx >= 0 ? Program.game.systemData.onlineRanking[idx].ranking : null, meIdx), e.PlayerIndex);
         }
 
-        protected override void OnOK(Microsoft.Xna.Framework.PlayerIndex playerIndex)
+        protected override void OnOK(PlayerIndex playerIndex)
         {
             CourseSelectScreen coursePart = GetParentScreen();
 
@@ -251,7 +254,7 @@ namespace Main.Game00
             else
             {
                 Program.game.SE_PlayNG();
-                MessageBoxYesNoScreen confirmExitMessageBox = new MessageBoxYesNoScreen(DorvaBex.Main.Localization.Strings.ConfirmMarketplace,
+                MessageBoxYesNoScreen confirmExitMessageBox = new MessageBoxYesNoScreen(Strings.ConfirmMarketplace,
                     new EventHandler<PlayerIndexEventArgs>((object a, PlayerIndexEventArgs b) =>
                     {
                         // ShowMarketplace can throw, for example when the Guide is unavailable.
@@ -263,7 +266,7 @@ namespace Main.Game00
                         catch
                         {
                             Program.game.SE_PlayNG();
-                            MessageBoxOKScreen confirmExitMessageBox2 = new MessageBoxOKScreen(DorvaBex.Main.Localization.Strings.ErrorGamerPrivilege, null);
+                            MessageBoxOKScreen confirmExitMessageBox2 = new MessageBoxOKScreen(Strings.ErrorGamerPrivilege, null);
                             ScreenManager.AddScreen(confirmExitMessageBox2, playerIndex);
                         }
                     }));
@@ -271,7 +274,7 @@ namespace Main.Game00
             }
         }
 
-        protected override void OnCancel(Microsoft.Xna.Framework.PlayerIndex playerIndex)
+        protected override void OnCancel(PlayerIndex playerIndex)
         {
             CourseSelectScreen coursePart = GetParentScreen();
 
@@ -284,7 +287,7 @@ namespace Main.Game00
             else
             {
                 Program.game.SE_PlayNG();
-                MessageBoxYesNoScreen confirmExitMessageBox = new MessageBoxYesNoScreen(DorvaBex.Main.Localization.Strings.ConfirmMarketplace,
+                MessageBoxYesNoScreen confirmExitMessageBox = new MessageBoxYesNoScreen(Strings.ConfirmMarketplace,
                     new EventHandler<PlayerIndexEventArgs>((object a, PlayerIndexEventArgs b) =>
                     {
                         try
@@ -294,7 +297,7 @@ namespace Main.Game00
                         catch
                         {
                             Program.game.SE_PlayNG();
-                            MessageBoxOKScreen confirmExitMessageBox2 = new MessageBoxOKScreen(DorvaBex.Main.Localization.Strings.ErrorGamerPrivilege, null);
+                            MessageBoxOKScreen confirmExitMessageBox2 = new MessageBoxOKScreen(Strings.ErrorGamerPrivilege, null);
                             ScreenManager.AddScreen(confirmExitMessageBox2, playerIndex);
                         }
                     }));
@@ -332,8 +335,8 @@ namespace Main.Game00
 
             Program.game.spriteBatch.Begin();
 
-            string text2 = DorvaBex.Main.Localization.Strings.Property_CourseLength;
-            Microsoft.Xna.Framework.Graphics.SpriteFont font = ScreenManager.FontMenu;
+            string text2 = Strings.Property_CourseLength;
+            SpriteFont font = ScreenManager.FontMenu;
             Vector2 origin2 = ScreenManager.FontMenu.MeasureString(text2) / 2;
             float scale2 = 1.5f;
             Vector2 position2 = new Vector2(Program.game.viewport.Width / 2, 320);
@@ -342,27 +345,27 @@ namespace Main.Game00
             // last on top.
             Program.game.spriteBatch.DrawString(font, text2,
                 new Vector2(position2.X - 1, position2.Y), color2, 0, origin2,
-                scale2, Microsoft.Xna.Framework.Graphics.SpriteEffects.None, 0);
+                scale2, SpriteEffects.None, 0);
             Program.game.spriteBatch.DrawString(font, text2,
                 new Vector2(position2.X + 1, position2.Y), color2, 0, origin2,
-                scale2, Microsoft.Xna.Framework.Graphics.SpriteEffects.None, 0);
+                scale2, SpriteEffects.None, 0);
             Program.game.spriteBatch.DrawString(font, text2,
                 new Vector2(position2.X, position2.Y - 1), color2, 0, origin2,
-                scale2, Microsoft.Xna.Framework.Graphics.SpriteEffects.None, 0);
+                scale2, SpriteEffects.None, 0);
             Program.game.spriteBatch.DrawString(font, text2,
                 new Vector2(position2.X, position2.Y + 1), color2, 0, origin2,
-                scale2, Microsoft.Xna.Framework.Graphics.SpriteEffects.None, 0);
+                scale2, SpriteEffects.None, 0);
             Program.game.spriteBatch.DrawString(font, text2,
                 position2, Color.OrangeRed * TransitionAlpha, 0, origin2,
-                scale2, Microsoft.Xna.Framework.Graphics.SpriteEffects.None, 0);
+                scale2, SpriteEffects.None, 0);
 
-            Microsoft.Xna.Framework.Graphics.SpriteFont font3 = ScreenManager.FontMenu;
+            SpriteFont font3 = ScreenManager.FontMenu;
             Vector2 origin3 = ScreenManager.FontMenu.MeasureString(totalSizeText) / 2;
             float scale3 = 1.0f;
             Vector2 position3 = new Vector2(Program.game.viewport.Width / 2, 358);
             Program.game.spriteBatch.DrawString(font3, totalSizeText,
                 position3, Color.WhiteSmoke * TransitionAlpha, 0, origin3,
-                scale3, Microsoft.Xna.Framework.Graphics.SpriteEffects.None, 0);
+                scale3, SpriteEffects.None, 0);
 
             Program.game.spriteBatch.End();
         }
