@@ -1,6 +1,10 @@
 using System;
+using System.IO;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
+using Microsoft.Xna.Framework.Graphics;
+
+using DorvaBex.Main.Localization;
 
 namespace Main.Game00
 {
@@ -62,18 +66,18 @@ namespace Main.Game00
 
                     // Blocks this thread, polling every 100 ms, until the avatar request
                     // completes. The frame stalls for that whole time.
-                    System.IAsyncResult result = Microsoft.Xna.Framework.GamerServices.AvatarDescription.BeginGetFromGamer(Program.game.currentGamer, null, null);
+                    IAsyncResult result = AvatarDescription.BeginGetFromGamer(Program.game.currentGamer, null, null);
                     while(!result.IsCompleted) System.Threading.Thread.Sleep(100);
 
-                    dataList.chara[0].AvatarDescription = Microsoft.Xna.Framework.GamerServices.AvatarDescription.EndGetFromGamer(result).Description;
+                    dataList.chara[0].AvatarDescription = AvatarDescription.EndGetFromGamer(result).Description;
                     // A random avatar is stored alongside the player's real one.
-                    dataList.chara[0].AvatarRandomDescription = Microsoft.Xna.Framework.GamerServices.AvatarDescription.CreateRandom().Description;
+                    dataList.chara[0].AvatarRandomDescription = AvatarDescription.CreateRandom().Description;
 
                     dataList.chara[0].Gamer = Program.game.currentGamer;
                     dataList.chara[0].GamerProfile = Program.game.currentGamer.GetProfile();
-                    using (System.IO.Stream gamerPicture = dataList.chara[0].GamerProfile.GetGamerPicture())
+                    using (Stream gamerPicture = dataList.chara[0].GamerProfile.GetGamerPicture())
                     {
-                        dataList.chara[0].GamerIcon = Microsoft.Xna.Framework.Graphics.Texture2D.FromStream(Program.game.GraphicsDevice, gamerPicture);
+                        dataList.chara[0].GamerIcon = Texture2D.FromStream(Program.game.GraphicsDevice, gamerPicture);
                     }
                     dataList.chara[0].GamerTag = Program.game.currentGamer.Gamertag;
                     // Com false marks this entry as the real player rather than a
@@ -99,7 +103,7 @@ namespace Main.Game00
                         if (Program.game.editCourseDataAllUpdateIndex.Count > 0 || Program.game.shareGhostData.Count > 0)
                         {
                             LoadingScreen.Load(ScreenManager, true,
-                                DorvaBex.Main.Localization.Strings.Common_Saving, null,
+                                Strings.Common_Saving, null,
                                 new EditCourseDataAndGhostDataAnyAutoSaveScreen(playerIndex,
                                 Program.game.editCourseDataAllUpdateIndex, Program.game.shareGhostData,
                                 new EventHandler<PlayerIndexEventArgs>((object a3, PlayerIndexEventArgs b3) =>
@@ -128,7 +132,7 @@ namespace Main.Game00
 
                                         // ゴースト読み込み
                                         LoadingScreen.Load(ScreenManager, true,
-                                        DorvaBex.Main.Localization.Strings.Common_Loading, null,
+                                        Strings.Common_Loading, null,
                                         new GhostDataAutoLoadScreen(playerIndex, mode, courseName,
                                         new EventHandler<PlayerIndexEventArgs>((object a4, PlayerIndexEventArgs b4) =>
                                             {
@@ -140,7 +144,7 @@ namespace Main.Game00
 
                                                 Program.game.runData.runMode = RunData.RunMode.Game;
                                                 LoadingScreen.Load(ScreenManager, true,
-                                                    DorvaBex.Main.Localization.Strings.Common_Loading, null,
+                                                    Strings.Common_Loading, null,
                                                     new GameMain(null, dataList));
                                             }
                                             )));
@@ -151,7 +155,7 @@ namespace Main.Game00
                         {
                             // ゴースト読み込み
                             LoadingScreen.Load(ScreenManager, true,
-                            DorvaBex.Main.Localization.Strings.Common_Loading, null,
+                            Strings.Common_Loading, null,
                             new GhostDataAutoLoadScreen(playerIndex, mode, courseName,
                             new EventHandler<PlayerIndexEventArgs>((object a3, PlayerIndexEventArgs b3) =>
                                 {
@@ -160,7 +164,7 @@ namespace Main.Game00
 
                                     Program.game.runData.runMode = RunData.RunMode.Game;
                                     LoadingScreen.Load(ScreenManager, true,
-                                        DorvaBex.Main.Localization.Strings.Common_Loading, null,
+                                        Strings.Common_Loading, null,
                                         new GameMain(null, dataList));
                                 }
                                 )));
@@ -171,7 +175,7 @@ namespace Main.Game00
                         // The no-storage path sets the run mode and loads the game directly.
                         Program.game.runData.runMode = RunData.RunMode.Game;
                         LoadingScreen.Load(ScreenManager, true,
-                            DorvaBex.Main.Localization.Strings.Common_Loading, null,
+                            Strings.Common_Loading, null,
                             new GameMain(null, dataList));
                     }
                 });
