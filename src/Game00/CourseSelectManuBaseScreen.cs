@@ -59,7 +59,7 @@ namespace Main.Game00
                 {
                     GameMain.GameDataList dataList = new GameMain.GameDataList();
 
-                    // A single character entry is enough here; per the original note, entries
+                    // A single character entry is enough here; as the note says, entries
                     // differ only in order.
                     dataList.chara = new GameMain.GameDataList.CharacterData[1]; // キャラは順番違うだけなのでこれで良し
                     dataList.chara[0] = new GameMain.GameDataList.CharacterData();
