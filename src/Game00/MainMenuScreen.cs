@@ -442,7 +442,7 @@ namespace Main.Game00
                 {
                     dataList.chara[n] = new GameMain.GameDataList.CharacterData();
 
-                    dataList.chara[n].AvatarDescription = Microsoft.Xna.Framework.GamerServices.AvatarDescription.CreateRandom().Description;
+                    dataList.chara[n].AvatarDescription = AvatarDescription.CreateRandom().Description;
                     dataList.chara[n].GamerTag = String.Format("COM{0}", n + 1);
                     dataList.chara[n].Com = true;
                 }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.GamerServices;
@@ -95,7 +96,7 @@ namespace Main.Game00
             else
             {
                 //コースデータを新規作成
-                Program.game.editCourseDataAll = new System.Collections.Generic.List<EditCourseData>();
+                Program.game.editCourseDataAll = new List<EditCourseData>();
 
                 LoadingScreen.Load(ScreenManager, false, null, currentPlayer,
                     new BackgroundScreen(),

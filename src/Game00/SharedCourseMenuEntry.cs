@@ -48,7 +48,7 @@ namespace Main.Game00
         /// Updates the state of this menu entry.
         /// この関数はIsSelectedが切り替わったら必ず呼ぶ
         /// </summary>
-        public override void Update(AsLib.GameScreen screen, bool isSelected, GameTime gameTime)
+        public override void Update(GameScreen screen, bool isSelected, GameTime gameTime)
         {
             // pulsate the size of the selected menu entry.
             base.Update(screen, isSelected, gameTime);
@@ -61,7 +61,7 @@ namespace Main.Game00
         /// <summary>
         /// Draws this menu entry.
         /// </summary>
-        public override void Draw(AsLib.GameScreen screen, bool isSelected, float alpha, GameTime gameTime)
+        public override void Draw(GameScreen screen, bool isSelected, float alpha, GameTime gameTime)
         {
             base.Draw(screen, isSelected, alpha, gameTime);
 

@@ -138,7 +138,7 @@ namespace Main.Game00
         /// <summary>
         /// シェアードコースを始めてみるときの警告
         /// </summary>
-        public override void HandleInput(AsLib.AsPad[] input)
+        public override void HandleInput(AsPad[] input)
         {
             // The flag is set before the warning is pushed, so the warning appears only once. On
             // that frame the input is not passed to the menu.
