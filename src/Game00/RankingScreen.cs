@@ -35,7 +35,7 @@ namespace Main.Game00
                 Program.game.viewport.Y + 80,
                 Program.game.viewport.Width - 256,
                 Program.game.viewport.Height - 208);
-            MenuScrollPosX = (int)((float)Program.game.viewport.Width * 0.88f);
+            MenuScrollPosX = (int)(Program.game.viewport.Width * 0.88f);
 
             this.myRank = myRank;
 
