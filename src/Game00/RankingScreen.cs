@@ -85,7 +85,7 @@ namespace Main.Game00
                 };
             for (int i = 0; i < menuEntries.Length; i++)
             {
-                menuEntries[i].Arrangement = 4;
+                menuEntries[i].Arrangement = MenuEntry.ArrangementType.Scroll;
                 menuEntries[i].PositionX = -280.0f;
                 menuEntries[i].PositionXSub = 160.0f;
 
