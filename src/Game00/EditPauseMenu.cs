@@ -22,18 +22,18 @@ namespace Main.Game00 {
 			this.screen = screen;
 			
             //メニュー項目(毎回作成しないと拡張変更しにくいので、毎回new)
-            MenuEntry[] temp = new MenuEntry[] {
+            MenuEntry[] entries = new MenuEntry[] {
 				new MenuEntry( DorvaBex.Main.Localization.Strings.PauseMenu_ResumeEdit ),
 				new MenuEntry( DorvaBex.Main.Localization.Strings.PauseMenu_QuitEditWithoutSaving ),
 				new MenuEntry( DorvaBex.Main.Localization.Strings.PauseMenu_SaveAndQuitEdit )
 			};
 			//イベント通知
             int i=0;
-			temp[i++].Selected += ResumeEditMenuEntrySelected;
-			temp[i++].Selected += QuitEditMenuEntrySelected;
-			temp[i++].Selected += SaveAndQuitEditMenuEntrySelected;
+			entries[i++].Selected += ResumeEditMenuEntrySelected;
+			entries[i++].Selected += QuitEditMenuEntrySelected;
+			entries[i++].Selected += SaveAndQuitEditMenuEntrySelected;
             //メニュー項目の追加
-            foreach (MenuEntry menuEntry in temp)
+            foreach (MenuEntry menuEntry in entries)
 			    MenuEntries.Add(menuEntry);
         }
 

@@ -29,7 +29,7 @@ namespace Main.Game00 {
 
         public OptionsButtonConfigScreen(PlayerIndex playerIndex) : base(string.Format(DorvaBex.Main.Localization.Strings.Option_ButtonConfigTitle , playerIndex) ) {
 
-            MenuEntry[] temp = new MenuEntry[] {
+            MenuEntry[] entries = new MenuEntry[] {
 				new MenuEntry( DorvaBex.Main.Localization.Strings.Option_ButtonConfig_Run, "        " ),
 				new MenuEntry( DorvaBex.Main.Localization.Strings.Option_ButtonConfig_Boost, "        " ),
 				new MenuEntry( DorvaBex.Main.Localization.Strings.Option_ButtonConfig_Attack, "        " ),
@@ -42,25 +42,25 @@ namespace Main.Game00 {
                 // The first three entries show a button icon drawn in Draw, so their sub-text is
                 // only blank padding; the Dummy min/max values appear to exist only to give the
                 // arrows something to show.
-                temp[i].Arrangement = MenuEntry.ArrangementType.SUB_ARROW_B;
-                temp[i].PositionX = -100;
-                temp[i].PositionXSub = 120;
-                temp[i].SubNumMin = "Dummy";
-                temp[i].SubNumMax = "Dummy";
+                entries[i].Arrangement = MenuEntry.ArrangementType.SUB_ARROW_B;
+                entries[i].PositionX = -100;
+                entries[i].PositionXSub = 120;
+                entries[i].SubNumMin = "Dummy";
+                entries[i].SubNumMax = "Dummy";
             }
             // Vibration uses the same arrow layout, but its sub-text is set to ON/OFF in
             // LoadContent rather than left blank.
-            temp[3].Arrangement = MenuEntry.ArrangementType.SUB_ARROW_B;
-            temp[3].PositionX = -100;
-            temp[3].PositionXSub = 120;
-            temp[3].SubNumMin = "Dummy";
-            temp[3].SubNumMax = "Dummy";
+            entries[3].Arrangement = MenuEntry.ArrangementType.SUB_ARROW_B;
+            entries[3].PositionX = -100;
+            entries[3].PositionXSub = 120;
+            entries[3].SubNumMin = "Dummy";
+            entries[3].SubNumMax = "Dummy";
     
             //イベント通知
-			temp[4].Selected += DefaultEntrySelected;
+			entries[4].Selected += DefaultEntrySelected;
 
             //メニュー項目の追加
-            foreach (MenuEntry menuEntry in temp)
+            foreach (MenuEntry menuEntry in entries)
 			    MenuEntries.Add(menuEntry);
 
             // Left/right (repeated key or left stick) changes the selected value; entries 0 to 2
