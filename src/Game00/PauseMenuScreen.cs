@@ -64,17 +64,17 @@ namespace Main.Game00
 					MenuEntries.Add(returnToLobbyMenuEntry);
 
 					//セッションを終了
-					MenuEntry leaveSessionMenuEntry1 = new MenuEntry(Strings.PauseMenu_EndSession);
-					leaveSessionMenuEntry1.Selected += LeaveSessionMenuEntrySelected;
-					MenuEntries.Add(leaveSessionMenuEntry1);
+					MenuEntry endSessionMenuEntry = new MenuEntry(Strings.PauseMenu_EndSession);
+					endSessionMenuEntry.Selected += LeaveSessionMenuEntrySelected;
+					MenuEntries.Add(endSessionMenuEntry);
 				}
 				//ゲスト
 				else
 				{
 					//セッションを退出
-					MenuEntry leaveSessionMenuEntry2 = new MenuEntry(Strings.PauseMenu_LeaveSession);
-					leaveSessionMenuEntry2.Selected += LeaveSessionMenuEntrySelected;
-					MenuEntries.Add(leaveSessionMenuEntry2);
+					MenuEntry leaveSessionMenuEntry = new MenuEntry(Strings.PauseMenu_LeaveSession);
+					leaveSessionMenuEntry.Selected += LeaveSessionMenuEntrySelected;
+					MenuEntries.Add(leaveSessionMenuEntry);
 				}
 			}
 		}

@@ -61,16 +61,16 @@ namespace Main.Game00
                 Vector4 colorAnimation = Vector4.Lerp(baseColor.ToVector4(), Color.White.ToVector4(), ((float)Math.Sin(time) + 1) / 2);
                 // Every channel, alpha included, is scaled by TransitionAlpha, matching
                 // premultiplied-alpha blending so the text fades as a whole.
-                Color tempColor = new Color(colorAnimation.X * TransitionAlpha, colorAnimation.Y * TransitionAlpha, colorAnimation.Z * TransitionAlpha, colorAnimation.W * TransitionAlpha);
-                Color tempColor2 = tempColor;
+                Color textColor = new Color(colorAnimation.X * TransitionAlpha, colorAnimation.Y * TransitionAlpha, colorAnimation.Z * TransitionAlpha, colorAnimation.W * TransitionAlpha);
+                Color shadowColor = textColor;
                 // The shadow is black at 70% of the text's alpha, drawn 2 px down-right before the
                 // text.
-                tempColor2.R = 0; tempColor2.G = 0; tempColor2.B = 0;
-                tempColor2.A = (byte)(tempColor2.A * 0.7f);
+                shadowColor.R = 0; shadowColor.G = 0; shadowColor.B = 0;
+                shadowColor.A = (byte)(shadowColor.A * 0.7f);
 
-                Program.game.spriteBatch.DrawString(Program.game.menuFont, message, new Vector2(position.X + 2, position.Y + 2), tempColor2, 0,
+                Program.game.spriteBatch.DrawString(Program.game.menuFont, message, new Vector2(position.X + 2, position.Y + 2), shadowColor, 0,
                     origin, scale, SpriteEffects.None, 0);
-                Program.game.spriteBatch.DrawString(Program.game.menuFont, message, position, tempColor, 0,
+                Program.game.spriteBatch.DrawString(Program.game.menuFont, message, position, textColor, 0,
                     origin, scale, SpriteEffects.None, 0);
             }
             Program.game.spriteBatch.End();
