@@ -178,17 +178,17 @@ namespace Main.Game00
                 Program.game.SE_PlayOK();
                 System.Random rnd = new System.Random();
                 // A fresh array replaces the old one, so every slot is written by the two loops
-                // below. Together these loops must cover Normal through Max-1 with no gap.
+                // below. Together these loops must cover TrapezoidNormal through Max-1 with no gap.
                 Program.game.systemData.randomParam = new int[(int)Map.RadomCreateParamType.Max];
                 for (int i = (int)Map.RadomCreateParamType.TrapezoidNormal; i <= (int)Map.RadomCreateParamType.TrapezoidInclined; i++)
                 {
-                    // Types from Normal to Angle roll a value from 0 to 49 percent. The cast
+                    // Types from TrapezoidNormal to TrapezoidInclined roll a value from 0 to 49 percent. The cast
                     // truncates, so 50 is never reached.
                     Program.game.systemData.randomParam[i] = (int)(rnd.NextDouble() * 0.5 * 100);
                 }
                 for (int i = (int)Map.RadomCreateParamType.SpeedDown; i < (int)Map.RadomCreateParamType.Max; i++)
                 {
-                    // Types from Straight up to Max roll a smaller share, from 0 to 19 percent.
+                    // Types from SpeedDown up to Max roll a smaller share, from 0 to 19 percent.
                     Program.game.systemData.randomParam[i] = (int)(rnd.NextDouble() * 0.2f * 100);
                 }
                 float rndValue = (float)rnd.NextDouble();
