@@ -146,7 +146,7 @@ namespace Main.Game00
 							//GhostData保存
 							if (ghostData != null)
 							{
-								// Ghosts whose mode is neither Official nor Edit, or whose course
+								// Ghosts whose mode is neither System nor Edit, or whose course
 								// still has no number, get no path and are skipped without being
 								// saved.
 								for (int i = 0; i < ghostData.Count; ++i)
