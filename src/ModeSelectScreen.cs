@@ -51,7 +51,7 @@ namespace Main
             foreach (SignedInGamer gamer in Gamer.SignedInGamers)
             {
                 // This is set for every signed-in gamer, not just the one who opened the menu.
-                gamer.Presence.PresenceMode = (GamerPresenceMode)46;
+                gamer.Presence.PresenceMode = GamerPresenceMode.AtMenu;
             }
 
         }

@@ -36,7 +36,7 @@ namespace Main
 
             foreach (SignedInGamer gamer in Gamer.SignedInGamers)
             {
-                gamer.Presence.PresenceMode = (GamerPresenceMode)46;
+                gamer.Presence.PresenceMode = GamerPresenceMode.AtMenu;
             }
         }
 
