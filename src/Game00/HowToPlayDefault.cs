@@ -26,11 +26,11 @@ namespace Main
             /// Counters start at DISP_FRAME so no highlight is drawn before the first press is
             /// recorded.
             /// </summary>
-            int countX            = 8;
-            int countY            = 8;
-            int countA            = 8;
-            int countB            = 8;
-            int countRT           = 8;
+            int countX            = DISP_FRAME;
+            int countY            = DISP_FRAME;
+            int countA            = DISP_FRAME;
+            int countB            = DISP_FRAME;
+            int countRT           = DISP_FRAME;
             /// <summary>
             /// Passes the message and OK handler straight to the base overlay; this class adds only
             /// the input highlights.
