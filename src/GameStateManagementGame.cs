@@ -582,7 +582,7 @@ namespace Main
                 audioEngine.Update();
 
                 // フレームレート同期
-                Thread.Sleep(TimeSpan.FromMilliseconds(1000 / 60f));
+                Thread.Sleep(TimeSpan.FromMilliseconds(1000f / FPS));
             }
         }
 
@@ -838,8 +838,8 @@ namespace Main
                                             overtime = TimeSpan.Zero;
                                         }
 
-                                        overtime += TimeSpan.FromMilliseconds(1000 / 60f);
-                                        Thread.Sleep(TimeSpan.FromMilliseconds(1000 / 60f));
+                                        overtime += TimeSpan.FromMilliseconds(1000f / FPS);
+                                        Thread.Sleep(TimeSpan.FromMilliseconds(1000f / FPS));
                                     }
                                     while (overtime <= TimeSpan.FromSeconds(0.5));
                                 }
@@ -903,7 +903,7 @@ namespace Main
                             catch
                             {
                             }
-                            Thread.Sleep(TimeSpan.FromMilliseconds(1000 / 60f));
+                            Thread.Sleep(TimeSpan.FromMilliseconds(1000f / FPS));
                         }
 
                         session.Dispose();
@@ -982,7 +982,7 @@ namespace Main
                                 while (!asyncResult.IsCompleted)
                                 {
                                     networkSession.Update();
-                                    Thread.Sleep(TimeSpan.FromMilliseconds(1000 / 60f));
+                                    Thread.Sleep(TimeSpan.FromMilliseconds(1000f / FPS));
                                 }
                                 container = Program.game.storageDevice.EndOpenContainer(asyncResult);
 
@@ -1175,7 +1175,7 @@ namespace Main
                     while (!asyncResult.IsCompleted)
                     {
                         networkSession.Update();
-                        Thread.Sleep(TimeSpan.FromMilliseconds(1000 / 60f));
+                        Thread.Sleep(TimeSpan.FromMilliseconds(1000f / FPS));
                     }
                     container = Program.game.storageDevice.EndOpenContainer(asyncResult);
 
