@@ -70,7 +70,7 @@ namespace Main
             KeyInfoText = false;
             EnableFrame = false;
 
-            foreach (SignedInGamer gamer in (GamerCollection<SignedInGamer>)Gamer.SignedInGamers)
+            foreach (SignedInGamer gamer in Gamer.SignedInGamers)
             {
                 gamer.Presence.PresenceMode = GamerPresenceMode.Racing;
             }
@@ -110,7 +110,7 @@ namespace Main
                 else if (state == STATE.SelectGamer)
                 {
                     bool gamerFound = false;
-                    foreach (SignedInGamer g in (GamerCollection<SignedInGamer>)Gamer.SignedInGamers)
+                    foreach (SignedInGamer g in Gamer.SignedInGamers)
                     {
                         // Guests are skipped because settings are stored per real profile; a guest
                         // on this slot leads to the sign-in prompt.
@@ -137,7 +137,7 @@ namespace Main
                 else if (state == STATE.SelectGamerWait)
                 {
                     bool gamerFound = false;
-                    foreach (SignedInGamer g in (GamerCollection<SignedInGamer>)Gamer.SignedInGamers)
+                    foreach (SignedInGamer g in Gamer.SignedInGamers)
                     {
                         if (g.PlayerIndex == currentPlayer && !g.IsGuest)
                         {
