@@ -76,7 +76,7 @@ namespace Main
             entry.keyInfoData.Add(new MenuEntry.KeyInfoData(MenuEntry.KeyInfoData.Buttom.B, Strings.Common_Back));
             // The entry starts at -500 so it scrolls in from off the left edge.
             entry.PositionX = -500;
-            entry.Arrangement = (int)MenuEntry.Arrange.Scroll;
+            entry.Arrangement = MenuEntry.ArrangementType.Scroll;
 
             MenuEntries.Insert(0, entry);
 
