@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
@@ -61,14 +62,14 @@ namespace Main
         public bool courseSharingEnable;
         public string name;
         public Floor[] floorList;
-        public System.Collections.Generic.List<SystemData.RankingList.Ranking> localRanking;
-        public System.Collections.Generic.List<SystemData.RankingList.Ranking> onlineRanking;
+        public List<SystemData.RankingList.Ranking> localRanking;
+        public List<SystemData.RankingList.Ranking> onlineRanking;
         public long lastUpdateTimeTick;
         public long ghostLocalTimeTick;
         public long ghostOnlineTimeTick;
-        public System.Collections.Generic.List<Evaluation> evaluation;
+        public List<Evaluation> evaluation;
 
-        public class EditCourseDataLastUpdateComparer : System.Collections.Generic.IComparer<EditCourseData>
+        public class EditCourseDataLastUpdateComparer : IComparer<EditCourseData>
         {
             public int Compare(EditCourseData x, EditCourseData y)
             {
@@ -88,7 +89,7 @@ namespace Main
         /// Sorts courses by highest evaluation total first. The total is recomputed on each
         /// comparison.
         /// </summary>
-        public class EditCourseDataEvaluationComparer : System.Collections.Generic.IComparer<EditCourseData>
+        public class EditCourseDataEvaluationComparer : IComparer<EditCourseData>
         {
             public int Compare(EditCourseData x, EditCourseData y)
             {
@@ -183,7 +184,7 @@ namespace Main
             if (all)
             {
                 int localRankingLength = ReadLength(br, 9);
-                localRanking = new System.Collections.Generic.List<SystemData.RankingList.Ranking>(localRankingLength);
+                localRanking = new List<SystemData.RankingList.Ranking>(localRankingLength);
                 for (int i = 0; i < localRankingLength; i++)
                 {
                     SystemData.RankingList.Ranking temp;
@@ -196,11 +197,11 @@ namespace Main
             }
             else
             {
-                localRanking = new System.Collections.Generic.List<SystemData.RankingList.Ranking>();
+                localRanking = new List<SystemData.RankingList.Ranking>();
             }
 
             int onlineRankingLength = ReadLength(br, 9);
-            onlineRanking = new System.Collections.Generic.List<SystemData.RankingList.Ranking>(onlineRankingLength);
+            onlineRanking = new List<SystemData.RankingList.Ranking>(onlineRankingLength);
             for (int i = 0; i < onlineRankingLength; i++)
             {
                 SystemData.RankingList.Ranking temp;
@@ -217,7 +218,7 @@ namespace Main
 
             // 5 is the smallest size of one evaluation: a 1-byte empty string plus an int.
             int evaluationLength = ReadLength(br, 5);
-            evaluation = new System.Collections.Generic.List<Evaluation>(evaluationLength);
+            evaluation = new List<Evaluation>(evaluationLength);
             for (int i = 0; i < evaluationLength; i++)
             {
                 Evaluation temp;
@@ -311,13 +312,13 @@ namespace Main
             courseSharingName = "";
             name = "";
             floorList = new Floor[0];
-            localRanking = new System.Collections.Generic.List<SystemData.RankingList.Ranking>();
-            onlineRanking = new System.Collections.Generic.List<SystemData.RankingList.Ranking>();
+            localRanking = new List<SystemData.RankingList.Ranking>();
+            onlineRanking = new List<SystemData.RankingList.Ranking>();
             lastUpdateTimeTick = DateTime.Now.Ticks;
             ghostLocalTimeTick = long.MaxValue;
             ghostOnlineTimeTick = long.MaxValue;
 
-            evaluation = new System.Collections.Generic.List<Evaluation>();
+            evaluation = new List<Evaluation>();
         }
         public int GetEvaluationTotal()
         {

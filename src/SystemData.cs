@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using Microsoft.Xna.Framework;
 using AsLib;
@@ -52,12 +53,12 @@ namespace Main
         public float floorEditBulgeSpeedMin;
         public float floorEditBulgeSpeedMax;
 
-        public System.Collections.Generic.List<RankingList> localRanking;
-        public System.Collections.Generic.List<RankingList> onlineRanking;
+        public List<RankingList> localRanking;
+        public List<RankingList> onlineRanking;
 
         public struct RankingList
         {
-            public class RankingListLastUpdateComparer : System.Collections.Generic.IComparer<RankingList>
+            public class RankingListLastUpdateComparer : IComparer<RankingList>
             {
                 public int Compare(RankingList x, RankingList y)
                 {
@@ -73,7 +74,7 @@ namespace Main
                     return 0;
                 }
             }
-            public class RankingComparer : System.Collections.Generic.IComparer<Ranking>
+            public class RankingComparer : IComparer<Ranking>
             {
                 public int Compare(Ranking x, Ranking y)
                 {
@@ -95,7 +96,7 @@ namespace Main
             }
 
             public string courseName;
-            public System.Collections.Generic.List<Ranking> ranking;
+            public List<Ranking> ranking;
             public long ghostTimeTick;
             public long lastUpdateTimeTick;
         }
@@ -154,7 +155,7 @@ namespace Main
             // 21 is the smallest size of a ranking list: a 1-byte empty string, a 4-byte count and
             // two 8-byte ticks.
             int localRankingLength = ReadLength(br, 21);
-            localRanking = new System.Collections.Generic.List<RankingList>(localRankingLength);
+            localRanking = new List<RankingList>(localRankingLength);
             for (int i = 0; i < localRankingLength; i++)
             {
                 RankingList temp;
@@ -162,7 +163,7 @@ namespace Main
                 temp.courseName = br.ReadString();
                 // 9 is the smallest size of one entry: a 1-byte empty string plus an 8-byte tick.
                 int rankingLength = ReadLength(br, 9);
-                temp.ranking = new System.Collections.Generic.List<RankingList.Ranking>(rankingLength);
+                temp.ranking = new List<RankingList.Ranking>(rankingLength);
                 for (int k = 0; k < rankingLength; k++)
                 {
                     RankingList.Ranking rankingTemp = new RankingList.Ranking();
@@ -176,14 +177,14 @@ namespace Main
             }
 
             int onlineRankingLength = ReadLength(br, 21);
-            onlineRanking = new System.Collections.Generic.List<RankingList>(onlineRankingLength);
+            onlineRanking = new List<RankingList>(onlineRankingLength);
             for (int i = 0; i < onlineRankingLength; i++)
             {
                 RankingList temp;
                 temp = new RankingList();
                 temp.courseName = br.ReadString();
                 int rankingLength = ReadLength(br, 9);
-                temp.ranking = new System.Collections.Generic.List<RankingList.Ranking>(rankingLength);
+                temp.ranking = new List<RankingList.Ranking>(rankingLength);
                 for (int k = 0; k < rankingLength; k++)
                 {
                     RankingList.Ranking rankingTemp = new RankingList.Ranking();
@@ -315,7 +316,7 @@ namespace Main
             p2pShare = false;
 
             // This Random instance is never used.
-            System.Random random = new System.Random();
+            Random random = new Random();
             randomParam = new int[8];
             randomParam[0] = 30;
             randomParam[1] = 20;
@@ -334,8 +335,8 @@ namespace Main
             floorEditBulgeSpeedMin = 1.0f;
             floorEditBulgeSpeedMax = 3.0f;
 
-            localRanking = new System.Collections.Generic.List<RankingList>();
-            onlineRanking = new System.Collections.Generic.List<RankingList>();
+            localRanking = new List<RankingList>();
+            onlineRanking = new List<RankingList>();
         }
     }
 }
