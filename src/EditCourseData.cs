@@ -187,12 +187,12 @@ namespace Main
                 localRanking = new List<SystemData.RankingList.Ranking>(localRankingLength);
                 for (int i = 0; i < localRankingLength; i++)
                 {
-                    SystemData.RankingList.Ranking temp;
-                    temp = new SystemData.RankingList.Ranking();
-                    temp.name = br.ReadString();
-                    temp.timeTick = br.ReadInt64();
+                    SystemData.RankingList.Ranking ranking;
+                    ranking = new SystemData.RankingList.Ranking();
+                    ranking.name = br.ReadString();
+                    ranking.timeTick = br.ReadInt64();
 
-                    localRanking.Add(temp);
+                    localRanking.Add(ranking);
                 }
             }
             else
@@ -204,12 +204,12 @@ namespace Main
             onlineRanking = new List<SystemData.RankingList.Ranking>(onlineRankingLength);
             for (int i = 0; i < onlineRankingLength; i++)
             {
-                SystemData.RankingList.Ranking temp;
-                temp = new SystemData.RankingList.Ranking();
-                temp.name = br.ReadString();
-                temp.timeTick = br.ReadInt64();
+                SystemData.RankingList.Ranking ranking;
+                ranking = new SystemData.RankingList.Ranking();
+                ranking.name = br.ReadString();
+                ranking.timeTick = br.ReadInt64();
 
-                onlineRanking.Add(temp);
+                onlineRanking.Add(ranking);
             }
 
             if (all) lastUpdateTimeTick = br.ReadInt64(); else lastUpdateTimeTick = DateTime.Now.Ticks;
@@ -221,12 +221,12 @@ namespace Main
             evaluation = new List<Evaluation>(evaluationLength);
             for (int i = 0; i < evaluationLength; i++)
             {
-                Evaluation temp;
-                temp = new Evaluation();
-                temp.name = br.ReadString();
-                temp.evaluation = br.ReadInt32();
+                Evaluation entry;
+                entry = new Evaluation();
+                entry.name = br.ReadString();
+                entry.evaluation = br.ReadInt32();
 
-                evaluation.Add(temp);
+                evaluation.Add(entry);
             }
 
             br.Close();

@@ -158,43 +158,43 @@ namespace Main
             localRanking = new List<RankingList>(localRankingLength);
             for (int i = 0; i < localRankingLength; i++)
             {
-                RankingList temp;
-                temp = new RankingList();
-                temp.courseName = br.ReadString();
+                RankingList rankingList;
+                rankingList = new RankingList();
+                rankingList.courseName = br.ReadString();
                 // 9 is the smallest size of one entry: a 1-byte empty string plus an 8-byte tick.
                 int rankingLength = ReadLength(br, 9);
-                temp.ranking = new List<RankingList.Ranking>(rankingLength);
+                rankingList.ranking = new List<RankingList.Ranking>(rankingLength);
                 for (int k = 0; k < rankingLength; k++)
                 {
-                    RankingList.Ranking rankingTemp = new RankingList.Ranking();
-                    rankingTemp.name = br.ReadString();
-                    rankingTemp.timeTick = br.ReadInt64();
-                    temp.ranking.Add(rankingTemp);
+                    RankingList.Ranking ranking = new RankingList.Ranking();
+                    ranking.name = br.ReadString();
+                    ranking.timeTick = br.ReadInt64();
+                    rankingList.ranking.Add(ranking);
                 }
-                temp.ghostTimeTick = br.ReadInt64();
-                temp.lastUpdateTimeTick = br.ReadInt64();
-                localRanking.Add(temp);
+                rankingList.ghostTimeTick = br.ReadInt64();
+                rankingList.lastUpdateTimeTick = br.ReadInt64();
+                localRanking.Add(rankingList);
             }
 
             int onlineRankingLength = ReadLength(br, 21);
             onlineRanking = new List<RankingList>(onlineRankingLength);
             for (int i = 0; i < onlineRankingLength; i++)
             {
-                RankingList temp;
-                temp = new RankingList();
-                temp.courseName = br.ReadString();
+                RankingList rankingList;
+                rankingList = new RankingList();
+                rankingList.courseName = br.ReadString();
                 int rankingLength = ReadLength(br, 9);
-                temp.ranking = new List<RankingList.Ranking>(rankingLength);
+                rankingList.ranking = new List<RankingList.Ranking>(rankingLength);
                 for (int k = 0; k < rankingLength; k++)
                 {
-                    RankingList.Ranking rankingTemp = new RankingList.Ranking();
-                    rankingTemp.name = br.ReadString();
-                    rankingTemp.timeTick = br.ReadInt64();
-                    temp.ranking.Add(rankingTemp);
+                    RankingList.Ranking ranking = new RankingList.Ranking();
+                    ranking.name = br.ReadString();
+                    ranking.timeTick = br.ReadInt64();
+                    rankingList.ranking.Add(ranking);
                 }
-                temp.ghostTimeTick = br.ReadInt64();
-                temp.lastUpdateTimeTick = br.ReadInt64();
-                onlineRanking.Add(temp);
+                rankingList.ghostTimeTick = br.ReadInt64();
+                rankingList.lastUpdateTimeTick = br.ReadInt64();
+                onlineRanking.Add(rankingList);
             }
 
             br.Close();
@@ -255,10 +255,10 @@ namespace Main
             {
                 bw.Write(item.courseName);
                 bw.Write(item.ranking.Count);
-                foreach (var i in item.ranking)
+                foreach (var ranking in item.ranking)
                 {
-                    bw.Write(i.name);
-                    bw.Write(i.timeTick);
+                    bw.Write(ranking.name);
+                    bw.Write(ranking.timeTick);
                 }
                 bw.Write(item.ghostTimeTick);
                 bw.Write(item.lastUpdateTimeTick);
@@ -269,10 +269,10 @@ namespace Main
             {
                 bw.Write(item.courseName);
                 bw.Write(item.ranking.Count);
-                foreach (var i in item.ranking)
+                foreach (var ranking in item.ranking)
                 {
-                    bw.Write(i.name);
-                    bw.Write(i.timeTick);
+                    bw.Write(ranking.name);
+                    bw.Write(ranking.timeTick);
                 }
                 bw.Write(item.ghostTimeTick);
                 bw.Write(item.lastUpdateTimeTick);
