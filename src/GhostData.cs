@@ -116,12 +116,9 @@ namespace Main
             // positions are saturated rather than wrapped, and fractions are truncated.
             foreach (var item in data)
             {
-                ushort temp1 = (ushort)MathHelper.Clamp(item.X, ushort.MinValue, ushort.MaxValue);
-                bw.Write(temp1);
-                byte temp2 = (byte)MathHelper.Clamp(item.Y, byte.MinValue, byte.MaxValue);
-                bw.Write(temp2);
-                byte temp3 = (byte)MathHelper.Clamp(item.Z, byte.MinValue, byte.MaxValue);
-                bw.Write(temp3);
+                bw.Write((ushort)MathHelper.Clamp(item.X, ushort.MinValue, ushort.MaxValue));
+                bw.Write((byte)MathHelper.Clamp(item.Y, byte.MinValue, byte.MaxValue));
+                bw.Write((byte)MathHelper.Clamp(item.Z, byte.MinValue, byte.MaxValue));
             }
 
             bw.Flush();
