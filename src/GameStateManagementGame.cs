@@ -1185,11 +1185,11 @@ namespace Main
                     {
                         Stream stream = container.OpenFile(fileName, FileMode.Open, FileAccess.Read);
 
-                        byte[] buffer2 = new byte[stream.Length];
-                        stream.Read(buffer2, 0, (int)stream.Length);
+                        byte[] ghostBuffer = new byte[stream.Length];
+                        stream.Read(ghostBuffer, 0, (int)stream.Length);
                         stream.Close();
 
-                        GhostData ghostData = new GhostData(buffer2);
+                        GhostData ghostData = new GhostData(ghostBuffer);
                         ghostData.dataIndex = -1;
                         ghostData.uniqueKey = courseData.uniqueKey;
                         packetWriter.Write(ghostData.GetBuffer());
@@ -1252,8 +1252,8 @@ namespace Main
             string courseName = packetReader.ReadString();
             P2PSharingLog("< " + sender.Gamertag + " -> Ranking(" + courseName + ")");
 
-            int num = packetReader.ReadInt32();
-            for (int i = 0; i < num; i++)
+            int count = packetReader.ReadInt32();
+            for (int i = 0; i < count; i++)
             {
                 string name = packetReader.ReadString();
                 long timeTick = packetReader.ReadInt64();
@@ -1320,8 +1320,8 @@ namespace Main
             GhostData? ghostData = null;
             if (packetReader.Position < packetReader.Length)
             {
-                byte[] buffer2 = packetReader.ReadBytes(packetReader.Length - packetReader.Position);
-                ghostData = new GhostData(buffer2);
+                byte[] ghostBuffer = packetReader.ReadBytes(packetReader.Length - packetReader.Position);
+                ghostData = new GhostData(ghostBuffer);
             }
 
 
