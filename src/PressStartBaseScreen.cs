@@ -200,8 +200,8 @@ namespace Main
                                     state = STATE.GoNext;
 
                                 };
-                                MessageBoxYesNoScreen message3 = new MessageBoxYesNoScreen(message, onAccepted);
-                                ScreenManager.AddScreen(message3, currentPlayer);
+                                MessageBoxYesNoScreen confirmMessageBox = new MessageBoxYesNoScreen(message, onAccepted);
+                                ScreenManager.AddScreen(confirmMessageBox, currentPlayer);
                             }
                         }
                     }
@@ -292,8 +292,8 @@ namespace Main
                     // whatever step it last reached.
                     state = STATE.AutoSave;
                 };
-                MessageBoxOKScreen message2 = new MessageBoxOKScreen(message, onOk);
-                ScreenManager.AddScreen(message2, currentPlayer);
+                MessageBoxOKScreen errorMessageBox = new MessageBoxOKScreen(message, onOk);
+                ScreenManager.AddScreen(errorMessageBox, currentPlayer);
             }
         }
 
@@ -328,8 +328,8 @@ namespace Main
                  MessageBoxYesNoScreen yesNoScreen = new MessageBoxYesNoScreen(message2, onCreateRun);
                  ScreenManager.AddScreen(yesNoScreen, playerIndex);
              };
-            MessageBoxYesNoScreen message3 = new MessageBoxYesNoScreen(message, onCreateFile, onCancel);
-            ScreenManager.AddScreen(message3, playerIndex);
+            MessageBoxYesNoScreen confirmMessageBox = new MessageBoxYesNoScreen(message, onCreateFile, onCancel);
+            ScreenManager.AddScreen(confirmMessageBox, playerIndex);
         }
 
         void CreateFirst(PlayerIndex playerIndex)
@@ -347,8 +347,8 @@ namespace Main
                 state = STATE.AutoSave;
                 strageSaveRun = AutoSaveEvent.None;
             };
-            MessageBoxYesNoScreen message3 = new MessageBoxYesNoScreen(message, onAccepted);
-            ScreenManager.AddScreen(message3, playerIndex);
+            MessageBoxYesNoScreen confirmMessageBox = new MessageBoxYesNoScreen(message, onAccepted);
+            ScreenManager.AddScreen(confirmMessageBox, playerIndex);
         }
 
         void CheckP2PEnable(PlayerIndex playerIndex)
@@ -443,8 +443,8 @@ namespace Main
                     Program.game.SE_PlayOK();
                     state = STATE.GoNext;
                 };
-                MessageBoxOKScreen message2 = new MessageBoxOKScreen(message, onOk);
-                ScreenManager.AddScreen(message2, currentPlayer);
+                MessageBoxOKScreen errorMessageBox = new MessageBoxOKScreen(message, onOk);
+                ScreenManager.AddScreen(errorMessageBox, currentPlayer);
             }
         }
 
