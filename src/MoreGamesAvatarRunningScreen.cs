@@ -193,20 +193,20 @@ namespace Main
     {
         public MoreGamesAvatarRunningScreen()
         {
-            MenuEntry[] m = new MenuEntry[]
+            MenuEntry[] entries = new MenuEntry[]
             {
                 new MenuEntry(""),
             };
-            m[0].TextSub = "Avatar Running";
+            entries[0].TextSub = "Avatar Running";
             // Placeholder sub-number range for the single entry. Only B (Back) is listed in the
             // key info.
-            m[0].SubNumMin = "Dummy";
-            m[0].SubNumMax = "Dummy";
-            m[0].keyInfoData.Clear();
-            m[0].keyInfoData.Add(new MenuEntry.KeyInfoData(MenuEntry.KeyInfoData.Buttom.B, DorvaBex.Main.Localization.Strings.Common_Back));
+            entries[0].SubNumMin = "Dummy";
+            entries[0].SubNumMax = "Dummy";
+            entries[0].keyInfoData.Clear();
+            entries[0].keyInfoData.Add(new MenuEntry.KeyInfoData(MenuEntry.KeyInfoData.Buttom.B, Strings.Common_Back));
 
-            foreach (MenuEntry e in m)
-                MenuEntries.Add(e);
+            foreach (MenuEntry entry in entries)
+                MenuEntries.Add(entry);
         }
 
         public override void LoadContent()
@@ -226,18 +226,18 @@ namespace Main
     {
         public MoreGamesAvatarClimbingScreen()
         {
-            MenuEntry[] m = new MenuEntry[]
+            MenuEntry[] entries = new MenuEntry[]
             {
                 new MenuEntry(""),
             };
-            m[0].TextSub = "Avatar Climbing";
-            m[0].SubNumMin = "Dummy";
-            m[0].SubNumMax = "Dummy";
-            m[0].keyInfoData.Clear();
-            m[0].keyInfoData.Add(new MenuEntry.KeyInfoData(MenuEntry.KeyInfoData.Buttom.B, DorvaBex.Main.Localization.Strings.Common_Back));
+            entries[0].TextSub = "Avatar Climbing";
+            entries[0].SubNumMin = "Dummy";
+            entries[0].SubNumMax = "Dummy";
+            entries[0].keyInfoData.Clear();
+            entries[0].keyInfoData.Add(new MenuEntry.KeyInfoData(MenuEntry.KeyInfoData.Buttom.B, Strings.Common_Back));
 
-            foreach (MenuEntry e in m)
-                MenuEntries.Add(e);
+            foreach (MenuEntry entry in entries)
+                MenuEntries.Add(entry);
         }
 
         public override void LoadContent()
