@@ -32,7 +32,7 @@ namespace Main
         public NetworkBusyScreen(IAsyncResult asyncResult)
         {
             this.asyncResult = asyncResult;
-            this.message = DorvaBex.Main.Localization.Strings.Network_Busy;
+            this.message = Strings.Network_Busy;
             // As a popup it keeps the screens underneath drawn behind the window.
             this.IsPopup = true;
             this.TransitionOnTime = TimeSpan.FromSeconds(0.1);
