@@ -32,9 +32,9 @@ namespace Main
             public Matrix viewProjectionPrev;
             private Vector3 powerPrev;
 
-            public Camera(GameMain s)
+            public Camera(GameMain screen)
             {
-                screen = s;
+                this.screen = screen;
                 fieldOfView = 0.2f;
                 position.Y = DefaultPositionY;
                 position.Z = DefaultPositionZ;

@@ -19,8 +19,8 @@ namespace Main
         {                
             protected Texture2D howToPlayBoostTexture;
 
-            public HowToPlayBoost(string m, EventHandler<PlayerIndexEventArgs> okEvent = null)
-                : base( m, okEvent)
+            public HowToPlayBoost(string message, EventHandler<PlayerIndexEventArgs> okEvent = null)
+                : base( message, okEvent)
             {
             }
 

@@ -35,8 +35,8 @@ namespace Main
             /// Passes the message and OK handler straight to the base overlay; this class adds only
             /// the input highlights.
             /// </summary>
-            public HowToPlayDefault(string m, EventHandler<PlayerIndexEventArgs> okEvent = null)
-                : base( m, okEvent)
+            public HowToPlayDefault(string message, EventHandler<PlayerIndexEventArgs> okEvent = null)
+                : base( message, okEvent)
             {
             }
 
