@@ -1257,7 +1257,7 @@ namespace Main
             {
                 string name = packetReader.ReadString();
                 long timeTick = packetReader.ReadInt64();
-                AddRanking(systemData.onlineRanking, courseName, name, timeTick, false, 1000);
+                AddRanking(systemData.onlineRanking, courseName, name, timeTick, false, SystemData.FixedOnlineRankingMax);
             }
             if (packetReader.Position < packetReader.Length)
             {
@@ -1406,7 +1406,7 @@ namespace Main
                 // ランキング
                 for (int i = 0; i < courseData.onlineRanking.Count; i++)
                 {
-                    if (AddRanking(Program.game.editCourseDataAll[index].onlineRanking, courseData.onlineRanking[i].name, courseData.onlineRanking[i].timeTick, false, 100))
+                    if (AddRanking(Program.game.editCourseDataAll[index].onlineRanking, courseData.onlineRanking[i].name, courseData.onlineRanking[i].timeTick, false, EditCourseData.EditOnlineRankingMax))
                     {
                         update = true;
                     }
@@ -1417,7 +1417,7 @@ namespace Main
                 // 評価
                 for (int i = 0; i < courseData.evaluation.Count; i++)
                 {
-                    if (AddEvaluation(Program.game.editCourseDataAll[index].evaluation, courseData.evaluation[i].name, courseData.evaluation[i].evaluation, 100))
+                    if (AddEvaluation(Program.game.editCourseDataAll[index].evaluation, courseData.evaluation[i].name, courseData.evaluation[i].evaluation, EditCourseData.EditEvaluationMax))
                     {
                         update = true;
                     }
