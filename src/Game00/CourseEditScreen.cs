@@ -95,7 +95,7 @@ namespace Main.Game00
 
             foreach (SignedInGamer signedInGamer in Gamer.SignedInGamers)
             {
-                signedInGamer.Presence.PresenceMode = (GamerPresenceMode)46;
+                signedInGamer.Presence.PresenceMode = GamerPresenceMode.AtMenu;
             }
 
             // Insets of 128 on each side, 80 at the top and 128 at the bottom. For a 1280x720

@@ -313,7 +313,7 @@ namespace Main.Game00
 			Program.game.SE_PlayOK();
 			// The rating is only stored when AddEvaluation reports success; the sharing restart
 			// below runs either way.
-			if (Program.game.AddEvaluation(Program.game.editCourseDataAll[courseIndex].evaluation, Program.game.currentGamer.Gamertag, evaluationList[select], 100))
+			if (Program.game.AddEvaluation(Program.game.editCourseDataAll[courseIndex].evaluation, Program.game.currentGamer.Gamertag, evaluationList[select], EditCourseData.EditEvaluationMax))
 			{
 				// The course is read out, changed and written back to its slot, so the new
 				// timestamp always lands in editCourseDataAll.

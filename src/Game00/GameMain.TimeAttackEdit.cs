@@ -41,9 +41,9 @@ namespace Main.Game00
                 // Local ranking keeps 10 entries and online keeps 1000; the boolean differs
                 // between the two calls.
                 Program.game.AddRanking(Program.game.systemData.localRanking
-                    , gameDataList.course.name, Program.game.currentGamer.Gamertag, gameTimeTotal.Ticks, true, 10);
+                    , gameDataList.course.name, Program.game.currentGamer.Gamertag, gameTimeTotal.Ticks, true, SystemData.FixedLocalRankingMax);
                 Program.game.AddRanking(Program.game.systemData.onlineRanking
-                    , gameDataList.course.name, Program.game.currentGamer.Gamertag, gameTimeTotal.Ticks, false, 1000);
+                    , gameDataList.course.name, Program.game.currentGamer.Gamertag, gameTimeTotal.Ticks, false, SystemData.FixedOnlineRankingMax);
 
 
                 // The stored ghost time is updated only when this run beats it, and only if
@@ -174,11 +174,11 @@ namespace Main.Game00
                     EditCourseData course = Program.game.editCourseDataAll[editIndex];
                     course.newFlag = false;
                     Program.game.AddRanking(course.localRanking
-                        , Program.game.currentGamer.Gamertag, gameTimeTotal.Ticks, true, 10);
+                        , Program.game.currentGamer.Gamertag, gameTimeTotal.Ticks, true, EditCourseData.EditLocalRankingMax);
                     // The edit course's last update time changes only when AddRanking reports true
                     // for the online list, which holds 100 entries here.
                     if (Program.game.AddRanking(course.onlineRanking
-                        , Program.game.currentGamer.Gamertag, gameTimeTotal.Ticks, false, 100))
+                        , Program.game.currentGamer.Gamertag, gameTimeTotal.Ticks, false, EditCourseData.EditOnlineRankingMax))
                     {
                         course.lastUpdateTimeTick = DateTime.Now.Ticks;
                     }

@@ -316,7 +316,7 @@ namespace Main.Game00
                 Program.game.editCourseDataAll[editCourseDataAllIndex[selectedEntry]].evaluation,
                 Program.game.currentGamer.Gamertag,
                 evaluationList[select],
-                100))
+                EditCourseData.EditEvaluationMax))
             {
                 //保存ファイル変更があるのでリストに追加
                 EditCourseData editCourseDataTemp = Program.game.editCourseDataAll[editCourseDataAllIndex[selectedEntry]];
