@@ -64,9 +64,6 @@ namespace Microsoft.Xna.Framework.GamerServices
         FingerRing3Right = 68,
         FingerSmall3Right = 69,
         FingerThumb3Right = 70,
-
-        // The game's name for the ball of the left foot, XNA's ToeLeft.
-        BallLeft = ToeLeft,
     }
 
     public enum AvatarEye

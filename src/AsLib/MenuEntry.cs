@@ -50,6 +50,7 @@ namespace AsLib
         /// Center: label centred; a label-less entry shows TextSub centred between arrows.
         /// Subtraction: label left-aligned at PositionX, TextSub centred at PositionXSub between arrows.
         /// SUB_ARROW_B: as Subtraction, with the arrows set wide for a button icon.
+        /// Scroll: label and TextSub left-aligned at PositionX and PositionXSub, for long lists.
         /// </summary>
         public static class ArrangementType
         {
@@ -57,14 +58,6 @@ namespace AsLib
             public const int Subtraction = 1;
             public const int SUB_ARROW_B = 2;
             public const int Scroll = 4;
-        }
-
-        /// <summary>
-        /// Scroll: label and TextSub left-aligned at PositionX and PositionXSub, for long lists.
-        /// </summary>
-        public enum Arrange
-        {
-            Scroll = ArrangementType.Scroll,
         }
 
         // Half the distance between the SUB_ARROW_B arrows.
