@@ -265,7 +265,7 @@ namespace Main.Game00
                                     Program.game.SE_PlayCursor();
                                     if ((--this.editFloorListCursor) < 0)
                                     {
-                                        this.editFloorListCursor = 80;
+                                        this.editFloorListCursor = (int)Map.FloorEditMax - 1;
                                     }
                                     this.editFloorCursorScrollMove = -1;
                                     this.editFloorCursorScrollTime = TimeSpan.Zero;
@@ -277,7 +277,7 @@ namespace Main.Game00
                                 if ((asPad.repeat & AsPad.Key.Right) != 0) // カーソル右スクロール
                                 {
                                     Program.game.SE_PlayCursor();
-                                    if ((++this.editFloorListCursor) >= 81)
+                                    if ((++this.editFloorListCursor) >= (int)Map.FloorEditMax)
                                     {
                                         this.editFloorListCursor = 0;
                                     }
@@ -298,7 +298,7 @@ namespace Main.Game00
                                         {
                                             if ((--this.editFloorListCursor) < 0)
                                             {
-                                                this.editFloorListCursor = 80;
+                                                this.editFloorListCursor = (int)Map.FloorEditMax - 1;
                                             }
                                             this.editFloorCursorScrollMove = -1;
                                             this.editFloorCursorScrollTime = TimeSpan.Zero;
@@ -308,7 +308,7 @@ namespace Main.Game00
                                         else
                                         if (asPad.lsx > 0)
                                         {
-                                            if ((++this.editFloorListCursor) >= 81)
+                                            if ((++this.editFloorListCursor) >= (int)Map.FloorEditMax)
                                             {
                                                 this.editFloorListCursor = 0;
                                             }

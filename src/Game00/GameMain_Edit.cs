@@ -238,18 +238,18 @@ namespace Main.Game00
 					// Wrap the index into 0..80 so the row loops around the end of the list. This
 					// assumes courseEditData holds exactly 81 entries. With cursor 1 and i 3, -2
 					// becomes 79.
-					for (; index < 0; index += 81) { }
+					for (; index < 0; index += (int)Map.FloorEditMax) { }
 					// Only one of these two loops ever runs for a given index. Together they bring
 					// any offset from the cursor back into 0..80.
-					for (; index >= 81; index -= 81) { }
+					for (; index >= (int)Map.FloorEditMax; index -= (int)Map.FloorEditMax) { }
 					Vector2 position = screenCenter;
 					position.X += -step * i;
 					Program.game.spriteBatch.Draw(map.courseEditData[index].floorRenderTexture,
 						position, null, alphaLitCenter, 0.0f, half, 1, SpriteEffects.None, 0);
 				}
 				int indexLeft = editFloorListCursor - 1;
-				for (; indexLeft < 0; indexLeft += 81) { }
-				for (; indexLeft >= 81; indexLeft -= 81) { }
+				for (; indexLeft < 0; indexLeft += (int)Map.FloorEditMax) { }
+				for (; indexLeft >= (int)Map.FloorEditMax; indexLeft -= (int)Map.FloorEditMax) { }
 				Vector2 positionLeft = screenCenter;
 				positionLeft.X += -step;
 				Program.game.spriteBatch.Draw(map.courseEditData[indexLeft].floorRenderTexture,
@@ -259,16 +259,16 @@ namespace Main.Game00
 				for (int i = drawLimit; i > 1; i--)
 				{
 					int index = editFloorListCursor + i;
-					for (; index < 0; index += 81) { }
-					for (; index >= 81; index -= 81) { }
+					for (; index < 0; index += (int)Map.FloorEditMax) { }
+					for (; index >= (int)Map.FloorEditMax; index -= (int)Map.FloorEditMax) { }
 					Vector2 position = screenCenter;
 					position.X += step * i;
 					Program.game.spriteBatch.Draw(map.courseEditData[index].floorRenderTexture,
 						position, null, alphaLitCenter, 0.0f, half, 1, SpriteEffects.None, 0);
 				}
 				int indexRight = editFloorListCursor + 1;
-				for (; indexRight < 0; indexRight += 81) { }
-				for (; indexRight >= 81; indexRight -= 81) { }
+				for (; indexRight < 0; indexRight += (int)Map.FloorEditMax) { }
+				for (; indexRight >= (int)Map.FloorEditMax; indexRight -= (int)Map.FloorEditMax) { }
 				Vector2 positionRight = screenCenter;
 				positionRight.X += step;
 				Program.game.spriteBatch.Draw(map.courseEditData[indexRight].floorRenderTexture, 

@@ -383,8 +383,8 @@ namespace Main.Game00
             AsCamera camera = new AsCamera();
 
             // One thumbnail per floor type index, so floorTypeList must hold at least 81 entries.
-            courseEditData = new CourseEditData[81];
-            for (int i = 0; i < 81; i++)
+            courseEditData = new CourseEditData[(int)FloorEditMax];
+            for (int i = 0; i < (int)FloorEditMax; i++)
             {
                 courseEditData[i] = new CourseEditData();
 
@@ -486,7 +486,7 @@ namespace Main.Game00
             {
                 return;
             }
-            for (int i = 0; i < 81; i++)
+            for (int i = 0; i < (int)FloorEditMax; i++)
             {
                 courseEditData[i].floorRenderTexture.Dispose();
                 courseEditData[i].normalMapEffect.Dispose();

@@ -69,8 +69,8 @@ namespace Main.Game00
         public static int[] FloorSize;
 
         /// <summary>
-        /// Last floor type offered in the editor; types after Floor92_00 are not listed for
-        /// editing.
+        /// Number of floor types offered in the editor: every type before Floor92_00 (the goal)
+        /// is listed.
         /// </summary>
         public const FloorType FloorEditMax = FloorType.Floor92_00;
 
