@@ -1862,7 +1862,7 @@ namespace Main.Game00
 
 					// Characters more than one area floor apart are skipped without a capsule
 					// test.
-					if(System.Math.Abs(mapCharAreaFloorIndex - e.mapCharAreaFloorIndex) > 1){continue;}
+					if(Math.Abs(mapCharAreaFloorIndex - e.mapCharAreaFloorIndex) > 1){continue;}
 
 				    if(firstCollisition == false){
 				        charCollsionCalc.Copy( ref charCollsion );

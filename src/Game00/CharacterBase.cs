@@ -1323,19 +1323,19 @@ namespace Main.Game00
                     // Speed above the cap is eased toward the cap rather than clamped, at 0.2 on
                     // the ground and 0.1 in the air, so a boost fades out instead of stopping
                     // abruptly.
-                    vec.X = Microsoft.Xna.Framework.MathHelper.SmoothStep(vec.X, maxSpeed, 0.2f);
+                    vec.X = MathHelper.SmoothStep(vec.X, maxSpeed, 0.2f);
                 }
                 // X speed never goes negative, so characters never move backward along the course.
-                vec.X = Microsoft.Xna.Framework.MathHelper.Max(vec.X, 0f);
+                vec.X = MathHelper.Max(vec.X, 0f);
             }
             else
             {   // 空中
                 #region 空中摩擦
                 if (vec.X > maxSpeed)
                 {
-                    vec.X = Microsoft.Xna.Framework.MathHelper.SmoothStep(vec.X, maxSpeed, 0.1f);
+                    vec.X = MathHelper.SmoothStep(vec.X, maxSpeed, 0.1f);
                 }
-                vec.X = Microsoft.Xna.Framework.MathHelper.Max(vec.X, 0f);
+                vec.X = MathHelper.Max(vec.X, 0f);
                 #endregion
             }
 
@@ -1511,8 +1511,8 @@ namespace Main.Game00
             // The ray and per-block tests cover the floor under the character plus one floor on
             // each side. For example, if mapCharAreaFloorIndex is 5, floors 4 to 6 are tested.
             // MapCharAreaFloorUpdate must have run beforehand, or these indices are stale.
-            floorNumBegin = System.Math.Min(this.mapCharAreaFloorIndex, this.mapCharAreaFloorIndex - 1);
-            floorNumEnd = System.Math.Max(this.mapCharAreaFloorIndex, this.mapCharAreaFloorIndex + 1);
+            floorNumBegin = Math.Min(this.mapCharAreaFloorIndex, this.mapCharAreaFloorIndex - 1);
+            floorNumEnd = Math.Max(this.mapCharAreaFloorIndex, this.mapCharAreaFloorIndex + 1);
             #endregion
             Vector3 position = Vector3.Zero;
             float length = float.MaxValue;
@@ -1540,7 +1540,7 @@ namespace Main.Game00
             // COMの先読み用のレイは2フレームに1回だけ計算する
             if (algoCollsionCount % 2 == 0 && algoType == AlgoType.Com)
             {
-                floorNumEnd = System.Math.Max(this.mapCharAreaFloorIndex, this.mapCharAreaFloorIndex + 1);
+                floorNumEnd = Math.Max(this.mapCharAreaFloorIndex, this.mapCharAreaFloorIndex + 1);
                 for (AlgoFrontSearchType j = AlgoFrontSearchType.Front; j < AlgoFrontSearchType.Total; ++j)
                 {
                     // Init resets length to float.MaxValue so that the first real hit always
@@ -1762,10 +1762,10 @@ namespace Main.Game00
                                 Map.FloorCollisionList.Block block = floorCollision.block[blockIndex];
                                 // 当り判定をできるだけしない方向性で探します
                                 //範囲の切り抜きを行なう
-                                int areaMinIndex = System.Math.Min(animationCharCollision.Left, block.planeCollisionArea.Length - 1);
-                                int areaMaxIndex = System.Math.Min(animationCharCollision.Right, block.planeCollisionArea.Length - 1);
-                                int areaIndexBegin = System.Math.Min(block.planeCollisionArea[areaMinIndex].rectLeftMin, block.planeCollisionArea[areaMaxIndex].rectLeftMin);
-                                int areaIndexEnd = System.Math.Max(block.planeCollisionArea[areaMinIndex].rectRightMax, block.planeCollisionArea[areaMaxIndex].rectRightMax);
+                                int areaMinIndex = Math.Min(animationCharCollision.Left, block.planeCollisionArea.Length - 1);
+                                int areaMaxIndex = Math.Min(animationCharCollision.Right, block.planeCollisionArea.Length - 1);
+                                int areaIndexBegin = Math.Min(block.planeCollisionArea[areaMinIndex].rectLeftMin, block.planeCollisionArea[areaMaxIndex].rectLeftMin);
+                                int areaIndexEnd = Math.Max(block.planeCollisionArea[areaMinIndex].rectRightMax, block.planeCollisionArea[areaMaxIndex].rectRightMax);
 
                                 // When both clamped columns are the same, the block is skipped
                                 // entirely. Its flags then keep whatever value an earlier frame
@@ -2087,10 +2087,10 @@ namespace Main.Game00
                             {
                                 #region @C-5-1 当り判定をできるだけしない方向性で探します
                                 //範囲の切り抜きを行なう
-                                int areaMinIndex = System.Math.Min(animationCharCollision.Left, block.planeCollisionArea.Length - 1);
-                                int areaMaxIndex = System.Math.Min(animationCharCollision.Right, block.planeCollisionArea.Length - 1);
-                                int areaIndexBegin = System.Math.Min(block.planeCollisionArea[areaMinIndex].rectLeftMin, block.planeCollisionArea[areaMaxIndex].rectLeftMin);
-                                int areaIndexEnd = System.Math.Max(block.planeCollisionArea[areaMinIndex].rectRightMax, block.planeCollisionArea[areaMaxIndex].rectRightMax);
+                                int areaMinIndex = Math.Min(animationCharCollision.Left, block.planeCollisionArea.Length - 1);
+                                int areaMaxIndex = Math.Min(animationCharCollision.Right, block.planeCollisionArea.Length - 1);
+                                int areaIndexBegin = Math.Min(block.planeCollisionArea[areaMinIndex].rectLeftMin, block.planeCollisionArea[areaMaxIndex].rectLeftMin);
+                                int areaIndexEnd = Math.Max(block.planeCollisionArea[areaMinIndex].rectRightMax, block.planeCollisionArea[areaMaxIndex].rectRightMax);
                                 #endregion
 
                                 if (areaMinIndex != areaMaxIndex)
@@ -2233,13 +2233,13 @@ namespace Main.Game00
                         if (yVec < 0)
                         {
                             yVec *= -1f;
-                            yVec = Microsoft.Xna.Framework.MathHelper.Clamp(yVec, 0f, 1f);
+                            yVec = MathHelper.Clamp(yVec, 0f, 1f);
                             vec += hitNormal * vecLen * yVec;
                         }
                     }						//XとZ軸の移動ベクトルを算出する
                     //sin関数は引数を0から 1 / 2π に変化させたら 0.0 から1.0 までの値に戻る
-                    yScaleSizeX = (float)System.Math.Sin((System.Math.PI / 2) * groundDot);
-                    yScaleSizeX = Microsoft.Xna.Framework.MathHelper.Clamp(yScaleSizeX, 0f, 1f);
+                    yScaleSizeX = (float)Math.Sin((Math.PI / 2) * groundDot);
+                    yScaleSizeX = MathHelper.Clamp(yScaleSizeX, 0f, 1f);
                     vec *= yScaleSizeX;
                     // The character is pushed out by the penetration depth plus 0.001, so that
                     // pass 1 and the next frame start just clear of the surface.
@@ -2456,11 +2456,11 @@ namespace Main.Game00
                 src2.Normalize();
                 if (src.Z >= 0)
                 {
-                    rotY = (float)System.Math.Asin(src2.X);
+                    rotY = (float)Math.Asin(src2.X);
                 }
                 else
                 {
-                    rotY = (float)(System.Math.PI - System.Math.Asin(src2.X));
+                    rotY = (float)(Math.PI - Math.Asin(src2.X));
                 }
                 return rotY;
             }
@@ -2537,7 +2537,7 @@ namespace Main.Game00
             if (currentSmoothing > 0)
             {
                 Vector3.Lerp(ref pos, ref smoothingPosPrev, currentSmoothing, out smoothingPos);
-                smoothingSwayX = Microsoft.Xna.Framework.MathHelper.Lerp(swayX, smoothingSwayXPrev, currentSmoothing);
+                smoothingSwayX = MathHelper.Lerp(swayX, smoothingSwayXPrev, currentSmoothing);
             }
             else
             {

@@ -195,7 +195,7 @@ namespace Main.Game00
                 // 1 - cos(PI/2 * r) maps 0..1 onto 0..1 but bends toward small values: a draw of
                 // 0.5 becomes about 0.29. Short courses therefore come up more often than long
                 // ones.
-                rndValue = (float)(1.0f - System.Math.Cos(MathHelper.PiOver2 * rndValue));
+                rndValue = (float)(1.0f - Math.Cos(MathHelper.PiOver2 * rndValue));
                 // The eased value is always below 1, so the length lies in 100..2999 before
                 // rounding; for example a draw of 0.5 gives 0.2929, so 100 + 2900 * 0.2929 = 949,
                 // which rounds down to 940.
@@ -204,7 +204,7 @@ namespace Main.Game00
                 // multiples of 10 that the 10-per-press step in EntryAnyAdd produces.
                 Program.game.systemData.floorCapacityLength = (Program.game.systemData.floorCapacityLength / 10) * 10;
                 float rndValue2 = (float)rnd.NextDouble();
-                rndValue2 = (float)(1.0f - System.Math.Cos(MathHelper.PiOver2 * rndValue2));
+                rndValue2 = (float)(1.0f - Math.Cos(MathHelper.PiOver2 * rndValue2));
                 // This uses the same eased curve as the course length but over 10..1000. A draw of
                 // 0.5 gives 10 + 990 * 0.2929 = 300.
                 Program.game.systemData.floorCheckPointLength = (int)(10 + 990 * rndValue2);
@@ -221,10 +221,10 @@ namespace Main.Game00
                     rndValue3 = rndValue4;
                     rndValue4 = tmp;
                 }
-                rndValue3 = (float)(1.0f - System.Math.Cos(MathHelper.PiOver2 * rndValue3));
+                rndValue3 = (float)(1.0f - Math.Cos(MathHelper.PiOver2 * rndValue3));
                 // The minimum is mapped into the 0.5..2.0 range shown on entry 3.
                 Program.game.systemData.floorEditBaseScaleYMin = 0.5f + 1.5f * rndValue3;
-                rndValue4 = (float)(1.0f - System.Math.Cos(MathHelper.PiOver2 * rndValue4));
+                rndValue4 = (float)(1.0f - Math.Cos(MathHelper.PiOver2 * rndValue4));
                 Program.game.systemData.floorEditBaseScaleYMax = 0.5f + 1.5f * rndValue4;
                 for (int i = (int)Map.RadomCreateParamType.SpeedDown; i < (int)Map.RadomCreateParamType.Max; i++)
                 {
@@ -240,11 +240,11 @@ namespace Main.Game00
                     rndValue5 = rndValue6;
                     rndValue6 = tmp;
                 }
-                rndValue5 = (float)(1.0f - System.Math.Cos(MathHelper.PiOver2 * rndValue5));
+                rndValue5 = (float)(1.0f - Math.Cos(MathHelper.PiOver2 * rndValue5));
                 // The speeds are mapped into 0.3..10.0, matching the range on entries 6 and 7. A
                 // draw of 0.5 gives 0.3 + 9.7 * 0.2929 = 3.14.
                 Program.game.systemData.floorEditBulgeSpeedMin = 0.3f + 9.7f * rndValue5;
-                rndValue6 = (float)(1.0f - System.Math.Cos(MathHelper.PiOver2 * rndValue6));
+                rndValue6 = (float)(1.0f - Math.Cos(MathHelper.PiOver2 * rndValue6));
                 Program.game.systemData.floorEditBulgeSpeedMax = 0.3f + 9.7f * rndValue6;
 
                 // Every row's TextSub is rewritten here because the rows only display strings. If
